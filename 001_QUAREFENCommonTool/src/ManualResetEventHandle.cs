@@ -1,0 +1,142 @@
+using System.Collections.Concurrent;
+
+namespace QUAREFEN.Common.Tool;
+
+/// <summary>
+/// 手动事件程序，达到等待的目的
+/// </summary>
+public class ManualResetEventHandle<T>
+{
+    /// <summary>
+    /// 手动事件
+    /// </summary>
+    private readonly ManualResetEvent _ManualResetEvent = new ManualResetEvent(false);
+
+    /// <summary>
+    /// 是否在等待
+    /// </summary>
+    public bool IsWaitOne { get; set; }
+
+    /// <summary>
+    /// 数据
+    /// </summary>
+    T? _Data;
+
+    /// <summary>
+    /// 等待时间队列
+    /// </summary>
+    private readonly ConcurrentQueue<int> _AwaitTimes = new ConcurrentQueue<int>();
+
+
+    /// <summary>
+    /// 等待的时间
+    /// </summary>
+    int Awaittimes { get; set; }
+
+    /// <summary>
+    /// 是否等待结束
+    /// </summary>
+    public bool IsWaitOutTime = false;
+
+    /// <summary>
+    /// 构造元素
+    /// </summary>
+    public ManualResetEventHandle(int awaittimes)
+    {
+        // The constructor's time is queued once, so a plain WaitOne sleeps that long before
+        // releasing.
+        _AwaitTimes.Enqueue(awaittimes);
+        Awaittimes = awaittimes;
+    }
+
+    /// <summary>
+    /// 构造元素
+    /// </summary>
+    public ManualResetEventHandle(T t, int awaittimes)
+    {
+        _AwaitTimes.Enqueue(awaittimes);
+        Awaittimes = awaittimes;
+        _Data = t;
+    }
+
+    /// <summary>
+    /// 获取值
+    /// </summary>
+    public T? GetValue()
+    {
+        return _Data;
+    }
+
+    /// <summary>
+    /// 添加等待时间
+    /// </summary>
+    public void AddAwaitTimes(int times)
+    {
+        // A time queued while a wait is running extends that wait; AddAwaitTimes() re-queues the
+        // constructor's time.
+        _AwaitTimes.Enqueue(times);
+    }
+
+    /// <summary>
+    /// 添加等待事件的时间
+    /// </summary>
+    public void AddAwaitTimes()
+    {
+        _AwaitTimes.Enqueue(Awaittimes);
+    }
+
+    /// <summary>
+    /// 设置并发的对象 线程安全
+    /// </summary>
+    public void SetData(T? t)
+    {
+        _Data = t;
+    }
+
+    /// <summary>
+    /// 设置手动事件
+    /// </summary>
+    public void Set(T? t)
+    {
+        // Releases a thread blocked in WaitOne without waiting for the queued times.
+        _ManualResetEvent.Set();
+        _Data = t;
+        IsWaitOne = false;
+    }
+
+    /// <summary>
+    /// 设置手动等待
+    /// </summary>
+    public void WaitOne()
+    {
+        // The timer task sleeps through every queued time, including ones added while it sleeps,
+        // then releases the wait and marks it as timed out.
+        Task.Factory.StartNew(() =>
+        {
+            while (true)
+            {
+                if (!_AwaitTimes.TryDequeue(out int times)) break;
+                Thread.Sleep(times);
+            }
+            _ManualResetEvent.Set();
+            IsWaitOne = false;
+            IsWaitOutTime = true;
+        });
+        // The flags are set before blocking, so other threads see a wait in progress.
+        IsWaitOne = true;
+        IsWaitOutTime = false;
+        _ManualResetEvent.Reset();
+        _ManualResetEvent.WaitOne();
+    }
+
+    /// <summary>
+    /// 释放
+    /// </summary>
+    ~ManualResetEventHandle()
+    {
+        IsWaitOne = false;
+        IsWaitOutTime = true;
+        _ManualResetEvent.Dispose();
+        _AwaitTimes.TryDequeue(out int times);
+    }
+}

@@ -1,0 +1,8 @@
+namespace TeltaDex.Managers
+{
+    public class CompilerInfo
+    {
+        public string CompilersName { get; set; }
+        public string MD5 { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TeltaDex.Messages
+{
+    public class UpdateAppinfoMessage
+    {
+    }
+}

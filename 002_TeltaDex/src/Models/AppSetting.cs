@@ -1,0 +1,8 @@
+namespace TeltaDex.Models
+{
+    public class AppSetting
+    {
+        public string Language { get; set; }
+      
+    }
+}

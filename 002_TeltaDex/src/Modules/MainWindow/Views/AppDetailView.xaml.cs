@@ -1,0 +1,70 @@
+using System;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using TeltaDex.Modules.MainWindow.ViewModels;
+
+namespace TeltaDex.Modules.MainWindow.Views;
+
+
+/// <summary>
+///     AppDetailView.xaml 的交互逻辑
+/// </summary>
+public partial class AppDetailView : UserControl
+{
+    private const double ItemWidth = 426;
+
+    public AppDetailView()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Scrolls by speed × animationTime, e.g. 200 × 0.5 s = 100, one step per rendered frame.
+    /// </summary>
+    private void Animate(ScrollViewer target, double speed, double animationTime)
+    {
+        var animationTime0 = animationTime;
+        var remain = Math.Abs(speed * animationTime0);
+        var speed0 = speed;
+        var target0 = target;
+        var startOffset = target0.HorizontalOffset;
+        var targetOffset = target0.HorizontalOffset + speed0 * animationTime0;
+        // 时间追踪定时器，动画时间作为终止条件
+        var startTime = new Stopwatch();
+        startTime.Start();
+        // Set to null first so the lambda can unsubscribe itself.
+        EventHandler onRendering = null;
+        onRendering = (sender, e) =>
+        {
+            var elapseTime = startTime.Elapsed.TotalSeconds;
+            // The final frame still scrolls after unsubscribing.
+            if (elapseTime >= animationTime0)
+            {
+                CompositionTarget.Rendering -= onRendering;
+                startTime.Stop();
+            }
+
+            // Past remain, snap to targetOffset so the end never overshoots.
+            if (remain > Math.Abs(elapseTime * speed0))
+            {
+                target0.ScrollToHorizontalOffset(startOffset + elapseTime * speed0);
+            }
+            else
+            {
+                target0.ScrollToHorizontalOffset(targetOffset);
+            }
+        };
+        CompositionTarget.Rendering += onRendering;
+    }
+
+    private void Hyperlink_Click(object sender, RoutedEventArgs e)
+    {
+        // Does nothing unless DataContext is an AppDetailViewModel.
+        if (DataContext is AppDetailViewModel vm)
+        {
+            vm.OfflineDownload();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Windows;
+
+namespace TeltaDex.Modules.Settings.Views
+{
+    /// <summary>
+    /// NetworkDiagnosticView.xaml 的交互逻辑
+    /// </summary>
+    public partial class NetworkDiagnosticView : Window
+    {
+        public NetworkDiagnosticView()
+        {
+            // The XAML holds only an empty Grid, so no controls get convention-bound.
+            InitializeComponent();
+        }
+    }
+}
