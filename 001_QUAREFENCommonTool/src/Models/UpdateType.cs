@@ -1,0 +1,14 @@
+namespace QUAREFEN.Common.Tool.Models
+{
+    public enum UpdateType
+    {
+        Optional,
+        Force
+    }
+
+    public enum InstallerType
+    {
+        Zip,
+        Exe
+    }
+}
