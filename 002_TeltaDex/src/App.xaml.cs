@@ -45,6 +45,7 @@ namespace TeltaDex
                 var appsetting = TeltaDexHelper.GetAppSetting();
                 if (appsetting == null || string.IsNullOrEmpty(appsetting.Language))
                 {
+                    appsetting ??= new AppSetting();
                     var currentCulture = CultureInfo.CurrentUICulture;
                     Thread.CurrentThread.CurrentCulture = currentCulture;
                     Thread.CurrentThread.CurrentUICulture = currentCulture;

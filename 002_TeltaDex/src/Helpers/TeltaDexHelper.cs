@@ -9,7 +9,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using TeltaDex.Modules.MainWindow.ViewModels;
 using Caliburn.Micro;
-using TeltaDex.Modules.SubModules.ViewModels;
 using TeltaDex.Models;
 
 namespace TeltaDex.Helpers

@@ -1,4 +1,3 @@
-using Aliyun.OSS.Transform;
 using Caliburn.Micro;
 using IWshRuntimeLibrary;
 using QUAREFEN.Common.Tool.WebAPI;
@@ -13,7 +12,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
-using TeltaDex.Framework.VCarPublicEvents.VCarAPPInfo;
 
 namespace TeltaDex.Helpers
 {

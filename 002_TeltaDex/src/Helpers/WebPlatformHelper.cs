@@ -44,7 +44,7 @@ namespace TeltaDex.Helpers
             await Task.Run(() =>
             {
                 // Login runs on a pool thread so the UI stays responsive while it waits.
-                LoginStatus loginStatus = _loginController.Login(UserName: UserName, Password: Password, 10000);
+                LoginStatus loginStatus = _loginController.Login(UserName, Password, 10000);
                 if (loginStatus != null && loginStatus.status == "200" )
                 {
                     // int.Parse throws on a missing or non-numeric code; the exception surfaces at
@@ -85,7 +85,7 @@ namespace TeltaDex.Helpers
                             // running this block.
                             Execute.OnUIThread(() =>
                             {
-                                NewMessageBox.Show(owner, message: String.Format(Resources.NoAccessText, Appname), "", MessageBoxButton.OK, MessageBoxImage.Information);
+                                NewMessageBox.Show(owner, String.Format(Resources.NoAccessText, Appname), "", MessageBoxButton.OK, MessageBoxImage.Information);
                             });
                         }
                     }

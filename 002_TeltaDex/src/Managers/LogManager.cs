@@ -8,6 +8,7 @@ using TeltaDex.Managers.Interfaces;
 namespace TeltaDex.Managers
 {
     [Export]
+    [Export(typeof(ILogManager))]
     public class LogManager : ILogManager
     {
         public LogManager()

@@ -6,7 +6,6 @@ using QUAREFEN.Common.Tool.Events.EventArgs;
 using QUAREFEN.Common.Tool.Helpers;
 using QUAREFEN.Common.Tool.Implementations;
 using QUAREFEN.Common.Tool.WebAPI;
-using QUAREFEN.Common.Tool.WebAPI.Payload;
 using Newtonsoft.Json;
 using NLog;
 using Renci.SshNet;

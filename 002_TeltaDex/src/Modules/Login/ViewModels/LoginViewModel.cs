@@ -21,6 +21,7 @@ using MessageBox = System.Windows.MessageBox;
 using System.IO;
 using System.Globalization;
 using Newtonsoft.Json;
+using User = TeltaDex.Modules.MainWindow.Models.User;
 
 namespace TeltaDex.Modules.Login.ViewModels
 {

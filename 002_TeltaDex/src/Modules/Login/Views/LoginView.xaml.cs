@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Navigation;
 using Caliburn.Micro;
-using Hardcodet.Wpf.TaskbarNotification;
 using TeltaDex.Helpers;
 using TeltaDex.Managers.Interfaces;
 using Window = System.Windows.Window;

@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Documents;
 using Caliburn.Micro;
 using TeltaDex.Modules.MainWindow.Models;
-using TeltaDex.Modules.SubModules.ERServices.ViewModels;
-using TeltaDex.Modules.SubModules.RemoteApps.ViewModels;
 using TeltaDex.Managers;
 using Newtonsoft.Json.Linq;
 using TeltaDex.Modules.Settings.Models;

@@ -2,10 +2,6 @@ using Caliburn.Micro;
 using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using TeltaDex.Modules.MainWindow.Models;
-using TeltaDex.Modules.SubModules.RemoteApps.ViewModels;
-using TeltaDex.Modules.SubModules.RemoteApps.Views;
-using TeltaDex.ViewModels;
-using TeltaDex.Views;
 
 namespace TeltaDex.Modules.MainWindow.ViewModels
 {

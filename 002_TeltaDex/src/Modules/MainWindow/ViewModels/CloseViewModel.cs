@@ -1,6 +1,4 @@
 using Caliburn.Micro;
-using KY.Core;
-using KY.Core.Module;
 using System.ComponentModel.Composition;
 using System.Windows;
 using TeltaDex.Messages;

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using KY.Core;
 using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using TeltaDex.Modules.MainWindow.Models;

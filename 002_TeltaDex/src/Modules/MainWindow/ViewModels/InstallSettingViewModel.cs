@@ -19,7 +19,6 @@ using QUAREFEN.Common.Tool.WebAPI;
 using TeltaDex.Managers;
 using TeltaDex.Managers.Interfaces;
 using TeltaDex.Modules.MainWindow.Helper;
-using TeltaDex.Modules.MainWindow.MessageBox;
 using TeltaDex.Modules.MainWindow.Models;
 using TeltaDex.Properties;
 using Clipboard = System.Windows.Clipboard;
@@ -27,6 +26,7 @@ using Path = System.IO.Path;
 using System.Timers;
 using QUAREFEN.Common.Tool.Interfaces;
 using System.Runtime.CompilerServices;
+using Screen = Caliburn.Micro.Screen;
 
 namespace TeltaDex.Modules.MainWindow.ViewModels
 {
@@ -375,7 +375,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
         public void Close()
         {
-            TryCloseAsync(isOkDialog: false);
+            TryCloseAsync(dialogResult: false);
         }
 
         /// <summary>

@@ -22,8 +22,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using TeltaDex.Managers;
 using TeltaDex.Managers.Interfaces;
-using TeltaDex.MessageBox;
-using TeltaDex.MessageBox.Views;
 using TeltaDex.Messages;
 using TeltaDex.Modules.Login.ViewModels;
 using TeltaDex.Modules.Login.Views;
@@ -36,6 +34,8 @@ using TeltaDex.Modules.Settings.ViewModels;
 using TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.Models;
 using TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels;
 using TeltaDex.Modules.Update;
+using User = TeltaDex.Modules.MainWindow.Models.User;
+using VersionInfo = QUAREFEN.Common.Tool.WebAPI.VersionInfo;
 
 namespace TeltaDex.Modules.MainWindow.ViewModels
 {
@@ -586,9 +586,9 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                     var item = function.appDetailViewModel.Actuator.HasNewVersion();
                     var setting = IoC.Get<MainSettingViewModel>();
                     var isAutoUpdate = setting.IsDownloadAppBackground;
-                    // Only the ChinaMainland location acts on results. For every other location
+                    // Only the China location acts on results. For every other location
                     // nothing is downloaded and HaveNewVersion is left unchanged.
-                    if (setting.SelectedLocationType == SelectedLocation.ChinaMainland)
+                    if (setting.SelectedLocationType == LocationType.China)
                     {
                         if (isAutoUpdate)
                         {
@@ -845,7 +845,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                         var latestZipFile = $"TeltadexUpdate_{item.versionName}.exe";
 
                         string updateInstallerPath = Path.Combine(
-                            TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TeltaDex"),
+                            TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TeltaDex", ""),
                             latestZipFile);
                         IoC.Get<MainSettingViewModel>().StartUpdate(item, updateInstallerPath);
                     }

@@ -21,9 +21,9 @@ using QUAREFEN.Common.Tool.WebAPI;
 using TeltaDex.Managers;
 using TeltaDex.Managers.Interfaces;
 using TeltaDex.Modules.MainWindow.Helper;
-using TeltaDex.Modules.MainWindow.MessageBox;
 using TeltaDex.Modules.MainWindow.Models;
 using TeltaDex.Properties;
+using Screen = Caliburn.Micro.Screen;
 
 namespace TeltaDex.Modules.MainWindow.ViewModels
 {
@@ -335,7 +335,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                 if (hasConfirmed)
                 {
                     IsBusy = false;
-                    await TryCloseAsync(isOkDialog: false);
+                    await TryCloseAsync(dialogResult: false);
                 }
                 else
                 {
@@ -352,7 +352,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                 {
                     _cancellationTokenSource.Cancel();
                 }
-                await TryCloseAsync(isOkDialog: false);
+                await TryCloseAsync(dialogResult: false);
             }
 
 

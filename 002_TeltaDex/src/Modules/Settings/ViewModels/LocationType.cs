@@ -1,13 +1,9 @@
 using Caliburn.Micro;
 using System.Windows;
 using TeltaDex.Managers.Interfaces;
-using TeltaDex.Views.UserControls;
-using TeltaDex.BasicClass.Models;
 using TeltaDex.Modules.MainWindow.ViewModels;
 using TeltaDex.Messages;
-using TeltaDex.Modules.SubModules.ViewModels;
 using TeltaDex.Helpers;
-using Hardcodet.Wpf.TaskbarNotification;
 using TeltaDex.Models;
 using Microsoft.Win32;
 using System.Windows.Forms;
@@ -16,8 +12,6 @@ using Application = System.Windows.Application;
 using Screen = Caliburn.Micro.Screen;
 using TeltaDex.Modules.MainWindow.Helper;
 using TeltaDex.Modules.MainWindow.Interface;
-using TeltaDex.Modules.MainWindow.EntityKinds;
-using TeltaDex.Framework.VCarPublicEvents.VCarAPPInfo;
 using System.Windows.Threading;
 using TeltaDex.Properties;
 

@@ -10,12 +10,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using TeltaDex.Managers.Interfaces;
-using TeltaDex.Models.Messages;
 using TeltaDex.Modules.MainWindow.Helper;
 using TeltaDex.Modules.MainWindow.ViewModels;
 using TeltaDex.Modules.Settings.Helpers;
 using TeltaDex.Modules.Settings.Models;
-using TeltaDex.Modules.Settings.Service;
 using TeltaDex.Properties;
 
 namespace TeltaDex.Modules.Settings.ViewModels

@@ -7,11 +7,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using TeltaDex.Constants;
 using TeltaDex.Managers;
 using TeltaDex.Managers.Interfaces;
 using TeltaDex.Models;
-using TeltaDex.Models.Messages;
 using TeltaDex.Modules.MainWindow.ViewModels;
 using TeltaDex.Properties;
 

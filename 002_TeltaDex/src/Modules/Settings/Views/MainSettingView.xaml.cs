@@ -10,7 +10,6 @@ using TeltaDex.Models;
 using TeltaDex.Modules.MainWindow.Helper;
 using TeltaDex.Modules.MainWindow.ViewModels;
 using TeltaDex.Modules.Settings.ViewModels;
-using TeltaDex.Views;
 
 namespace TeltaDex.Modules.Settings.Views
 {

@@ -16,8 +16,6 @@ using System.Windows;
 using TeltaDex.Interface;
 using TeltaDex.Managers;
 using TeltaDex.Managers.Interfaces;
-using TeltaDex.Models.Common;
-using TeltaDex.Modules.MainWindow.AppStates;
 using TeltaDex.Modules.MainWindow.ViewModels;
 using TeltaDex.Modules.MainWindow.Views;
 using TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.Messages;

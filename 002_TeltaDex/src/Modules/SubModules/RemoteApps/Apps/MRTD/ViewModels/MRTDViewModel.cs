@@ -18,18 +18,14 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
-using TeltaDex.Core.Common.Helpers;
 using TeltaDex.Helpers;
 using TeltaDex.Interface;
-using TeltaDex.Logging.Interfaces;
 using TeltaDex.Managers.Interfaces;
 using TeltaDex.Modules.MainWindow.Helper;
 using TeltaDex.Modules.MainWindow.Models;
 using TeltaDex.Modules.MainWindow.ViewModels;
 using TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.Models;
 using TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.Views;
-using TeltaDex.Modules.SubModules.RemoteApps.Models;
-using TeltaDex.Modules.SubModules.RemoteApps.ViewModels;
 using TeltaDex.Properties;
 
 namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using TeltaDex.Models;
 using TeltaDex.Modules.MainWindow.Helper;
 using TeltaDex.Properties;
+using Screen = Caliburn.Micro.Screen;
 
 namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
 {
