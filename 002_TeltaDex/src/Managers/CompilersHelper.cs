@@ -106,7 +106,7 @@ namespace TeltaDex.Managers
 
                                     updateDownloader.Completed += (object sender, CompletedEventArgs args) =>
                                     {
-                                        vm.TipMessage = "TeltaDex.Properties.Resources.DownloadDoneText";
+                                        vm.TipMessage = TeltaDex.Properties.Resources.DownloadDoneText;
                                         vm.IsDownloading = false;
                                         downloadresult = true;
                                     };

@@ -66,7 +66,8 @@ namespace TeltaDex.Modules
                 _appScriptManager = new AppScriptManager(appinfo.StartupPath);
             }
             _eventAggregator=IoC.Get<IEventAggregator>();
-            _syslogger = _logger= IoC.Get<ILogManager>().Logger;
+            _logger = IoC.Get<ILogManager>().Logger;
+            _syslogger = IoC.Get<ILogManager>().SystemLogger;
         }
 
         public void DownloadOfflineApp()
@@ -138,7 +139,7 @@ namespace TeltaDex.Modules
                             {
                                 var recoderInfo = new DownloadRecoderInfo
                                 {
-                                    AppName = _appInfo.name,
+                                    AppName = _viewModel.Title,
                                     Id = selectedVersion,
                                     InstallPath = installPath,
                                     CheckPointFilePath = args.Details
@@ -1528,6 +1529,19 @@ namespace TeltaDex.Modules
 
         private void RestoreOpenHistory(string appname)
         {
+            var backHistoryPath = Path.Combine(Path.GetTempPath(), appname, "RecentlyList.json");
+            var app = RegistryKeyManager.Instance.GetAppInfo(appname);
+            if (File.Exists(backHistoryPath) && app != null && Directory.Exists(app.StartupPath))
+            {
+                try
+                {
+                    File.Copy(backHistoryPath, Path.Combine(app.StartupPath, "RecentlyList.json"), true);
+                }
+                catch (Exception ex)
+                {
+                    IoC.Get<ILogManager>().SystemLogger.Error("恢复失败:" + ex.Message);
+                }
+            }
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace TeltaDex.Modules.Update
                     {
                         if (versionCollection.data.hasForceUpdate.Value == true)
                         {
-                            IoC.Get<MainViewModel>().IsForceUpdate = false;
+                            IoC.Get<MainViewModel>().IsForceUpdate = true;
                         }
                     }
                     // The last entry is used, so the server's list order decides which version is

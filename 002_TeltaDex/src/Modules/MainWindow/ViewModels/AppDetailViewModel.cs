@@ -318,7 +318,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
             if (software.images != null)
             {
-                List<Shot> shots = new List<Shot>();
+                List<Shot> shots = software.images.Select(image => new Shot { ImagePath = image }).ToList();
                 this.Shots = shots;
             }
            

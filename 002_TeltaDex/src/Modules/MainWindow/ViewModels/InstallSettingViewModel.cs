@@ -192,7 +192,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                     {
                        
                         IoC.Get<ILogManager>().SystemLogger.Error("加载版本信息失败:" + ex.Message);
-                        NewMessageBox.Show(ex.Message , "", MessageBoxButton.OK, MessageBoxImage.Information);
+                        System.Windows.Application.Current.Dispatcher.Invoke(() => NewMessageBox.Show(ex.Message , "", MessageBoxButton.OK, MessageBoxImage.Information));
                         this.Close();
                     }
 

@@ -451,7 +451,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                        }
                         IoC.Get<ILogManager>().SystemLogger.Error("离线下载出错:" + ex.Message);
                         IoC.Get<ILogManager>().Logger.Error("下载出错:" + ex.Message);
-                        NewMessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Information);
+                        System.Windows.Application.Current.Dispatcher.Invoke(() => NewMessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Information));
                        IsBusy = false;
                        await TryCloseAsync(true);
                    }

@@ -21,7 +21,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.Models
         {
             Title = "RTPC";
             Tips = GetTips("RTPC");
-            mrtdModel = new MRTDViewModel();
+            mrtdModel = IoC.Get<MRTDViewModel>();
         }
 
         public string[] GetTips(string rawtips)
