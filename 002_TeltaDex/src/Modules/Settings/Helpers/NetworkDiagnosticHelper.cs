@@ -26,6 +26,26 @@ namespace TeltaDex.Modules.Settings.Helpers
         /// Returns true only if a TCP connection to ip:port completes. The socket is closed in
         /// every case.
         /// </summary>
+        /// <summary>
+        /// The platform server's host and port from Config/Service.config, as MainViewModel reads
+        /// it (a port of 0 means the address is a whole base URL); the given defaults without it.
+        /// </summary>
+        public static (string ip, int port) GetServerAddress(string defaultIp, int defaultPort)
+        {
+            string configPath = System.IO.Path.Combine(Environment.CurrentDirectory, "Config", "Service.config");
+            if (!System.IO.File.Exists(configPath))
+            {
+                return (defaultIp, defaultPort);
+            }
+            var config = Newtonsoft.Json.JsonConvert.DeserializeObject<QUAREFEN.Common.Tool.Models.WebServiceConfig>(System.IO.File.ReadAllText(configPath));
+            if (config.Port == 0)
+            {
+                var uri = new Uri(config.Address);
+                return (uri.Host, uri.Port);
+            }
+            return (config.Address, config.Port);
+        }
+
         public static bool CheckNetworkStatus(string ip, int port)
         {
             if (_netLogger == null)

@@ -169,7 +169,23 @@ public class CleanCacheViewModel : Screen
     }
     private void APPCacheClean()
     {
-
+        try
+        {
+            // Each app's downloaded packages sit in its own folder under the temp directory; the
+            // MRTD folder and the download checkpoints are left to their own steps.
+            foreach (var dir in Directory.GetDirectories(TeltaDexTempHelper.GetTeltaDexTemp()))
+            {
+                string name = Path.GetFileName(dir);
+                if (name != "MRTD" && name != "Checkpoints")
+                {
+                    Directory.Delete(dir, true);
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            throw new Exception(SettingResources.CleanErrorText, ex);
+        }
     }
 
     public void Close()

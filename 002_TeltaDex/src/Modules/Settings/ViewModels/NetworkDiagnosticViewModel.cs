@@ -128,8 +128,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
         {
             try
             {
-                string ip = "192.168.5.10";
-                int port = 31080;
+                (string ip, int port) = NetworkDiagnosticHelper.GetServerAddress("192.168.5.10", 31080);
                 string address = "www.service-portal.example";
                 // A new source is made on every run, and CancelCheck cancels the one made last.
                 // The token only stops a step that has not started yet; a step already running is

@@ -683,9 +683,8 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
             }
         }
 
-        private async void UploadMRTD(string localpath = null, RTPCUpdateStatusViewModel statusViewModel = null, CancellationTokenSource tokenSource = null)
+        private void UploadMRTD(string localpath = null, RTPCUpdateStatusViewModel statusViewModel = null, CancellationTokenSource tokenSource = null)
         {
-            try
             {
                 string updateFile = "";
                 if (localpath == null)
@@ -802,10 +801,6 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                     throw new Exception(AppResources.UpdateErrorText);
                 }
 
-
-            }
-            catch (Exception)
-            {
 
             }
         }
@@ -1234,7 +1229,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                                     }
                                     else
                                     {
-                                        MessageBox.Show(errorMessage ?? "", "", MessageBoxButton.OK, MessageBoxImage.Information);
+                                        Execute.OnUIThread(() => MessageBox.Show(errorMessage ?? "", "", MessageBoxButton.OK, MessageBoxImage.Information));
                                     }
                                 }
                             }
@@ -1359,7 +1354,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                                     }
                                     else
                                     {
-                                        MessageBox.Show(errorMessage ?? "", "", MessageBoxButton.OK, MessageBoxImage.Information);
+                                        Execute.OnUIThread(() => MessageBox.Show(errorMessage ?? "", "", MessageBoxButton.OK, MessageBoxImage.Information));
                                     }
                                 }
                             }
@@ -1784,7 +1779,6 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                     }
                 }
 
-                versionCheckResult = -1;
                 await Task.Run(() =>
                 {
                     try

@@ -94,6 +94,11 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
             string configFile = Path.Combine(configDir, "HMSService.config");
 
             HMSServiceConfig config = new HMSServiceConfig();
+            // The stored AppKey and AppSecret are kept; only IP and Port change.
+            if (File.Exists(configFile))
+            {
+                config = JsonConvert.DeserializeObject<HMSServiceConfig>(File.ReadAllText(configFile)) ?? config;
+            }
             if (!string.IsNullOrEmpty(Address) && !string.IsNullOrEmpty(Port))
             {
                 config.IP = Address;

@@ -141,7 +141,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        NewMessageBox.Show(ex.Message);
+                        Execute.OnUIThread(() => NewMessageBox.Show(ex.Message));
                         IoC.Get<ILogManager>().SystemLogger.Error($"更新MRTD失败:{ex.Message}");
                     }
                 }, _updateCancelTokenSouce.Token);
