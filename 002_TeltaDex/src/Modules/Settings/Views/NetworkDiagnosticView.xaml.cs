@@ -12,7 +12,6 @@ namespace TeltaDex.Modules.Settings.Views
     {
         public NetworkDiagnosticView()
         {
-            // The XAML holds only an empty Grid, so no controls get convention-bound.
             InitializeComponent();
         }
     }
