@@ -7,7 +7,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.Views
     {
         public MRTDUpdateView()
         {
-            // Loads the XAML; this window declares no named elements or event handlers.
+            // Loads the XAML; the button named Update binds to the same-named view-model method.
             InitializeComponent();
         }
     }

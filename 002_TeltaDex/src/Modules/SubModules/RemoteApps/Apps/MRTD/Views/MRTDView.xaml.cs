@@ -20,5 +20,15 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.Views
            var viewModel = this.DataContext as MRTDViewModel;
            viewModel?.MRTDOfflineUpdate();
         }
+
+        private void Pw_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            (DataContext as MRTDViewModel)?.PasswordChanged(sender);
+        }
+
+        private void Sudopw_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            (DataContext as MRTDViewModel)?.SudoPasswordChanged(sender);
+        }
     }
 }

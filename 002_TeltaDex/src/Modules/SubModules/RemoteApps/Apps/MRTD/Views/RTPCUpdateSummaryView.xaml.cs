@@ -7,7 +7,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.Views
     {
         public RTPCUpdateSummaryView()
         {
-            // Loads the XAML; this window declares no named elements or event handlers.
+            // Loads the XAML; this window declares no event handlers.
             InitializeComponent();
         }
     }
