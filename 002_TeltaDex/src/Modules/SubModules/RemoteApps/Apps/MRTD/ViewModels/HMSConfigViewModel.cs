@@ -116,7 +116,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
             File.WriteAllText(configFile, data);
             var win = IoC.Get<MainViewModel>().GetView() as Window;
             NewMessageBox.Show(win, Resources.SaveSuccessText, Resources.SaveText);
-            // Shows what was actually stored, so Port "abc" reappears as 31001.
+            // Shows what was actually stored, so Port "abc" reappears as the stored port.
             Address = config.IP;
             Port = config.Port.ToString();
         }
