@@ -5,6 +5,7 @@ using System.Windows.Navigation;
 using Caliburn.Micro;
 using TeltaDex.Helpers;
 using TeltaDex.Managers.Interfaces;
+using TeltaDex.Modules.Login.ViewModels;
 using Window = System.Windows.Window;
 
 namespace TeltaDex.Modules.Login.Views;
@@ -15,6 +16,12 @@ public partial class LoginView : Window
     {
         InitializeComponent();
     }
+
+    private void PwBox_PasswordChanged(object sender, RoutedEventArgs e) => (DataContext as LoginViewModel)?.PasswordChanged(sender);
+
+    private void IsRemember_Click(object sender, RoutedEventArgs e) => (DataContext as LoginViewModel)?.IsRememberChanged(sender);
+
+    private void IsAutoLogin_Click(object sender, RoutedEventArgs e) => (DataContext as LoginViewModel)?.IsAutoLoginChanged(sender);
 
     private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
     {

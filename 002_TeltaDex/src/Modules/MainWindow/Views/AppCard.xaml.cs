@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using TeltaDex.Modules.MainWindow.Models;
 
 namespace TeltaDex.Modules.MainWindow.Views;
 
@@ -12,4 +14,9 @@ public partial class AppCard : UserControl
         // Loads AppCard.xaml; named elements are only reachable after this call.
         InitializeComponent();
     }
+
+    // A card is an item of a list, not a view model's view, so its buttons call the item itself.
+    private void OpenDetail_Click(object sender, RoutedEventArgs e) => (DataContext as Function)?.OpenDetail();
+
+    private void ButtonClick_Click(object sender, RoutedEventArgs e) => (DataContext as Function)?.ButtonClick();
 }

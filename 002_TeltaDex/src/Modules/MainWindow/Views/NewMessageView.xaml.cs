@@ -17,6 +17,15 @@ namespace TeltaDex.Modules.MainWindow.Views
             Activated += MessageView_Activated;
         }
 
+        // The view is created by its view model, not bound by Caliburn, so the buttons call it here.
+        private void ConfirmAsync_Click(object sender, System.Windows.RoutedEventArgs e) => (DataContext as NewMessageViewModel)?.ConfirmAsync();
+
+        private void YesAsync_Click(object sender, System.Windows.RoutedEventArgs e) => (DataContext as NewMessageViewModel)?.YesAsync();
+
+        private void NoAsync_Click(object sender, System.Windows.RoutedEventArgs e) => (DataContext as NewMessageViewModel)?.NoAsync();
+
+        private void CancelAsync_Click(object sender, System.Windows.RoutedEventArgs e) => (DataContext as NewMessageViewModel)?.CancelAsync();
+
         /// <summary>
         /// Handles every activation, not only the first show, so the window re-centres whenever it
         /// regains focus.
