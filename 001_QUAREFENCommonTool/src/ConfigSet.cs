@@ -68,8 +68,8 @@ public class ConfigSet
         }
         if (!isExist)
         {
-            // A new name is stored as given; WriteConfigToFile lower-cases it on output.
-            configName.Add(cName);
+            // A new name is stored lower-cased, the form it is compared and written in.
+            configName.Add(cName.ToLower());
             configValue.Add(cValue);
         }
     }
@@ -127,8 +127,9 @@ public class ConfigSet
             line = line.Trim();
             string configName;
             string configValue;
-            // Only lines with exactly one '=' are kept; "a=b=c" and blank lines are skipped.
-            string[] res = line.Split('=');
+            // Lines are split at the first ':', the form WriteConfigToFile writes; lines without
+            // one are skipped.
+            string[] res = line.Split(':', 2);
             if (res.Length == 2)
             {
                 configName = res[0].ToLower();

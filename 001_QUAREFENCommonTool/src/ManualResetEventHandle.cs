@@ -98,9 +98,10 @@ public class ManualResetEventHandle<T>
     /// </summary>
     public void Set(T? t)
     {
-        // Releases a thread blocked in WaitOne without waiting for the queued times.
-        _ManualResetEvent.Set();
+        // Stores the value, then releases a thread blocked in WaitOne without waiting for the
+        // queued times, so the woken thread reads the new value.
         _Data = t;
+        _ManualResetEvent.Set();
         IsWaitOne = false;
     }
 
