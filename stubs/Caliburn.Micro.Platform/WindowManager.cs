@@ -40,7 +40,8 @@ namespace Caliburn.Micro
 
         /// <summary>
         /// Locates and binds the view (a non-window view is put in a window), titles the window with the model's
-        /// DisplayName unless the view sets a title, sets the owner, then applies each setting as a property of the window.
+        /// DisplayName unless the view sets a title, sets the owner (the active window, else the main window) and centres
+        /// on it unless the view places itself, then applies each setting as a property of the window.
         /// </summary>
         protected virtual Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
         {
@@ -52,13 +53,11 @@ namespace Caliburn.Micro
                 window.SetBinding(Window.TitleProperty, new Binding(nameof(IHaveDisplayName.DisplayName)) { Source = rootModel, Mode = BindingMode.OneWay });
             var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive)
                 ?? Application.Current?.MainWindow;
-            if (owner != null && owner != window && owner.IsVisible)
-            {
+            var hasOwner = owner != null && owner != window && owner.IsVisible;
+            if (hasOwner)
                 window.Owner = owner;
-                window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            }
-            else
-                window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            if (window.WindowStartupLocation == WindowStartupLocation.Manual)
+                window.WindowStartupLocation = hasOwner ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             foreach (var setting in settings ?? new Dictionary<string, object>())
                 window.GetType().GetProperty(setting.Key)?.SetValue(window, setting.Value);
 
