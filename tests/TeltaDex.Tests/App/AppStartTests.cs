@@ -1,0 +1,56 @@
+using TeltaDex.Helpers;
+using TeltaDex.Managers;
+using TeltaDex.Models;
+using Xunit;
+
+namespace TeltaDex.Tests.App;
+
+// The settings file path is fixed in TeltaDexHelper; tests that touch it run one at a time.
+[Collection("AppSettingFile")]
+public class AppStartTests
+{
+    private const string SettingFile = @"C:\Program Files\Teltadex\Teltadexsettings.json";
+
+    [Fact]
+    public void LanguageSetting_SavedAndReadBackAtNextStart()
+    {
+        var setting = TeltaDexHelper.GetAppSetting();
+        setting.Language = "zh-Hans";
+        TeltaDexHelper.SaveAppSetting(setting);
+
+        Assert.Equal("zh-Hans", TeltaDexHelper.GetAppSetting().Language);
+    }
+
+    [Fact]
+    public void LanguageSetting_MissingFileGivesDefaultsAndEmptyFileGivesNull()
+    {
+        TeltaDexHelper.GetAppSetting();
+        File.Delete(SettingFile);
+        Assert.Null(TeltaDexHelper.GetAppSetting().Language);
+        Assert.True(File.Exists(SettingFile));
+
+        File.WriteAllText(SettingFile, "");
+        Assert.Null(TeltaDexHelper.GetAppSetting());
+        File.Delete(SettingFile);
+    }
+
+    [Fact]
+    public void TempFolders_AreMadeUnderTheTeltaDexTempFolder()
+    {
+        string temp = TeltaDexTempHelper.GetTeltaDexTemp();
+        Assert.Equal(Path.Combine(Path.GetTempPath(), "TeltadexTemp"), temp);
+
+        string appDir = TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TestApp", "Master");
+        Assert.Equal(Path.Combine(temp, "TestApp", "Master"), appDir);
+        Assert.True(Directory.Exists(appDir));
+        Assert.True(Directory.Exists(TeltaDexTempHelper.GetTeltaDexCheckpointDir()));
+        Directory.Delete(Path.Combine(temp, "TestApp"), true);
+    }
+
+    [Fact]
+    public void VersionHelper_GivesTheLauncherVersion()
+    {
+        Assert.Equal(typeof(VersionHelper).Assembly.GetName().Version!.ToString(3), VersionHelper.GetCurrentVersion());
+        Assert.Matches(@"^\d+\.\d+\.\d+$", VersionHelper.GetCurrentVersion());
+    }
+}
