@@ -80,9 +80,9 @@ namespace QUAREFEN.Common.Tool.Implementations
             catch (WebException webex)
             {
                 string messge = Properties.Resources.NetrequestError;
-                // Connection failures and timeouts get their own messages; every other status uses
-                // the generic network message.
-                switch(webex.Status)
+                // Connection failures (which .NET reports as UnknownError around a ConnectionError)
+                // and timeouts get their own messages; every other status uses the generic one.
+                switch(webex.InnerException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError } ? WebExceptionStatus.ConnectFailure : webex.Status)
                 {
                     case WebExceptionStatus.ConnectFailure:
                         messge= Properties.Resources.NetConnectionError;
