@@ -26,6 +26,7 @@ internal static class Program
             DeleteJob(dir);
             SevenZipJob(dir, args.FirstOrDefault(a => a.EndsWith(".7z", StringComparison.OrdinalIgnoreCase)));
             // Web-platform jobs (WebJobs.cs) are called here.
+            await WebJobs.RunAsync(args);
         }
         finally
         {
