@@ -441,7 +441,7 @@ namespace TeltaDex.Modules
         public async void UpdateApp(string versionId,bool createShotcut=false, bool isBackground = false)
         {
 
-            var backItem = IoC.Get<MainSettingViewModel>().AppUpdateList.Where(p => p.Name == _appInfo.name && p.IsDownlaoding).FirstOrDefault();
+            var backItem = IoC.Get<MainSettingViewModel>().AppUpdateList.Where(p => p.Name == _viewModel.Title && p.IsDownlaoding).FirstOrDefault();
             if (backItem != null)
             {
                 backItem.IsAutoCancel = true;
@@ -449,7 +449,7 @@ namespace TeltaDex.Modules
 
                () =>
                {
-                   IoC.Get<MainSettingViewModel>().CancelAppBackUpdate(_appInfo.name);
+                   IoC.Get<MainSettingViewModel>().CancelAppBackUpdate(_viewModel.Title);
                    IoC.Get<MainSettingViewModel>().AppUpdateList.Remove(backItem);
                    IoC.Get<MainSettingViewModel>().UpdateShowList();
                }
@@ -790,7 +790,7 @@ namespace TeltaDex.Modules
                             {
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    var updateItem = IoC.Get<MainSettingViewModel>().AppUpdateList.Where(p => p.Name == _appInfo.name).FirstOrDefault();
+                                    var updateItem = IoC.Get<MainSettingViewModel>().AppUpdateList.Where(p => p.Name == _viewModel.Title).FirstOrDefault();
                                     if (updateItem != null)
                                     {
                                         IoC.Get<MainSettingViewModel>().AppUpdateList.Remove(updateItem);

@@ -183,8 +183,8 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         public IEnumerable<AppTag> Tags { get; set; }
 
         /// <summary>
-        /// Five placeholder shots by default. The constructor replaces them with an empty list when
-        /// software.images is non-null.
+        /// Five placeholder shots by default. The constructor replaces them with one shot per entry of
+        /// software.images when that is non-null.
         /// </summary>
         public IEnumerable<Shot> Shots { get; set; } = new List<Shot>() { new Shot(), new Shot(), new Shot(), new Shot(), new Shot() };
 
