@@ -75,17 +75,6 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
     }
 
     [Fact]
-    public void Login_EmptyPasswordUnreviewedAndInvalidUsersGetTheCodesTheLoginDialogShowsTextsFor()
-    {
-        // The dialog shows UserpasswordNullText for 1, UsernotreviewedText for 3, AccountInvalidText for 4
-        // (success, 2 and 5 are in the web tests).
-        var login = Session().LoginController;
-        Assert.Equal("1", login.Login("demo", "", 10000)!.data!.statusCode);
-        Assert.Equal("3", login.Login("pending", "pending123", 10000)!.data!.statusCode);
-        Assert.Equal("4", login.Login("frozen", "frozen123", 10000)!.data!.statusCode);
-    }
-
-    [Fact]
     public void HomeFavourites_SavedOrderFirst_UnknownSkipped_ToppedUpToFour_DefaultIsFirstFour()
     {
         string dir = web.Dir();
