@@ -23,10 +23,6 @@ namespace TeltaDex.Modules.Settings.Helpers
         private static ILogger _netLogger = IoC.Get<ILogManager>().NetDiagnosticLogger;
 
         /// <summary>
-        /// Returns true only if a TCP connection to ip:port completes. The socket is closed in
-        /// every case.
-        /// </summary>
-        /// <summary>
         /// The platform server's host and port from Config/Service.config, as MainViewModel reads
         /// it (a port of 0 means the address is a whole base URL); the given defaults without it.
         /// </summary>
@@ -46,6 +42,10 @@ namespace TeltaDex.Modules.Settings.Helpers
             return (config.Address, config.Port);
         }
 
+        /// <summary>
+        /// Returns true only if a TCP connection to ip:port completes. The socket is closed in
+        /// every case.
+        /// </summary>
         public static bool CheckNetworkStatus(string ip, int port)
         {
             if (_netLogger == null)
@@ -92,7 +92,7 @@ namespace TeltaDex.Modules.Settings.Helpers
             {
                 try
                 {
-                    WebRequest req = WebRequest.Create(address);
+                    WebRequest req = WebRequest.Create("http://" + address);
                     req.Proxy = proxyObject;
 
                     // see if we can connect ok
