@@ -5,8 +5,9 @@ using Xunit;
 
 namespace TeltaDex.Tests.App;
 
-// The settings file path is fixed in TeltaDexHelper; tests that touch it run one at a time.
-[Collection("AppSettingFile")]
+// The settings file path and the temp folder are shared with the other app tests, so these run in
+// their collection, one at a time.
+[Collection("IoC")]
 public class AppStartTests
 {
     private const string SettingFile = @"C:\Program Files\Teltadex\Teltadexsettings.json";
