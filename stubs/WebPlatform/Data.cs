@@ -47,7 +47,7 @@ static class Data
         Directory.CreateDirectory(dir);
         UserRec[] users =
         [
-            new("demo", "demo123", "active", "demo", "user", "Demo Lab", "demo@example.com", ["VCarEM"]),
+            new("demo", "demo123", "active", "demo", "user", "Demo Lab", "demo@example.com", ["VCarEM", "MRTD"]),
             new("pending", "pending123", "unreviewed", "pending", "user", "Demo Lab", "pending@example.com", ["VCarEM"]),
             new("frozen", "frozen123", "invalid", "frozen", "user", "Demo Lab", "frozen@example.com", ["VCarEM"]),
         ];
@@ -55,6 +55,8 @@ static class Data
         [
             new("VCarEM", Logo("EM"), "Vehicle model editor", "建模;仿真", [], "both", "VCarEM.exe", "Master", false,
                 [new("em-100", "1.0.0", "Master", false, "首个版本", "First release"), new("em-110", "1.1.0", "Master", false, "问题修复", "Fixes")]),
+            new("MRTD", Logo("RT"), "RTPC runtime", "", [], "online", "", "Master", false,
+                [new("mrtd-110", "1.1.0", "Master", false, "首个版本", "First release"), new("mrtd-120", "1.2.0", "Master", false, "问题修复", "Fixes")]),
             new("teltadex", Logo("TD"), "Launcher", "", [], "online", "TeltaDex.exe", "Release", true,
                 [new("td-100", "1.0.0", "Release", false, "首个版本", "First release"), new("td-200", "2.0.0", "Release", true, "必须更新", "Required update")]),
             new("EMCompilers", Logo("EC"), "Compilers", "", [], "online", "EMComplier.exe", "Master", true,
@@ -74,17 +76,32 @@ static class Data
     static string Logo(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(
         $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"64\" height=\"64\"><rect width=\"64\" height=\"64\" rx=\"12\" fill=\"#2a7ab0\"/><text x=\"32\" y=\"40\" font-size=\"22\" text-anchor=\"middle\" fill=\"#fff\">{text}</text></svg>"));
 
-    /// <summary>A zip with one top folder named after the app, its softwareInfo.json and about 1 MB of payload.</summary>
+    /// <summary>A zip with one top folder named after the app, its softwareInfo.json and about 1 MB of payload;
+    /// for MRTD the RTPC package: mrtd/mrtd-install-{version} (stubs/RTPC's installer) and mrtd/mrtd_w64.zip (the Windows part).</summary>
     static void WritePackage(string path, string folder, string name, VersionRec v)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
-        void Add(string name, byte[] bytes)
+        void Add(string name, byte[] bytes, ZipArchive? to = null)
         {
-            using var entry = zip.CreateEntry($"{folder}/{name}", CompressionLevel.NoCompression).Open();
+            using var entry = (to ?? zip).CreateEntry(to == null ? $"{folder}/{name}" : name, CompressionLevel.NoCompression).Open();
             entry.Write(bytes);
         }
-        Add("softwareInfo.json", JsonSerializer.SerializeToUtf8Bytes(new { SoftwareType = name, Branch = new { Name = v.branch }, Edition = new { Number = v.versionName } }));
+        byte[] info = JsonSerializer.SerializeToUtf8Bytes(new { SoftwareType = name, Branch = new { Name = v.branch }, Edition = new { Number = v.versionName } });
+        if (name == "MRTD")
+        {
+            folder = "mrtd";
+            Add($"mrtd-install-{v.versionName}", File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "mrtd-install-template.sh")));
+            var w64 = new MemoryStream();
+            using (var inner = new ZipArchive(w64, ZipArchiveMode.Create, true))
+            {
+                Add("SoftwareInfo.json", info, inner);
+                Add("UpdateDetails.json", Encoding.UTF8.GetBytes("[{\"ApplicationName\":\"VCarEM\",\"FileList\":[{\"MrtdPath\":\"/SoftwareInfo.json\",\"AppPath\":\"/Mrtd/SoftwareInfo.json\",\"Des\":\"MRTD\"}]}]"), inner);
+            }
+            Add("mrtd_w64.zip", w64.ToArray());
+            return;
+        }
+        Add("softwareInfo.json", info);
         Add("UpdateHistory.md", Encoding.UTF8.GetBytes($"# {v.versionName}\n{v.detailEn}\n"));
         Add("payload.bin", RandomNumberGenerator.GetBytes(1 << 20));
     }

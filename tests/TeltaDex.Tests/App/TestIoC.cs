@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using Caliburn.Micro;
 using LogManager = TeltaDex.Managers.LogManager;
 using TeltaDex.Managers.Interfaces;
+using Xunit;
 
 namespace TeltaDex.Tests.App;
 
@@ -56,3 +57,5 @@ public static class TestIoC
         return instance;
     }
 }
+
+[CollectionDefinition("IoC")] public class IoCCollection {}
