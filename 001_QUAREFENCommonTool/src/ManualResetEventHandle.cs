@@ -111,7 +111,7 @@ public class ManualResetEventHandle<T>
     public void WaitOne()
     {
         // The timer task sleeps through every queued time, including ones added while it sleeps,
-        // then releases the wait and marks it as timed out.
+        // then marks the wait as timed out and releases it, so the woken thread sees the flags.
         Task.Factory.StartNew(() =>
         {
             while (true)
@@ -119,9 +119,9 @@ public class ManualResetEventHandle<T>
                 if (!_AwaitTimes.TryDequeue(out int times)) break;
                 Thread.Sleep(times);
             }
-            _ManualResetEvent.Set();
             IsWaitOne = false;
             IsWaitOutTime = true;
+            _ManualResetEvent.Set();
         });
         // The flags are set before blocking, so other threads see a wait in progress.
         IsWaitOne = true;
