@@ -108,7 +108,8 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         // The detail page compares this branch with the installed one.
         Assert.Equal("Master", latest.Split("_")[0].Split("：")[1].Trim());
 
-        Assert.Equal("", actuator.GetLatestVersion("MRTD"));
+        Assert.Equal($"{AppResources.MRTLatestVersion}：1.2.0", actuator.GetLatestVersion("MRTD"));
+        Assert.Equal("", actuator.GetLatestVersion("NoSuchApp"));
         Session(password: "wrong");
         Assert.Equal("", actuator.GetLatestVersion());
         Session(port: WebPlatformFixture.FreePort());
