@@ -79,21 +79,9 @@ namespace QUAREFEN.Common.Tool.Implementations
             }
             catch (WebException webex)
             {
-                string messge = Properties.Resources.NetrequestError;
-                // Connection failures (which .NET reports as UnknownError around a ConnectionError)
-                // and timeouts get their own messages; every other status uses the generic one.
-                switch(webex.InnerException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError } ? WebExceptionStatus.ConnectFailure : webex.Status)
-                {
-                    case WebExceptionStatus.ConnectFailure:
-                        messge= Properties.Resources.NetConnectionError;
-                        break;
-                    case WebExceptionStatus.Timeout:
-                        messge=Properties.Resources.TimedoutError;
-                        break;
-                }
                 // The original WebException is kept as the inner exception, so its status and
                 // response stay reachable.
-                throw new WebException(messge,webex);
+                throw new WebException(NetErrorText(webex),webex);
             }
             catch (IOException ioex)
             {
@@ -108,6 +96,26 @@ namespace QUAREFEN.Common.Tool.Implementations
                 throw new Exception($"{Properties.Resources.LoginError}", ex);
             }
             return loginStatus;
+        }
+
+        /// <summary>
+        /// The text shown for a failed request to the web platform.
+        /// </summary>
+        internal static string NetErrorText(WebException webex)
+        {
+            string messge = Properties.Resources.NetrequestError;
+            // Connection failures (which .NET reports as UnknownError around a ConnectionError)
+            // and timeouts get their own messages; every other status uses the generic one.
+            switch(webex.InnerException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError } ? WebExceptionStatus.ConnectFailure : webex.Status)
+            {
+                case WebExceptionStatus.ConnectFailure:
+                    messge= Properties.Resources.NetConnectionError;
+                    break;
+                case WebExceptionStatus.Timeout:
+                    messge=Properties.Resources.TimedoutError;
+                    break;
+            }
+            return messge;
         }
  
     }

@@ -45,18 +45,7 @@ namespace QUAREFEN.Common.Tool.Implementations
             }
             catch (WebException webex)
             {
-                string messge = Properties.Resources.NetrequestError;
-                // .NET reports a refused connection as UnknownError around a ConnectionError.
-                switch (webex.InnerException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError } ? WebExceptionStatus.ConnectFailure : webex.Status)
-                {
-                    case WebExceptionStatus.ConnectFailure:
-                        messge = Properties.Resources.NetConnectionError;
-                        break;
-                    case WebExceptionStatus.Timeout:
-                        messge = Properties.Resources.TimedoutError;
-                        break;
-                }
-                throw new WebException(messge, webex);
+                throw new WebException(LoginController.NetErrorText(webex), webex);
             }
             catch (IOException ioex)
             {
