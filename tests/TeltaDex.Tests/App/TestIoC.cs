@@ -37,6 +37,9 @@ public static class TestIoC
         }
     }
 
+    /// <summary>A new T made without running its constructor.</summary>
+    public static T New<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
+
     private static void Setup()
     {
         if (Instances.Count > 0)

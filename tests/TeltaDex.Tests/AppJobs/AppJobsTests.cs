@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO.Compression;
 using System.Net;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using QUAREFEN.Common.Tool.Helpers;
 using QUAREFEN.Common.Tool.Implementations;
 using QUAREFEN.Common.Tool.WebAPI;
@@ -43,8 +42,6 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
 
     private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-    private static T New<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-
     private static void Set(object target, string field, object? value) => target.GetType().GetField(field, Any)!.SetValue(target, value);
 
     private static object? Call(object target, string method, params object?[] args) => target.GetType().GetMethod(method, Any)!.Invoke(target, args);
@@ -52,7 +49,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
     /// <summary>The shared MainViewModel as the login leaves it: web address, login controller and session user.</summary>
     private MainViewModel Session(string user = "demo", string password = "demo123", int? port = null)
     {
-        var main = TestIoC.Use(New<MainViewModel>());
+        var main = TestIoC.Use(TestIoC.New<MainViewModel>());
         main.WebUrlManager = web.Url(port);
         main.LoginController = new LoginController { WebUrl = main.WebUrlManager };
         main.LoginedUser = new User { Name = user, LoginUserName = user, LoginPassword = password };
@@ -79,7 +76,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
     {
         string dir = web.Dir();
         var home = TestIoC.Use(new HomeViewModel());
-        var main = TestIoC.Use(New<MainViewModel>());
+        var main = TestIoC.Use(TestIoC.New<MainViewModel>());
         Set(main, "localPath", dir);
         Set(main, "_userFunctions", new[] { "A", "B", "C", "D", "E" }.Select(App).ToList());
 
@@ -101,7 +98,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
     public void AppDetails_LatestVersionIsBranchAndNewestVersionOfTheSessionLogin_EmptyOrNullWhenItCannotBeHad()
     {
         Session();
-        var actuator = New<AppActuator>();
+        var actuator = TestIoC.New<AppActuator>();
         Set(actuator, "_appInfo", new SoftwareInfo { name = "VCarEM" });
         string latest = actuator.GetLatestVersion();
         Assert.Equal($"{AppResources.LatestVersion}：Master_1.1.0", latest);
@@ -120,7 +117,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
     public void InstallDialogs_OnlineAndOffline_RefreshTheAppFromTheSessionLogin_AndPreselectTheNewestVersion()
     {
         Session();
-        foreach (dynamic dialog in new object[] { New<InstallSettingViewModel>(), New<OfflineInstallSettingViewModel>() })
+        foreach (dynamic dialog in new object[] { TestIoC.New<InstallSettingViewModel>(), TestIoC.New<OfflineInstallSettingViewModel>() })
         {
             Set(dialog, "_softwareInfo", new SoftwareInfo { name = "VCarEM" });
             Set(dialog, "_softwareVersions", new ObservableCollection<SoftwareVersion>());
@@ -137,7 +134,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
     [Fact]
     public void InstallPaths_MustBeSetWithoutChineseOrWhitespace_InstallFolderAtMostSevenLevels()
     {
-        foreach (object dialog in new object[] { New<InstallSettingViewModel>(), New<OfflineInstallSettingViewModel>() })
+        foreach (object dialog in new object[] { TestIoC.New<InstallSettingViewModel>(), TestIoC.New<OfflineInstallSettingViewModel>() })
             foreach (var (path, text) in new[] { ("", AppResources.PathNotNull), (@"D:\软件", AppResources.PathNoChinese),
                                                  (@"D:\My Apps", AppResources.PathNoSpace), (@"D:\Apps", "") })
             {
@@ -145,7 +142,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
                 Assert.Equal(text == "", Call(dialog, "savePathCheck", args));
                 Assert.Equal(text, args[1]);
             }
-        var install = New<InstallSettingViewModel>();
+        var install = TestIoC.New<InstallSettingViewModel>();
         Assert.True((bool)Call(install, "IsPathWithinDepthLimit", @"C:\a\b\c\d\e\f", 8)!);
         Assert.False((bool)Call(install, "IsPathWithinDepthLimit", @"C:\a\b\c\d\e\f\g", 8)!);
     }
@@ -189,7 +186,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         new AppScriptManager(app).BeforeUninstall();
         Assert.True(File.Exists(Path.Combine(root, "uninstalled")));
         var progress = new List<double>();
-        var locked = (List<string>)Call(New<AppActuator>(), "DeleteDirectorySkipLocked", app, (Action<double>)progress.Add)!;
+        var locked = (List<string>)Call(TestIoC.New<AppActuator>(), "DeleteDirectorySkipLocked", app, (Action<double>)progress.Add)!;
         Assert.Empty(locked);
         Assert.False(Directory.Exists(app));
         Assert.Equal(progress.Order(), progress);
@@ -205,7 +202,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         string source = Directory.CreateDirectory(Path.Combine(root, "src", "VCarEM")).FullName;
         File.WriteAllText(Path.Combine(source, "version.txt"), "1.1.0");
         ZipFile.CreateFromDirectory(Path.GetDirectoryName(source)!, package);
-        var actuator = New<AppActuator>();
+        var actuator = TestIoC.New<AppActuator>();
         string Version() => File.ReadAllText(Path.Combine(app, "version.txt"));
 
         string temp = (string)Call(actuator, "CreateUpdateTempRoot", app)!;
@@ -235,7 +232,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
     [Fact]
     public void Update_ExtractedFolderIsTheAppsName_ElseTheOnlyFolder_ElseTheTempRoot()
     {
-        var actuator = New<AppActuator>();
+        var actuator = TestIoC.New<AppActuator>();
         string temp = Directory.CreateDirectory(Path.Combine(web.Dir(), "VCarEM.update_tmp")).FullName;
         File.WriteAllText(Path.Combine(temp, "softwareInfo.json"), "{}");
         Assert.Equal(temp, Call(actuator, "ResolveExtractedAppDir", temp, "VCarEM"));
@@ -252,7 +249,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         Assert.Equal(("1.0.0", "2.0.0"), (VersionHelper.GetCurrentVersion(), offer.versionName));
         Assert.True(main.IsForceUpdate);
 
-        var settings = New<MainSettingViewModel>();
+        var settings = TestIoC.New<MainSettingViewModel>();
         string installer = Path.Combine(web.Dir(), $"TeltadexUpdate_{offer.versionName}.exe");
         await manager.TryDownloadInstaller(offer, installer, new CancellationTokenSource(), settings);
         Assert.True(File.Exists(installer));
@@ -269,7 +266,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         Assert.False(main.IsForceUpdate);
 
         Session();
-        var settings = New<MainSettingViewModel>();
+        var settings = TestIoC.New<MainSettingViewModel>();
         settings.IsDownloading = true;
         var offer = new VersionInfo { id = "td-200", fileMd5 = "" };
         using var canceled = new CancellationTokenSource();

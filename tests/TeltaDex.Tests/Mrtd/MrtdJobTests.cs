@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.IO.Compression;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using QUAREFEN.Common.Tool.Implementations;
 using QUAREFEN.Common.Tool.WebAPI;
 using TeltaDex.Managers;
@@ -26,7 +25,7 @@ namespace TeltaDex.Tests.Mrtd;
 [Collection("IoC")]
 public class MrtdJobTests : IClassFixture<WebPlatformFixture>
 {
-    private static readonly string Root = FindRoot();
+    private static readonly string Root = WebPlatformFixture.Root;
     private static readonly Dictionary<string, string> Env = File.ReadLines(Path.Combine(Root, "stubs", "RTPC", "rtpc.env"))
         .Where(l => !l.StartsWith('#') && l.Contains('=')).Select(l => l.Split('=', 2)).ToDictionary(p => p[0], p => p[1]);
     private const string InfoFile = "/opt/mrtd/SoftwareInfo.json";
@@ -77,7 +76,7 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         File.WriteAllText(Path.Combine(Env["RTPC_STATE"], "drtd"), "inactive\n");
 
         var steps = new RTPCConfigStatusViewModel(new RTPCConfigInfo { nodeType = "slave", nodeName = "node2", masterIP = "10.0.0.2" }, actuator);
-        await Until(() => steps.SelectStepIndex == 100, 20);
+        await TestWait.Until(() => steps.SelectStepIndex == 100, 20);
 
         Assert.Equal("重启完成，修改配置成功", steps.Message);
         read = actuator.GetOrCreateRTPCConfigInfo();
@@ -91,11 +90,11 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         var before = DateTime.UtcNow.AddSeconds(0.5); // the reboot runs a second after the dialog opens
 
         var steps = new RTPCRebootStatusViewModel(Actuator());
-        await Until(() => steps.SelectStepIndex == 100, 20);
+        await TestWait.Until(() => steps.SelectStepIndex == 100, 20);
 
         Assert.Equal(Resources.RebootDone, steps.Message);
         Assert.True(File.GetLastWriteTimeUtc(Path.Combine(Env["RTPC_STATE"], "mrtd")) >= before, "reboot did not run");
-        await Until(() => State("mrtd") == "active" && State("drtd") == "active", 5);
+        await TestWait.Until(() => State("mrtd") == "active" && State("drtd") == "active", 5);
     }
 
     [Fact]
@@ -111,7 +110,7 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
     public async Task OnlineUpdateJob_UploadsInstallsRebootsAndChecksThePlatformsNewestMrtd()
     {
         var version = await PlatformPackage();
-        var steps = Uninitialized<RTPCUpdateStatusViewModel>();
+        var steps = TestIoC.New<RTPCUpdateStatusViewModel>();
 
         await Actuator(v: version).StartUpdate1(steps, new CancellationTokenSource()).WaitAsync(TimeSpan.FromSeconds(80));
 
@@ -132,7 +131,7 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         string package = Path.Combine(Directory.CreateTempSubdirectory("mrtd-offline").FullName, "rtpc.zip");
         using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
             zip.CreateEntryFromFile(Path.Combine(Root, "stubs", "RTPC", "mrtd-install-template.sh"), "mrtd/mrtd-install-1.3.0");
-        var steps = Uninitialized<RTPCUpdateStatusViewModel>();
+        var steps = TestIoC.New<RTPCUpdateStatusViewModel>();
 
         await Actuator(wrongLogin ? "wrong" : null, wrongLogin ? null : "wrong").StartUpdate1(steps, new CancellationTokenSource(), package).WaitAsync(TimeSpan.FromSeconds(30));
 
@@ -162,7 +161,7 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         var check = typeof(MRTDViewModel).GetMethod("UpdateLoginInfoCheck", BindingFlags.NonPublic | BindingFlags.Instance)!;
         string Check(string user, string password, string sudo, string ip, bool needSudo = true)
         {
-            var page = Uninitialized<MRTDViewModel>();
+            var page = TestIoC.New<MRTDViewModel>();
             (page.UserName, page.Password, page.SudoPassword, page.IpAddress) = (user, password, sudo, ip);
             try { check.Invoke(page, [needSudo]); return null; }
             catch (TargetInvocationException e) { return e.InnerException!.Message; }
@@ -181,10 +180,10 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
     {
         var actuator = Actuator(sudo: "wrong");
 
-        var write = Assert.Throws<Exception>(() => actuator.UpdateRTPCConfigInfo(new RTPCConfigInfo { nodeType = "simple", nodeName = "n" }, Uninitialized<RTPCConfigStatusViewModel>()));
+        var write = Assert.Throws<Exception>(() => actuator.UpdateRTPCConfigInfo(new RTPCConfigInfo { nodeType = "simple", nodeName = "n" }, TestIoC.New<RTPCConfigStatusViewModel>()));
         Assert.Equal("修改RTPC配置失败,请检查Sudo密码是否正确", write.Message);
         var reboot = new RTPCRebootStatusViewModel(actuator);
-        await Until(() => reboot.SelectStepIndex == 1, 20);
+        await TestWait.Until(() => reboot.SelectStepIndex == 1, 20);
         Assert.Equal(Resources.RestartError, reboot.Message);
         Assert.Contains("\"nodeType\":\"master\"", File.ReadAllText("/opt/mrtd/rtpcConfig.json"));
     }
@@ -195,8 +194,6 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
     private static SoftwareVersion Version(string name) => new() { versionId = "v" + name, versionName = name, branch = "Master" };
 
     private static string State(string unit) => File.ReadAllText(Path.Combine(Env["RTPC_STATE"], unit)).Trim();
-
-    private static T Uninitialized<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
 
     /// <summary>
     /// The newest MRTD version of the platform's list as WebPlatformHelper gives it (job 1: newest first,
@@ -218,19 +215,5 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
             File.Delete(zip);
         await new UpdateDownloader(main.WebUrlManager).ResualeDownloadStart(zip, version.versionId, login.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), CancellationToken.None);
         return version;
-    }
-
-    private static async Task Until(Func<bool> done, int seconds)
-    {
-        for (var end = DateTime.UtcNow.AddSeconds(seconds); !done(); await Task.Delay(100))
-            Assert.True(DateTime.UtcNow < end, "timed out");
-    }
-
-    private static string FindRoot()
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "TeltaDex.sln")))
-            dir = dir.Parent!;
-        return dir.FullName;
     }
 }

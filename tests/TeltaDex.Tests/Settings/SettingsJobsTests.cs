@@ -36,13 +36,6 @@ public class SettingsJobsTests
         TestIoC.Get<MainSettingViewModel>().IsDownloading = false;
     }
 
-    private static async Task Until(Func<bool> done)
-    {
-        for (var end = DateTime.Now.AddSeconds(20); !done() && DateTime.Now < end;)
-            await Task.Delay(50);
-        Assert.True(done());
-    }
-
     [Fact]
     public void Language_TheCulturesTheButtonSavesShowTheirOwnTexts()
     {
@@ -113,7 +106,7 @@ public class SettingsJobsTests
         var clean = new CleanCacheViewModel();
         clean.StartCleanUp();
         Assert.False(clean.IsCleaning);
-        await Until(() => clean.IsCleaning);
+        await TestWait.Until(() => clean.IsCleaning);
 
         Assert.Equal((5, ""), (clean.SelectStepIndex, clean.ErrorMessage));
         Assert.False(Directory.Exists(Path.Combine(Temp, "SettingsTestApp")) || Directory.Exists(mrtd));
@@ -132,14 +125,14 @@ public class SettingsJobsTests
         {
             var clean = new CleanCacheViewModel();
             clean.StartCleanUp();
-            await Until(() => clean.IsCleaning);
+            await TestWait.Until(() => clean.IsCleaning);
             Assert.Equal((1, SettingResources.ErrorText + SettingResources.RTPCUpdateingErrorText), (clean.SelectStepIndex, clean.ErrorMessage));
 
             Idle();
             TestIoC.Get<MainSettingViewModel>().IsDownloading = true;
             var reset = new ResetDownloadInfoViewModel();
             reset.StartReset();
-            await Until(() => reset.CanResetting);
+            await TestWait.Until(() => reset.CanResetting);
             Assert.Equal((1, SettingResources.ErrorText + SettingResources.TeltadexUpdagingErrorText), (reset.SelectStepIndex, reset.ErrorMessage));
             Assert.True(File.Exists(package) && File.Exists(record));
         }

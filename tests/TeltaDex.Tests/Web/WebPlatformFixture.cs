@@ -18,14 +18,22 @@ public sealed class WebPlatformFixture : IDisposable
 
     public int Port { get; } = FreePort();
 
-    public WebPlatformFixture()
+    /// <summary>The checkout's top folder, where TeltaDex.sln lies.</summary>
+    public static string Root { get; } = FindRoot();
+
+    private static string FindRoot()
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        string configuration = dir.Parent!.Name;
         while (!File.Exists(Path.Combine(dir.FullName, "TeltaDex.sln")))
             dir = dir.Parent!;
+        return dir.FullName;
+    }
+
+    public WebPlatformFixture()
+    {
+        string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (string arg in new[] { Path.Combine(dir.FullName, "stubs", "WebPlatform", "bin", configuration, "net10.0", "WebPlatform.dll"),
+        foreach (string arg in new[] { Path.Combine(Root, "stubs", "WebPlatform", "bin", configuration, "net10.0", "WebPlatform.dll"),
                                        "--port", Port.ToString(), "--data", Path.Combine(_temp, "data") })
             start.ArgumentList.Add(arg);
         var ready = new TaskCompletionSource();
