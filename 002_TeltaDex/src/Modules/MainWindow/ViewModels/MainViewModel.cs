@@ -68,6 +68,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         private bool _isDropDownOpen;
         private int _msgCount;
         private bool _updateinstallerIsReady = false;
+        private bool _isExit;
         private VersionInfo _updateVersion;
         private MainSettingViewModel mainSettingViewModel;
         private IEventAggregator _eventAggregator;
@@ -781,7 +782,21 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
         public void Exit()
         {
+            _isExit = true;
             System.Windows.Application.Current.Shutdown();
+        }
+
+        /// <summary>
+        /// The title bar's close asks the same question as the Close button; Exit closes without asking.
+        /// </summary>
+        public override Task<bool> CanCloseAsync(CancellationToken cancellationToken = default)
+        {
+            if (_isExit)
+            {
+                return base.CanCloseAsync(cancellationToken);
+            }
+            Application.Current.Dispatcher.InvokeAsync(CloseWindow);
+            return Task.FromResult(false);
         }
         #endregion
 
