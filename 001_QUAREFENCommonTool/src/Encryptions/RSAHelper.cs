@@ -15,7 +15,7 @@ namespace QUAREFEN.Common.Tool.Encryptions
         {
             using RSA rsa = RSA.Create();
             rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(publicKey), out _);
-            byte[] cipher = rsa.Encrypt(Encoding.UTF8.GetBytes(content), RSAEncryptionPadding.Pkcs1);
+            byte[] cipher = rsa.Encrypt(Encoding.UTF8.GetBytes(content ?? ""), RSAEncryptionPadding.Pkcs1);
             return Convert.ToBase64String(cipher);
         }
     }

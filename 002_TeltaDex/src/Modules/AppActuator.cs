@@ -117,6 +117,7 @@ namespace TeltaDex.Modules
                     message.AppName = _appInfo.name;
                     _appScriptManager = new AppScriptManager(Path.Combine(installPath, _appInfo.name));
                     _viewModel.Downloading = true;
+                    _viewModel.CancelVisiable = true;
                     _viewModel.Installing = true;
                     _viewModel.NotifyOfPropertyChange(() => _viewModel.NotInstall);
                     _viewModel.DownloadLabel = AppResources.Fetching ?? "";
@@ -786,6 +787,7 @@ namespace TeltaDex.Modules
                     {
                         if (isBackground)
                         {
+                            await RollBackAsync(localConfig.StartupPath);
                             Task.Run(() =>
                             {
                                 Application.Current.Dispatcher.Invoke(new Action(() =>

@@ -30,6 +30,7 @@ public class WebJobsTests(WebPlatformFixture web)
         Assert.Equal(["1.0.0", "1.1.0"], Assert.Single(ok.data.user!.softwares, s => s.name == "VCarEM").versions.Select(v => v.versionName));
         Assert.Equal("5", login.Login("demo", "wrong")!.data!.statusCode);
         Assert.Equal("2", login.Login("nobody", "demo123")!.data!.statusCode);
+        Assert.Equal("1", login.Login("demo", null!)!.data!.statusCode);
 
         var down = new LoginController { WebUrl = web.Url(WebPlatformFixture.FreePort()) };
         Assert.Equal(Resources.NetConnectionError, Assert.Throws<WebException>(() => down.Login("demo", "demo123")).Message);
