@@ -56,7 +56,7 @@ namespace QUAREFEN.Common.Tool.Implementations
                     OSSDetail? oss = answer?.status == "200" ? answer.data : null;
                     if (string.IsNullOrEmpty(oss?.ObjectName))
                     {
-                        throw new Exception(Properties.Resources.NoInstallerDataText);
+                        throw new IOException(Properties.Resources.NoInstallerDataText);
                     }
                     Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(savePath))!);
                     var request = new DownloadObjectRequest(BucketName, oss.ObjectName, savePath) { CheckpointDir = checkpointDir };
@@ -82,7 +82,7 @@ namespace QUAREFEN.Common.Tool.Implementations
                         if (!md5.Equals(fileMd5, StringComparison.OrdinalIgnoreCase))
                         {
                             File.Delete(savePath);
-                            throw new InvalidDataException("文件MD5校验失败: " + savePath);
+                            throw new IOException("文件MD5校验失败: " + savePath);
                         }
                     }
                     ProgressChanged?.Invoke(this, new ProgressChangedEventArgs { Progress = 100, IsCompleted = true });

@@ -274,6 +274,11 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
             new TeltaDexUpdateManager().TryDownloadInstaller(offer, Path.Combine(web.Dir(), "x.exe"), canceled, settings));
         Assert.Equal(("下载取消", false), (settings.DownloadMessage, settings.IsDownloading));
+
+        // A package the platform doesn't have is an update error on the settings page.
+        Set(settings, "_teltadexcancellationTokenSource", new CancellationTokenSource());
+        await settings.StartUpdate(new VersionInfo { id = "nope", fileMd5 = "" }, Path.Combine(web.Dir(), "y.exe"));
+        Assert.Equal(Resources.UpdateErrorText + ":" + QUAREFEN.Common.Tool.Properties.Resources.NoInstallerDataText, settings.DownloadErrorMessage);
     }
 
     [Fact]

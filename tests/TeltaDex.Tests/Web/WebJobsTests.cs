@@ -87,7 +87,7 @@ public class WebJobsTests(WebPlatformFixture web)
         var wrong = new UpdateDownloader(url);
         bool error = false;
         wrong.Error += (s, e) => error = true;
-        await Assert.ThrowsAsync<InvalidDataException>(() => wrong.DownloadPublic(setup, "00", update.id!, CancellationToken.None, checkpoints));
+        await Assert.ThrowsAsync<IOException>(() => wrong.DownloadPublic(setup, "00", update.id!, CancellationToken.None, checkpoints));
         Assert.True(error && !File.Exists(setup));
     }
 
@@ -169,7 +169,7 @@ public class WebJobsTests(WebPlatformFixture web)
             var downloader = new UpdateDownloader(url);
             bool error = false;
             downloader.Error += (s, e) => error = true;
-            var ex = await Assert.ThrowsAsync<Exception>(() => downloader.ResualeDownloadStart(Path.Combine(dir, "x.zip"), version, userToken, dir, CancellationToken.None, cloud));
+            var ex = await Assert.ThrowsAsync<IOException>(() => downloader.ResualeDownloadStart(Path.Combine(dir, "x.zip"), version, userToken, dir, CancellationToken.None, cloud));
             Assert.True(error && ex.Message == Resources.NoInstallerDataText, version);
         }
     }
