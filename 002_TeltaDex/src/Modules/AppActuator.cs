@@ -1840,6 +1840,7 @@ namespace TeltaDex.Modules
             _backUpdateCancelTokenSource = new CancellationTokenSource();
             info.DownloadLabel = AppResources.Downloading;
             info.IsDownlaoding = true;
+            info.IsCancel = false;
             info.CanCancel = true;
             await Task.Run(async () =>
             {

@@ -2,12 +2,15 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
+using QUAREFEN.Common.Tool.WebAPI;
 using TeltaDex.Managers;
 using TeltaDex.Managers.Interfaces;
+using TeltaDex.Modules;
 using TeltaDex.Modules.MainWindow.Models;
 using TeltaDex.Modules.MainWindow.ViewModels;
 using TeltaDex.Modules.Settings;
 using TeltaDex.Modules.Settings.Helpers;
+using TeltaDex.Modules.Settings.Models;
 using TeltaDex.Modules.Settings.ViewModels;
 using TeltaDex.Modules.Settings.Views;
 using TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels;
@@ -143,6 +146,23 @@ public class SettingsJobsTests
         }
     }
 
+    /// <summary>
+    /// Re-download of a background update the page canceled: the item is no longer marked canceled, so the
+    /// 10-minute check stops restarting it. Without a session user the download itself ends in the logged error.
+    /// </summary>
+    [Fact]
+    public void BackgroundUpdate_StartedAgainAfterCancel_IsNoLongerCanceled()
+    {
+        TestIoC.Use(TestIoC.New<MainViewModel>());
+        var actuator = TestIoC.New<AppActuator>();
+        var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        typeof(AppActuator).GetField("_appInfo", flags)!.SetValue(actuator, new SoftwareInfo { name = "BackgroundTestApp", branch = "Master" });
+        typeof(AppActuator).GetField("_syslogger", flags)!.SetValue(actuator, TestIoC.Get<ILogManager>().SystemLogger);
+        var item = new AppBackUpdateInfo { Name = "BackgroundTestApp", VersionId = "nope", IsCancel = true };
+        actuator.BackgroundUpdateApp1(item, reDownload: true);
+        Assert.False(item.IsCancel);
+    }
+
     /// <summary>A peer of the test's own on 127.0.0.1 that serves the given number of connections.</summary>
     private static int Peer(int connections, Action<Socket> serve)
     {
@@ -166,33 +186,17 @@ public class SettingsJobsTests
         socket.Send(new byte[bytes]);
     };
 
+    /// <summary>
+    /// The page probes the host and port of the app's platform address, which may be a host name (WebUrlManager's
+    /// default is localhost). The page's own CheckNetwork can't load here: it shows a WPF message box on error.
+    /// </summary>
     [Fact]
-    public void NetworkDiagnostics_ServerFromServiceConfig_IsReachedAndRatedGood()
+    public void NetworkDiagnostics_ThePlatformHostByName_IsReachedAndRatedGood()
     {
         TestIoC.Get<ILogManager>();
         int port = Peer(2, Reply(1024 * 1024));
-        string dir = Path.Combine(Environment.CurrentDirectory, "Config"), file = Path.Combine(dir, "Service.config");
-        bool made = !Directory.Exists(dir);
-        Directory.CreateDirectory(dir);
-        try
-        {
-            File.WriteAllText(file, $$"""{"Address":"127.0.0.1","Port":{{port}}}""");
-            var (ip, serverPort) = NetworkDiagnosticHelper.GetServerAddress("default-host", 31080);
-            Assert.Equal(("127.0.0.1", port), (ip, serverPort));
-            Assert.True(NetworkDiagnosticHelper.CheckNetworkStatus(ip, serverPort));
-            Assert.Equal(Resources.GoodText, NetworkDiagnosticHelper.CheckNetworkStabilityBySocket(ip, serverPort));
-
-            File.WriteAllText(file, """{"Address":"http://127.0.0.1:8081/platform","Port":0}""");
-            Assert.Equal(("127.0.0.1", 8081), NetworkDiagnosticHelper.GetServerAddress("default-host", 31080));
-            File.Delete(file);
-            Assert.Equal(("default-host", 31080), NetworkDiagnosticHelper.GetServerAddress("default-host", 31080));
-        }
-        finally
-        {
-            File.Delete(file);
-            if (made)
-                Directory.Delete(dir);
-        }
+        Assert.True(NetworkDiagnosticHelper.CheckNetworkStatus("localhost", port));
+        Assert.Equal(Resources.GoodText, NetworkDiagnosticHelper.CheckNetworkStabilityBySocket("localhost", port));
     }
 
     [Fact]
@@ -209,7 +213,7 @@ public class SettingsJobsTests
     public void NetworkDiagnostics_ProxyIsTriedOnlyWhenSet_AndDnsResolvesLocally()
     {
         TestIoC.Get<ILogManager>();
-        const string host = "www.service-portal.example";
+        const string host = "http://www.service-portal.example/";
         Assert.True(NetworkDiagnosticHelper.CheckNetworkAgent(host));
         Assert.True(NetworkDiagnosticHelper.CheckDNSServer("localhost"));
 

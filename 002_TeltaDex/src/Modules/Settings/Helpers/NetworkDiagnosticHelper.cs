@@ -13,7 +13,7 @@ namespace TeltaDex.Modules.Settings.Helpers
     /// <summary>
     /// Static probes that log to the network diagnostic logger. Each catches only the exception
     /// type it expects and reports that failure as false or as a status text. Any other exception
-    /// type, such as a malformed IP, reaches the caller unless the method catches Exception.
+    /// type, such as an empty host name, reaches the caller unless the method catches Exception.
     /// </summary>
     public class NetworkDiagnosticHelper
     {
@@ -21,26 +21,6 @@ namespace TeltaDex.Modules.Settings.Helpers
         /// May be null at load time, so each method fetches the logger again when it is null.
         /// </summary>
         private static ILogger _netLogger = IoC.Get<ILogManager>().NetDiagnosticLogger;
-
-        /// <summary>
-        /// The platform server's host and port from Config/Service.config, as MainViewModel reads
-        /// it (a port of 0 means the address is a whole base URL); the given defaults without it.
-        /// </summary>
-        public static (string ip, int port) GetServerAddress(string defaultIp, int defaultPort)
-        {
-            string configPath = System.IO.Path.Combine(Environment.CurrentDirectory, "Config", "Service.config");
-            if (!System.IO.File.Exists(configPath))
-            {
-                return (defaultIp, defaultPort);
-            }
-            var config = Newtonsoft.Json.JsonConvert.DeserializeObject<QUAREFEN.Common.Tool.Models.WebServiceConfig>(System.IO.File.ReadAllText(configPath));
-            if (config.Port == 0)
-            {
-                var uri = new Uri(config.Address);
-                return (uri.Host, uri.Port);
-            }
-            return (config.Address, config.Port);
-        }
 
         /// <summary>
         /// Returns true only if a TCP connection to ip:port completes. The socket is closed in
@@ -56,7 +36,7 @@ namespace TeltaDex.Modules.Settings.Helpers
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             try
             {
-                socket.Connect(new IPEndPoint(IPAddress.Parse(ip), port));
+                socket.Connect(ip, port);
                 result = true;
                 _netLogger.Info("网络状态检查完成");
             }
@@ -92,7 +72,7 @@ namespace TeltaDex.Modules.Settings.Helpers
             {
                 try
                 {
-                    WebRequest req = WebRequest.Create("http://" + address);
+                    WebRequest req = WebRequest.Create(address);
                     req.Proxy = proxyObject;
 
                     // see if we can connect ok
@@ -210,7 +190,7 @@ namespace TeltaDex.Modules.Settings.Helpers
                 byte[] bPacket = new byte[1024 * 1];
 
                 Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                socket.Connect(new IPEndPoint(IPAddress.Parse(serverIP), port));
+                socket.Connect(serverIP, port);
                 // This timeout applies to each Receive. A peer that stays silent for 5 s causes an
                 // exception, which is reported as UnavailableText.
                 socket.ReceiveTimeout = 5000;

@@ -128,8 +128,12 @@ namespace TeltaDex.Modules.Settings.ViewModels
         {
             try
             {
-                (string ip, int port) = NetworkDiagnosticHelper.GetServerAddress("192.168.5.10", 31080);
-                string address = "www.service-portal.example";
+                // Every row probes the platform address the app itself uses.
+                string baseUrl = IoC.Get<MainViewModel>().WebUrlManager.BaseUrl;
+                var server = new Uri(baseUrl);
+                string ip = server.Host;
+                int port = server.Port;
+                string address = server.Host;
                 // A new source is made on every run, and CancelCheck cancels the one made last.
                 // The token only stops a step that has not started yet; a step already running is
                 // not interrupted.
@@ -160,7 +164,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
                     var item = NetStatusList.Where(p => p.Title == SettingResources.NetworkproxyText).FirstOrDefault();
                     if (item != null)
                     {
-                        item.Result = NetworkDiagnosticHelper.CheckNetworkAgent(address);
+                        item.Result = NetworkDiagnosticHelper.CheckNetworkAgent(baseUrl);
                         item.IsChecking = false;
                         if (item.Result == true)
                         {
