@@ -112,7 +112,8 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         var version = await PlatformPackage();
         var steps = TestIoC.New<RTPCUpdateStatusViewModel>();
 
-        await Actuator(v: version).StartUpdate1(steps, new CancellationTokenSource()).WaitAsync(TimeSpan.FromSeconds(80));
+        // The reboot wait is the configured one, so the RTPC is tried at once, not after 29 s of 180.
+        await Actuator(v: version).StartUpdate1(steps, new CancellationTokenSource()).WaitAsync(TimeSpan.FromSeconds(25));
 
         Assert.Equal((AppResources.InstallDone, 100), (steps.Message, steps.SelectStepIndex));
         Assert.Contains($"\"number\":\"{version.versionName}\"", File.ReadAllText(InfoFile));

@@ -301,7 +301,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 }
             }
             //检查RTPC
-            int remainingSeconds = 180;
+            int remainingSeconds = RebootConfigCheck();
 
 
             for (int i = 0; i <= remainingSeconds; i++)
@@ -1815,7 +1815,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         {
                             throw new Exception(Resources.RestartError ?? "");
                         }
-                        statusViewModel.SelectStepIndex1 = 4;
+                        statusViewModel.SelectStepIndex1 = 3;
                         Thread.Sleep(1000);
                     });
 
