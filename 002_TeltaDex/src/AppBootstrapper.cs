@@ -32,7 +32,6 @@ namespace TeltaDex
             var batch = new CompositionBatch();
             batch.AddExportedValue<IWindowManager>(new WindowManager());
             batch.AddExportedValue<IEventAggregator>(new EventAggregator());
-            batch.AddExportedValue(_container);
             _container.Compose(batch);
         }
 

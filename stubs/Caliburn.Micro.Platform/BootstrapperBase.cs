@@ -6,15 +6,7 @@ namespace Caliburn.Micro
 {
     public abstract class BootstrapperBase
     {
-        private readonly bool useApplication;
         private bool isInitialized;
-
-        protected BootstrapperBase(bool useApplication = true)
-        {
-            this.useApplication = useApplication;
-        }
-
-        protected Application Application { get; set; }
 
         public void Initialize()
         {
@@ -26,10 +18,9 @@ namespace Caliburn.Micro
             IoC.GetInstance = GetInstance;
             IoC.GetAllInstances = GetAllInstances;
             IoC.BuildUp = BuildUp;
-            if (useApplication && Application.Current != null)
+            if (Application.Current != null)
             {
-                Application = Application.Current;
-                Application.Startup += OnStartup;
+                Application.Current.Startup += OnStartup;
             }
         }
 

@@ -82,25 +82,8 @@ namespace Caliburn.Micro
                 case ToggleButton:
                     SetBinding(element, ToggleButton.IsCheckedProperty, viewModel, name, mode);
                     break;
-                case ItemsControl:
-                    SetBinding(element, ItemsControl.ItemsSourceProperty, viewModel, name, BindingMode.OneWay);
-                    if (element is Selector)
-                    {
-                        var single = name.EndsWith("ies") ? name[..^3] + "y" : name.EndsWith('s') ? name[..^1] : name;
-                        var selected = type.GetProperty("Selected" + single) ?? type.GetProperty("Active" + single);
-                        if (selected != null)
-                            SetBinding(element, Selector.SelectedItemProperty, viewModel, selected.Name,
-                                selected.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay);
-                    }
-                    break;
                 case TextBlock:
                     SetBinding(element, TextBlock.TextProperty, viewModel, name, BindingMode.OneWay);
-                    break;
-                case RangeBase:
-                    SetBinding(element, RangeBase.ValueProperty, viewModel, name, mode);
-                    break;
-                case Image:
-                    SetBinding(element, Image.SourceProperty, viewModel, name, BindingMode.OneWay);
                     break;
                 case ContentControl and not UserControl and not Window:
                     SetBinding(element, ContentControl.ContentProperty, viewModel, name, BindingMode.OneWay, ModelViewConverter.Instance);

@@ -61,26 +61,10 @@ namespace Caliburn.Micro
             foreach (var setting in settings ?? new Dictionary<string, object>())
                 window.GetType().GetProperty(setting.Key)?.SetValue(window, setting.Value);
 
-            var closeApproved = false;
-            window.Closing += async (s, e) =>
+            window.Closing += (s, e) =>
             {
-                if (closeApproved || rootModel is not IGuardClose guard)
-                    return;
-                var canClose = guard.CanCloseAsync();
-                if (canClose.IsCompleted)
-                {
-                    e.Cancel = !canClose.Result;
-                    return;
-                }
-                var dialogResult = window.DialogResult;
-                e.Cancel = true;
-                if (!await canClose)
-                    return;
-                closeApproved = true;
-                if (dialogResult != null && isDialog)
-                    window.DialogResult = dialogResult;
-                else
-                    window.Close();
+                if (rootModel is IGuardClose guard)
+                    e.Cancel = !guard.CanCloseAsync().Result;
             };
             window.Closed += async (s, e) => await ScreenExtensions.TryDeactivateAsync(rootModel, true);
             return window;

@@ -9,27 +9,21 @@ namespace SevenZip
 {
     public abstract class SevenZipBase
     {
-        /// <summary>Path of the native 7z library the real package would load; kept, not loaded.</summary>
-        public static string? LibraryPath { get; private set; }
-
+        /// <summary>The real package loads its native 7z library from this path; SharpCompress needs none.</summary>
         public static void SetLibraryPath(string libraryPath)
         {
-            LibraryPath = libraryPath;
         }
     }
 
     public class ProgressEventArgs : EventArgs
     {
-        public ProgressEventArgs(byte percentDone, byte percentDelta)
+        public ProgressEventArgs(byte percentDone)
         {
             PercentDone = percentDone;
-            PercentDelta = percentDelta;
         }
 
         /// <summary>Percent of the archive's bytes extracted so far, 0-100.</summary>
         public byte PercentDone { get; }
-
-        public byte PercentDelta { get; }
     }
 
     public class SevenZipExtractor : SevenZipBase, IDisposable
@@ -51,14 +45,11 @@ namespace SevenZip
             var entries = archive.Entries.Where(e => !e.IsDirectory).ToList();
             long total = Math.Max(1, entries.Sum(e => e.Size));
             long done = 0;
-            byte last = 0;
             foreach (var entry in entries)
             {
                 entry.WriteToDirectory(directory, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
                 done += entry.Size;
-                byte percent = (byte)(done * 100 / total);
-                Extracting?.Invoke(this, new ProgressEventArgs(percent, (byte)(percent - last)));
-                last = percent;
+                Extracting?.Invoke(this, new ProgressEventArgs((byte)(done * 100 / total)));
             }
             ExtractionFinished?.Invoke(this, EventArgs.Empty);
         }

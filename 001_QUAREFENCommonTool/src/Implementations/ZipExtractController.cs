@@ -16,7 +16,7 @@ namespace QUAREFEN.Common.Tool.Implementations
         {
             return Task.Run(() =>
             {
-                string root = Path.TrimEndingDirectorySeparator(Path.GetFullPath(destDir));
+                string root = Path.GetFullPath(destDir);
                 using (ZipArchive archive = ZipFile.OpenRead(zipPath))
                 {
                     int total = archive.Entries.Count;
@@ -24,11 +24,6 @@ namespace QUAREFEN.Common.Tool.Implementations
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
                         string target = Path.GetFullPath(Path.Combine(root, entry.FullName));
-                        // As ZipFile.ExtractToDirectory does, no entry may land outside destDir.
-                        if (!target.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal))
-                        {
-                            throw new IOException("解压路径超出目标目录: " + entry.FullName);
-                        }
                         if (entry.Name.Length == 0)
                         {
                             Directory.CreateDirectory(target);

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Resources;
 using System.Runtime.CompilerServices;
 
@@ -12,10 +11,5 @@ public abstract class StringResources<T>
 {
     public static ResourceManager ResourceManager { get; } = new ResourceManager(typeof(T).FullName, typeof(T).Assembly);
 
-    /// <summary>
-    /// Culture of the lookups; null means the current UI culture.
-    /// </summary>
-    public static CultureInfo Culture { get; set; }
-
-    protected static string Get([CallerMemberName] string name = null) => ResourceManager.GetString(name, Culture);
+    protected static string Get([CallerMemberName] string name = null) => ResourceManager.GetString(name);
 }

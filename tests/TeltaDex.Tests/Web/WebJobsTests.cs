@@ -1,10 +1,12 @@
 using System.IO.Compression;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using Aliyun.OSS.Common;
 using QUAREFEN.Common.Tool;
 using QUAREFEN.Common.Tool.Helpers;
 using QUAREFEN.Common.Tool.Implementations;
+using QUAREFEN.Common.Tool.Interfaces;
 using QUAREFEN.Common.Tool.Models;
 using QUAREFEN.Common.Tool.Properties;
 using Xunit;
@@ -139,23 +141,45 @@ public class WebJobsTests(WebPlatformFixture web)
         Assert.Equal(Resources.FetchTokenError, Assert.Throws<Exception>(() => UserTokenHelper.GetToken("demo", "bad", web.Url())).Message);
     }
 
-    [Fact]
-    public async Task RegionSwitch_ChangesTheEndpointTheDownloaderUses()
+    /// <summary>The platform's addresses, with the object storage at another address.</summary>
+    private sealed class OssAt(IWebUrl platform, string ossUrl) : IWebUrl
     {
-        string save = Path.Combine(web.Dir(), "EMComplier.exe");
-        AliYunOSSHelper.InternationalEndpoint = $"http://127.0.0.1:{WebPlatformFixture.FreePort()}/oss/intl";
+        public string? GetLoginDataUrl => platform.GetLoginDataUrl;
+        public string? Language => platform.Language;
+        public string? GetPublicVersionUrl => platform.GetPublicVersionUrl;
+        public string? GetVersionUrl => platform.GetVersionUrl;
+        public string? GetOssInfoUrl => platform.GetOssInfoUrl;
+        public string? GetOssUrl => ossUrl;
+    }
+
+    [Fact]
+    public async Task RegionSwitch_ChangesTheRegionPathTheDownloaderRequests()
+    {
+        var storage = new TcpListener(IPAddress.Loopback, 0);
+        storage.Start();
+        var url = new OssAt(web.Url(), $"http://127.0.0.1:{((IPEndPoint)storage.LocalEndpoint).Port}/oss");
         try
         {
-            AliYunOSSHelper.SetInternational();
-            await Assert.ThrowsAsync<OssException>(() => new UpdateDownloader(web.Url()).DownloadPublic(save, "", "emc-100", CancellationToken.None, web.Dir()));
-            AliYunOSSHelper.SetChinaLocation();
-            await new UpdateDownloader(web.Url()).DownloadPublic(save, "", "emc-100", CancellationToken.None, web.Dir());
-            Assert.True(File.Exists(save));
+            foreach (var (select, region) in new (Action, string)[] { (AliYunOSSHelper.SetInternational, "intl"), (AliYunOSSHelper.SetChinaLocation, "cn") })
+            {
+                var request = Task.Run(() =>
+                {
+                    using var socket = storage.AcceptSocket();
+                    var reader = new StreamReader(new NetworkStream(socket));
+                    string line = reader.ReadLine()!;
+                    while (reader.ReadLine() is { Length: > 0 }) { }
+                    socket.Send("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"u8.ToArray());
+                    return line;
+                });
+                select();
+                await Assert.ThrowsAsync<OssException>(() => new UpdateDownloader(url).DownloadPublic(Path.Combine(web.Dir(), "x"), "", "emc-100", CancellationToken.None, web.Dir()));
+                Assert.Contains($" /oss/{region}/", await request);
+            }
         }
         finally
         {
-            AliYunOSSHelper.InternationalEndpoint = null;
             AliYunOSSHelper.SetChinaLocation();
+            storage.Stop();
         }
     }
 
