@@ -2,8 +2,8 @@
 # Makes this Debian machine (run as root) the stand-in for the RTPC that the MRTD page drives over SSH:
 # sshd on 127.0.0.1:22 with password login for the test user of rtpc.env, who may sudo with its password
 # (read by sudo -S) and whose PATH, plain and under sudo, starts with the stand-ins of commands/ (systemctl,
-# reboot, date), installed in /opt/rtpc-stand-in/bin; /opt/mrtd/SoftwareInfo.json and rtpcConfig.json
-# and the unit states are laid anew. Safe to run again; does not restart a server already on port 22.
+# reboot, date), installed in /opt/rtpc-stand-in/bin; reset-state.sh lays /opt/mrtd/SoftwareInfo.json and
+# rtpcConfig.json and the unit states anew. Safe to run again; does not restart a server already on port 22.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 . "$here/rtpc.env"
@@ -23,14 +23,9 @@ Defaults:$RTPC_USER secure_path="$base/bin:/usr/local/sbin:/usr/local/bin:/usr/s
 $RTPC_USER ALL=(ALL:ALL) ALL
 END
 chmod 440 /etc/sudoers.d/rtpc-stand-in
-mkdir -p "$base/bin" "$base/state" /opt/mrtd
+mkdir -p "$base/bin"
 install -m 755 "$here"/commands/* "$base/bin/"
-echo active > "$base/state/mrtd"
-echo active > "$base/state/drtd"
-rm -f "$base/state/clock"
-printf '{"softwareType":"MRTD","branch":{"name":"main"},"edition":{"number":"%s"}}\n' "$RTPC_MRTD_VERSION" > /opt/mrtd/SoftwareInfo.json
-printf '{"nodeType":"master","nodeName":"rtpc","masterIP":"%s"}\n' "$RTPC_HOST" > /opt/mrtd/rtpcConfig.json
-chown -R "$RTPC_USER:" /opt/mrtd
+bash "$here/reset-state.sh"
 if ! (exec 3<> /dev/tcp/127.0.0.1/22) 2> /dev/null; then
   ssh-keygen -A
   mkdir -p -m 755 /run/sshd

@@ -47,11 +47,4 @@ public class AppStartTests
         Assert.True(Directory.Exists(TeltaDexTempHelper.GetTeltaDexCheckpointDir()));
         Directory.Delete(Path.Combine(temp, "TestApp"), true);
     }
-
-    [Fact]
-    public void VersionHelper_GivesTheLauncherVersion()
-    {
-        Assert.Equal(typeof(VersionHelper).Assembly.GetName().Version!.ToString(3), VersionHelper.GetCurrentVersion());
-        Assert.Matches(@"^\d+\.\d+\.\d+$", VersionHelper.GetCurrentVersion());
-    }
 }

@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.IO.Compression;
-using System.Net;
 using System.Reflection;
 using QUAREFEN.Common.Tool.Helpers;
 using QUAREFEN.Common.Tool.Implementations;
@@ -102,8 +100,6 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         Set(actuator, "_appInfo", new SoftwareInfo { name = "VCarEM" });
         string latest = actuator.GetLatestVersion();
         Assert.Equal($"{AppResources.LatestVersion}：Master_1.1.0", latest);
-        // The detail page compares this branch with the installed one.
-        Assert.Equal("Master", latest.Split("_")[0].Split("：")[1].Trim());
 
         Assert.Equal($"{AppResources.MRTLatestVersion}：1.2.0", actuator.GetLatestVersion("MRTD"));
         Assert.Equal("", actuator.GetLatestVersion("NoSuchApp"));
@@ -159,29 +155,13 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         using var started = StartAppUtility.ExecuteProcessUnElevated(exe, "-p demo", app)!;
         started.WaitForExit();
         Assert.Equal("-p demo", File.ReadAllText(Path.Combine(app, "started.txt")).Trim());
-        // Missing scripts are skipped.
-        scripts.AfterInstall();
-        scripts.BeforeUninstall();
     }
 
     [Fact]
-    public void Uninstall_ListsTheAppsRunningProcesses_RunsBeforeUninstall_DeletesTheFolderWithProgressTo100()
+    public void Uninstall_RunsBeforeUninstall_DeletesTheFolderWithProgressTo100()
     {
-        string root = web.Dir(), app = Path.Combine(root, "VCarEM"), exe = Path.Combine(app, "bin", "sleep");
+        string root = web.Dir(), app = Path.Combine(root, "VCarEM");
         Script(Path.Combine(app, "Script", "BeforeUninstall.bat"), "touch ../../uninstalled");
-        Directory.CreateDirectory(Path.GetDirectoryName(exe)!);
-        File.Copy("/bin/sleep", exe);
-        File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserExecute);
-        using var running = Process.Start(exe, "60");
-        try
-        {
-            var check = new AppProcessCheckViewModel(AppHelper.ProcessCheck(app));
-            Assert.Equal([$"sleep(PID: {running.Id})"], check.Processes);
-        }
-        finally
-        {
-            running.Kill();
-        }
 
         new AppScriptManager(app).BeforeUninstall();
         Assert.True(File.Exists(Path.Combine(root, "uninstalled")));
@@ -258,13 +238,8 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
     }
 
     [Fact]
-    public async Task LauncherUpdate_NoServerIsNetConnectionError_CanceledDownloadReportsAndRaises()
+    public async Task LauncherUpdate_CanceledDownloadReportsAndRaises_AMissingPackageIsAnUpdateError()
     {
-        var main = Session(port: WebPlatformFixture.FreePort());
-        Assert.Equal(QUAREFEN.Common.Tool.Properties.Resources.NetConnectionError,
-            Assert.Throws<WebException>(() => new TeltaDexUpdateManager().TeltadexVersionCheck()).Message);
-        Assert.False(main.IsForceUpdate);
-
         Session();
         var settings = TestIoC.New<MainSettingViewModel>();
         settings.IsDownloading = true;

@@ -18,7 +18,7 @@ namespace TeltaDex.Tests.Mrtd;
 
 /// <summary>
 /// The MRTD page's jobs through MRTDActuator and its step dialogs against the stand-in RTPC host of
-/// stubs/RTPC (this machine; setup.sh lays the host anew before each test). The page's own commands
+/// stubs/RTPC (this machine, set up once by setup.sh; reset-state.sh lays its state anew before each test). The page's own commands
 /// end in WPF message boxes, so the tests start one step further in. They share /tmp/mrtd and the
 /// host, so they run one at a time (collection "IoC").
 /// </summary>
@@ -35,8 +35,8 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
     public MrtdJobTests(WebPlatformFixture web)
     {
         _web = web;
-        using var setup = Process.Start("bash", [Path.Combine(Root, "stubs", "RTPC", "setup.sh")]);
-        Assert.True(setup.WaitForExit(30000) && setup.ExitCode == 0, "stubs/RTPC/setup.sh failed");
+        using var reset = Process.Start("bash", [Path.Combine(Root, "stubs", "RTPC", "reset-state.sh")]);
+        Assert.True(reset.WaitForExit(30000) && reset.ExitCode == 0, "stubs/RTPC/reset-state.sh failed");
         if (Directory.Exists(Downloads))
             Directory.Delete(Downloads, true);
         // Reboot and DRTD restart waits read this; one second keeps them short.
@@ -197,8 +197,8 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
     private static string State(string unit) => File.ReadAllText(Path.Combine(Env["RTPC_STATE"], unit)).Trim();
 
     /// <summary>
-    /// The newest MRTD version of the platform's list as WebPlatformHelper gives it (job 1: newest first,
-    /// with the software's branch), its package fetched to where the app's download puts it. The app's own
+    /// The platform's newest MRTD version, read from a login here (the app's WebPlatformHelper takes the main window,
+    /// which the test host can't load), its package fetched to where the app's download puts it. The app's own
     /// download reports progress on the WPF dispatcher, which the test host lacks; finding the file, it
     /// logs in and skips the download.
     /// </summary>

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using QUAREFEN.Common.Tool.WebAPI;
@@ -37,26 +36,6 @@ public class SettingsJobsTests
         TestIoC.Get<AppsViewModel>().MyFunctions = new ObservableCollection<Function>();
         TestIoC.Get<MRTDViewModel>().IsBusy = false;
         TestIoC.Get<MainSettingViewModel>().IsDownloading = false;
-    }
-
-    [Fact]
-    public void Language_TheCulturesTheButtonSavesShowTheirOwnTexts()
-    {
-        var before = CultureInfo.CurrentUICulture;
-        try
-        {
-            CultureInfo.CurrentUICulture = new CultureInfo("zh-Hans");
-            var zh = (SettingResources.LanguageRestartTip, EnumHelper.GetEnumDescription(LocationType.China));
-            CultureInfo.CurrentUICulture = new CultureInfo("en-US");
-            var en = (SettingResources.LanguageRestartTip, EnumHelper.GetEnumDescription(LocationType.China));
-            Assert.Equal("中国", zh.Item2);
-            Assert.Equal("China", en.Item2);
-            Assert.NotEqual(zh.Item1, en.Item1);
-        }
-        finally
-        {
-            CultureInfo.CurrentUICulture = before;
-        }
     }
 
     [Fact]

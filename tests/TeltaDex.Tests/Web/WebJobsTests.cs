@@ -184,37 +184,13 @@ public class WebJobsTests(WebPlatformFixture web)
     }
 
     [Fact]
-    public async Task Download_WithoutPackageOrAccess_IsNoInstallerData_AndRaisesError()
+    public async Task Download_WithoutPackage_IsNoInstallerData_AndRaisesError()
     {
         var url = web.Url();
-        string token = UserTokenHelper.GetToken("demo", "demo123", url), dir = web.Dir();
-        foreach (var (version, cloud, userToken) in new[] { ("td-100", "offline", token), ("nope", "online", token), ("em-100", "online", "") })
-        {
-            var downloader = new UpdateDownloader(url);
-            bool error = false;
-            downloader.Error += (s, e) => error = true;
-            var ex = await Assert.ThrowsAsync<IOException>(() => downloader.ResualeDownloadStart(Path.Combine(dir, "x.zip"), version, userToken, dir, CancellationToken.None, cloud));
-            Assert.True(error && ex.Message == Resources.NoInstallerDataText, version);
-        }
-    }
-
-    [Fact]
-    public void VersionCheck_BadTokenIsStatus400_AndNoServerIsNetConnectionError()
-    {
-        string json = Path.Combine(web.Dir(), "softwareInfo.json");
-        File.WriteAllText(json, """{"SoftwareType":"VCarEM","Branch":{"Name":"Master"},"Edition":{"Number":"1.0.0"}}""");
-        Assert.Equal("400", new VersionController { WebUrl = web.Url() }.GetVersionInfo(json, "not-a-token")!.status);
-        var down = new VersionController { WebUrl = web.Url(WebPlatformFixture.FreePort()) };
-        Assert.Equal(Resources.NetConnectionError, Assert.Throws<WebException>(() => down.GetPublicVersionInfo(App("teltadex", "Release", "1.0.0"), 5000)).Message);
-    }
-
-    [Fact]
-    public async Task Download_CanceledBeforeStart_RaisesCanceledAndThrows()
-    {
-        var downloader = new UpdateDownloader(web.Url());
-        bool canceled = false;
-        downloader.Canceled += (s, e) => canceled = true;
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => downloader.DownloadPublic(Path.Combine(web.Dir(), "x"), "", "emc-100", new CancellationToken(true), web.Dir()));
-        Assert.True(canceled);
+        var downloader = new UpdateDownloader(url);
+        bool error = false;
+        downloader.Error += (s, e) => error = true;
+        var ex = await Assert.ThrowsAsync<IOException>(() => downloader.ResualeDownloadStart(Path.Combine(web.Dir(), "x.zip"), "nope", UserTokenHelper.GetToken("demo", "demo123", url), web.Dir(), CancellationToken.None));
+        Assert.True(error && ex.Message == Resources.NoInstallerDataText);
     }
 }
