@@ -40,6 +40,10 @@ public static class TestIoC
     /// <summary>A new T made without running its constructor.</summary>
     public static T New<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
 
+    /// <summary>Sets a field, private ones too, of an instance made without its constructor.</summary>
+    public static void Set(object target, string field, object? value) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)!.SetValue(target, value);
+
     private static void Setup()
     {
         if (Instances.Count > 0)

@@ -40,8 +40,6 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
 
     private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-    private static void Set(object target, string field, object? value) => target.GetType().GetField(field, Any)!.SetValue(target, value);
-
     private static object? Call(object target, string method, params object?[] args) => target.GetType().GetMethod(method, Any)!.Invoke(target, args);
 
     /// <summary>The shared MainViewModel as the login leaves it: web address, login controller and session user.</summary>
@@ -75,8 +73,8 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         string dir = web.Dir();
         var home = TestIoC.Use(new HomeViewModel());
         var main = TestIoC.Use(TestIoC.New<MainViewModel>());
-        Set(main, "localPath", dir);
-        Set(main, "_userFunctions", new[] { "A", "B", "C", "D", "E" }.Select(App).ToList());
+        TestIoC.Set(main, "localPath", dir);
+        TestIoC.Set(main, "_userFunctions", new[] { "A", "B", "C", "D", "E" }.Select(App).ToList());
 
         main.updateHomePageFunctions();
         Assert.Equal(["A", "B", "C", "D"], home.FavouriteFunctions.Select(f => f.Title));
@@ -86,7 +84,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         Assert.Equal(["E", "B", "A", "C"], home.FavouriteFunctions.Select(f => f.Title));
 
         // With fewer than four installed nothing is topped up.
-        Set(main, "_userFunctions", new[] { "A", "B", "C" }.Select(App).ToList());
+        TestIoC.Set(main, "_userFunctions", new[] { "A", "B", "C" }.Select(App).ToList());
         File.WriteAllText(Path.Combine(dir, "FavouriteFunctions.json"), """[{"AppName":"C"}]""");
         main.updateHomePageFunctions();
         Assert.Equal(["C"], home.FavouriteFunctions.Select(f => f.Title));
@@ -97,7 +95,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
     {
         Session();
         var actuator = TestIoC.New<AppActuator>();
-        Set(actuator, "_appInfo", new SoftwareInfo { name = "VCarEM" });
+        TestIoC.Set(actuator, "_appInfo", new SoftwareInfo { name = "VCarEM" });
         string latest = actuator.GetLatestVersion();
         Assert.Equal($"{AppResources.LatestVersion}：Master_1.1.0", latest);
 
@@ -115,10 +113,10 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         Session();
         foreach (dynamic dialog in new object[] { TestIoC.New<InstallSettingViewModel>(), TestIoC.New<OfflineInstallSettingViewModel>() })
         {
-            Set(dialog, "_softwareInfo", new SoftwareInfo { name = "VCarEM" });
-            Set(dialog, "_softwareVersions", new ObservableCollection<SoftwareVersion>());
-            Set(dialog, "_branchs", new ObservableCollection<string>());
-            Set(dialog, "_versionInfos", new Dictionary<string, List<SoftwareVersion>>());
+            TestIoC.Set(dialog, "_softwareInfo", new SoftwareInfo { name = "VCarEM" });
+            TestIoC.Set(dialog, "_softwareVersions", new ObservableCollection<SoftwareVersion>());
+            TestIoC.Set(dialog, "_branchs", new ObservableCollection<string>());
+            TestIoC.Set(dialog, "_versionInfos", new Dictionary<string, List<SoftwareVersion>>());
             Call(dialog, "UpdateSoftwareInfo");
             Call(dialog, "InitVersions");
             Assert.Equal(["Master"], (IEnumerable<string>)dialog.Branchs);
@@ -251,7 +249,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         Assert.Equal(("下载取消", false), (settings.DownloadMessage, settings.IsDownloading));
 
         // A package the platform doesn't have is an update error on the settings page.
-        Set(settings, "_teltadexcancellationTokenSource", new CancellationTokenSource());
+        TestIoC.Set(settings, "_teltadexcancellationTokenSource", new CancellationTokenSource());
         await settings.StartUpdate(new VersionInfo { id = "nope", fileMd5 = "" }, Path.Combine(web.Dir(), "y.exe"));
         Assert.Equal(Resources.UpdateErrorText + ":" + QUAREFEN.Common.Tool.Properties.Resources.NoInstallerDataText, settings.DownloadErrorMessage);
     }

@@ -134,26 +134,11 @@ public class SettingsJobsTests
     {
         TestIoC.Use(TestIoC.New<MainViewModel>());
         var actuator = TestIoC.New<AppActuator>();
-        var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-        typeof(AppActuator).GetField("_appInfo", flags)!.SetValue(actuator, new SoftwareInfo { name = "BackgroundTestApp", branch = "Master" });
-        typeof(AppActuator).GetField("_syslogger", flags)!.SetValue(actuator, TestIoC.Get<ILogManager>().SystemLogger);
+        TestIoC.Set(actuator, "_appInfo", new SoftwareInfo { name = "BackgroundTestApp", branch = "Master" });
+        TestIoC.Set(actuator, "_syslogger", TestIoC.Get<ILogManager>().SystemLogger);
         var item = new AppBackUpdateInfo { Name = "BackgroundTestApp", VersionId = "nope", IsCancel = true };
         actuator.BackgroundUpdateApp1(item, reDownload: true);
         Assert.False(item.IsCancel);
-    }
-
-    /// <summary>A peer of the test's own on 127.0.0.1 that serves the given number of connections.</summary>
-    private static int Peer(int connections, Action<Socket> serve)
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        new Thread(() =>
-        {
-            for (int i = 0; i < connections; i++)
-                try { using var socket = listener.AcceptSocket(); serve(socket); } catch (Exception) { }
-            listener.Stop();
-        }) { IsBackground = true }.Start();
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
     }
 
     /// <summary>Reads the 1 KB packet of the stability check, then after a pause sends the given bytes and closes.</summary>
@@ -173,7 +158,7 @@ public class SettingsJobsTests
     public void NetworkDiagnostics_ThePlatformHostByName_IsReachedAndRatedGood()
     {
         TestIoC.Get<ILogManager>();
-        int port = Peer(2, Reply(1024 * 1024));
+        int port = WebPlatformFixture.Peer(2, Reply(1024 * 1024));
         Assert.True(NetworkDiagnosticHelper.CheckNetworkStatus("localhost", port));
         Assert.Equal(Resources.GoodText, NetworkDiagnosticHelper.CheckNetworkStabilityBySocket("localhost", port));
     }
@@ -185,7 +170,7 @@ public class SettingsJobsTests
         int closed = WebPlatformFixture.FreePort();
         Assert.False(NetworkDiagnosticHelper.CheckNetworkStatus("127.0.0.1", closed));
         Assert.Equal(Resources.UnavailableText, NetworkDiagnosticHelper.CheckNetworkStabilityBySocket("127.0.0.1", closed));
-        Assert.Equal(Resources.PoorText, NetworkDiagnosticHelper.CheckNetworkStabilityBySocket("127.0.0.1", Peer(1, Reply(16, 300))));
+        Assert.Equal(Resources.PoorText, NetworkDiagnosticHelper.CheckNetworkStabilityBySocket("127.0.0.1", WebPlatformFixture.Peer(1, Reply(16, 300))));
     }
 
     [Fact]
@@ -197,7 +182,7 @@ public class SettingsJobsTests
         Assert.True(NetworkDiagnosticHelper.CheckDNSServer("localhost"));
 
         var before = WebRequest.DefaultWebProxy;
-        int proxy = Peer(1, socket =>
+        int proxy = WebPlatformFixture.Peer(1, socket =>
         {
             var reader = new StreamReader(new NetworkStream(socket));
             while (reader.ReadLine() is { Length: > 0 }) { }

@@ -155,31 +155,27 @@ public class WebJobsTests(WebPlatformFixture web)
     [Fact]
     public async Task RegionSwitch_ChangesTheRegionPathTheDownloaderRequests()
     {
-        var storage = new TcpListener(IPAddress.Loopback, 0);
-        storage.Start();
-        var url = new OssAt(web.Url(), $"http://127.0.0.1:{((IPEndPoint)storage.LocalEndpoint).Port}/oss");
+        var requests = new List<string>();
+        int storage = WebPlatformFixture.Peer(2, socket =>
+        {
+            var reader = new StreamReader(new NetworkStream(socket));
+            requests.Add(reader.ReadLine()!);
+            while (reader.ReadLine() is { Length: > 0 }) { }
+            socket.Send("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"u8.ToArray());
+        });
+        var url = new OssAt(web.Url(), $"http://127.0.0.1:{storage}/oss");
         try
         {
             foreach (var (select, region) in new (Action, string)[] { (AliYunOSSHelper.SetInternational, "intl"), (AliYunOSSHelper.SetChinaLocation, "cn") })
             {
-                var request = Task.Run(() =>
-                {
-                    using var socket = storage.AcceptSocket();
-                    var reader = new StreamReader(new NetworkStream(socket));
-                    string line = reader.ReadLine()!;
-                    while (reader.ReadLine() is { Length: > 0 }) { }
-                    socket.Send("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"u8.ToArray());
-                    return line;
-                });
                 select();
                 await Assert.ThrowsAsync<OssException>(() => new UpdateDownloader(url).DownloadPublic(Path.Combine(web.Dir(), "x"), "", "emc-100", CancellationToken.None, web.Dir()));
-                Assert.Contains($" /oss/{region}/", await request);
+                Assert.Contains($" /oss/{region}/", requests[^1]);
             }
         }
         finally
         {
             AliYunOSSHelper.SetChinaLocation();
-            storage.Stop();
         }
     }
 

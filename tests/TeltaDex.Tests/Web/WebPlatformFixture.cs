@@ -66,6 +66,20 @@ public sealed class WebPlatformFixture : IDisposable
     /// <summary>A new empty folder for one test.</summary>
     public string Dir() => Directory.CreateDirectory(Path.Combine(_temp, "t" + Interlocked.Increment(ref _dirs))).FullName;
 
+    /// <summary>A peer of the test's own on 127.0.0.1 that serves the given number of connections.</summary>
+    public static int Peer(int connections, Action<Socket> serve)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        new Thread(() =>
+        {
+            for (int i = 0; i < connections; i++)
+                try { using var socket = listener.AcceptSocket(); serve(socket); } catch (Exception) { }
+            listener.Stop();
+        }) { IsBackground = true }.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
+
     /// <summary>A port nobody listens on.</summary>
     public static int FreePort()
     {

@@ -133,7 +133,6 @@ namespace TeltaDex.Modules.Settings.ViewModels
                 var server = new Uri(baseUrl);
                 string ip = server.Host;
                 int port = server.Port;
-                string address = server.Host;
                 // A new source is made on every run, and CancelCheck cancels the one made last.
                 // The token only stops a step that has not started yet; a step already running is
                 // not interrupted.
@@ -183,7 +182,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
                     var item = NetStatusList.Where(p => p.Title == SettingResources.DNSserviceText).FirstOrDefault();
                     if (item != null)
                     {
-                        item.Result = NetworkDiagnosticHelper.CheckDNSServer(address);
+                        item.Result = NetworkDiagnosticHelper.CheckDNSServer(ip);
                         item.IsChecking = false;
                         if (item.Result == true)
                         {
