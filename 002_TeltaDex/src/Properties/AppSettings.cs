@@ -1,4 +1,7 @@
+using System;
 using System.Configuration;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace TeltaDex.Properties;
 
@@ -25,7 +28,7 @@ public sealed class AppSettings : ApplicationSettingsBase
     public string UserName { get => (string)this[nameof(UserName)]; set => this[nameof(UserName)] = value; }
 
     [UserScopedSetting, DefaultSettingValue("")]
-    public string UserPassword { get => (string)this[nameof(UserPassword)]; set => this[nameof(UserPassword)] = value; }
+    public string UserPassword { get => Unprotect((string)this[nameof(UserPassword)]); set => this[nameof(UserPassword)] = Protect(value); }
 
     /// <summary>
     /// Install launcher updates by itself (at night, when the user is idle).
@@ -49,8 +52,29 @@ public sealed class AppSettings : ApplicationSettingsBase
     public string MRTDLoginUserName { get => (string)this[nameof(MRTDLoginUserName)]; set => this[nameof(MRTDLoginUserName)] = value; }
 
     [UserScopedSetting, DefaultSettingValue("")]
-    public string MRTDLoginUserPassword { get => (string)this[nameof(MRTDLoginUserPassword)]; set => this[nameof(MRTDLoginUserPassword)] = value; }
+    public string MRTDLoginUserPassword { get => Unprotect((string)this[nameof(MRTDLoginUserPassword)]); set => this[nameof(MRTDLoginUserPassword)] = Protect(value); }
 
     [UserScopedSetting, DefaultSettingValue("")]
     public string MRTDLoginIPAddress { get => (string)this[nameof(MRTDLoginIPAddress)]; set => this[nameof(MRTDLoginIPAddress)] = value; }
+
+    /// <summary>
+    /// Passwords are kept encrypted for the current Windows user (DPAPI), never as plain text.
+    /// </summary>
+    private static string Protect(string password) =>
+        Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password ?? ""), null, DataProtectionScope.CurrentUser));
+
+    /// <summary>
+    /// Nothing stored, or a value this user can't decrypt, gives an empty password to type again.
+    /// </summary>
+    private static string Unprotect(string stored)
+    {
+        try
+        {
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored ?? ""), null, DataProtectionScope.CurrentUser));
+        }
+        catch (Exception)
+        {
+            return "";
+        }
+    }
 }

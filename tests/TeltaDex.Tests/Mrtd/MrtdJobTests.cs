@@ -113,7 +113,8 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         var steps = TestIoC.New<RTPCUpdateStatusViewModel>();
 
         // The reboot wait is the configured one, so the RTPC is tried at once, not after 29 s of 180.
-        await Actuator(v: version).StartUpdate1(steps, new CancellationTokenSource()).WaitAsync(TimeSpan.FromSeconds(25));
+        Assert.False(await PasswordShownWhile(Actuator(v: version).StartUpdate1(steps, new CancellationTokenSource()).WaitAsync(TimeSpan.FromSeconds(25))),
+            "the sudo password stood in a command line on the RTPC");
 
         Assert.Equal((AppResources.InstallDone, 100), (steps.Message, steps.SelectStepIndex));
         Assert.Contains($"\"number\":\"{version.versionName}\"", File.ReadAllText(InfoFile));
@@ -195,6 +196,20 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
     private static SoftwareVersion Version(string name) => new() { versionId = "v" + name, versionName = name, branch = "Master" };
 
     private static string State(string unit) => File.ReadAllText(Path.Combine(Env["RTPC_STATE"], unit)).Trim();
+
+    /// <summary>Whether the sudo password stood in any process's command line on the RTPC (this machine) while the job ran.</summary>
+    private static async Task<bool> PasswordShownWhile(Task job)
+    {
+        var watch = Task.Run(() =>
+        {
+            while (!job.IsCompleted)
+                foreach (string cmdline in Directory.GetDirectories("/proc").Select(d => Path.Combine(d, "cmdline")))
+                    try { if (File.ReadAllText(cmdline).Contains(Env["RTPC_PASSWORD"])) return true; } catch (IOException) { }
+            return false;
+        });
+        await job;
+        return await watch;
+    }
 
     /// <summary>
     /// The platform's newest MRTD version, read from a login here (the app's WebPlatformHelper takes the main window,

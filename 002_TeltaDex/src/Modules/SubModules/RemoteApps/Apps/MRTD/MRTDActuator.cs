@@ -9,6 +9,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -153,9 +154,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                     }
                     else
                     {
-                        syncTimeCommand = $"echo {QuoteShellArg(RootPassword)}| sudo -S date -s '{now:yyyyMMdd HH:mm:ss.ffff}'";
+                        syncTimeCommand = $"sudo -S date -s '{now:yyyyMMdd HH:mm:ss.ffff}'";
                     }
-                    var cmd = sshClient.RunCommand(syncTimeCommand);
+                    var cmd = Username == "root" ? sshClient.RunCommand(syncTimeCommand) : RunSudoCommand(sshClient, syncTimeCommand);
 
                     sshClient.Disconnect();
                     if (cmd.ExitStatus == 0)
@@ -287,7 +288,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 {
                     try
                     {
-                        sshClient.RunCommand($"echo {QuoteShellArg(RootPassword)} |sudo -S reboot");
+                        RunSudoCommand(sshClient, "sudo -S reboot");
                     }
                     catch (Renci.SshNet.Common.SshConnectionException)
                     {
@@ -372,7 +373,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 {
                     try
                     {
-                        var command = sshClient.RunCommand($"echo {QuoteShellArg(RootPassword)} |sudo -S reboot");
+                        var command = RunSudoCommand(sshClient, "sudo -S reboot");
                         if (command.ExitStatus == 1)
                         {
                             IoC.Get<ILogManager>().SystemLogger.Error($"重启RTPC失败:{command.Error}");
@@ -519,10 +520,10 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                     if (sshClient.IsConnected)
                     {
                         string escapedJsonString = QuoteShellArg("printf '%s\\n' " + QuoteShellArg(jsonString) + " > /opt/mrtd/rtpcConfig.json");
-                        var command = sshClient.RunCommand($"echo {QuoteShellArg(RootPassword)} | sudo -S sh -c {escapedJsonString}");
+                        var command = RunSudoCommand(sshClient, $"sudo -S sh -c {escapedJsonString}");
                         if (command.ExitStatus == 0)
                         {
-                            var restartCommand = sshClient.RunCommand($"echo {QuoteShellArg(RootPassword)} | sudo -S systemctl restart drtd");
+                            var restartCommand = RunSudoCommand(sshClient, "sudo -S systemctl restart drtd");
                             if (restartCommand.ExitStatus == 0)
                             {
                                 //检查RTPC
@@ -1040,9 +1041,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                     {
                         sshClient.HostKeyReceived += (sender, e) => { e.CanTrust = true; };
                         sshClient.Connect();
-                        sshClient.RunCommand($"echo {QuoteShellArg(RootPassword)} |sudo -S chmod +x {QuoteShellArg($"/home/{Username}/Downloads/{Path.GetFileName(updateFile)}")}");
-                        string cmd = $"echo {QuoteShellArg(RootPassword)} |sudo -S {QuoteShellArg($"/home/{Username}/Downloads/{Path.GetFileName(updateFile)}")}  {args} ";
-                        var command = sshClient.RunCommand(cmd);
+                        RunSudoCommand(sshClient, $"sudo -S chmod +x {QuoteShellArg($"/home/{Username}/Downloads/{Path.GetFileName(updateFile)}")}");
+                        string cmd = $"sudo -S {QuoteShellArg($"/home/{Username}/Downloads/{Path.GetFileName(updateFile)}")}  {args} ";
+                        var command = RunSudoCommand(sshClient, cmd);
                         if (command.ExitStatus != 0)
                         {
                             if (command.ExitStatus == 255)
@@ -1582,6 +1583,23 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
         private static string QuoteShellArg(string value)
         {
             return "'" + (value ?? "").Replace("'", "'\\''") + "'";
+        }
+
+        /// <summary>
+        /// Runs a "sudo -S" command with the sudo password written to its standard input, so the
+        /// password never stands in a command line that the RTPC's process list shows.
+        /// </summary>
+        private SshCommand RunSudoCommand(SshClient sshClient, string command)
+        {
+            var cmd = sshClient.CreateCommand(command);
+            var execution = cmd.BeginExecute();
+            using (var input = cmd.CreateInputStream())
+            {
+                byte[] password = Encoding.UTF8.GetBytes(RootPassword + "\n");
+                input.Write(password, 0, password.Length);
+            }
+            cmd.EndExecute(execution);
+            return cmd;
         }
 
         public RTPCStatus GetRTPCStatus()
