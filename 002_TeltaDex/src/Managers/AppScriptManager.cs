@@ -19,7 +19,7 @@ namespace TeltaDex.Managers
             string file = Path.Combine(ScriptPath, "AfterInstall.bat");
             if (File.Exists(file))
             {
-                Process ExternalProcess = new Process
+                using Process ExternalProcess = new Process
                 {
                     StartInfo =
                 {
@@ -39,7 +39,7 @@ namespace TeltaDex.Managers
             string file = Path.Combine(ScriptPath, "BeforeStart.bat");
             if (File.Exists(file))
             {
-                Process ExternalProcess = new Process
+                using Process ExternalProcess = new Process
                 {
                     StartInfo =
                 {
@@ -59,7 +59,7 @@ namespace TeltaDex.Managers
             string file = Path.Combine(ScriptPath, "BeforeUninstall.bat");
             if (File.Exists(file))
             {
-                Process ExternalProcess = new Process
+                using Process ExternalProcess = new Process
                 {
                     StartInfo =
                 {

@@ -9,7 +9,7 @@ namespace TeltaDex.Managers
     {
         public static void CreateShortcutToDesktop(string targetFilePath)
         {
-            string shortcutName = Path.GetFileName(targetFilePath);
+            string shortcutName = Path.GetFileNameWithoutExtension(targetFilePath) + ".lnk";
             IWshShell wsh = (IWshShell)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
             IWshShortcut shortcut = (IWshShortcut)wsh.CreateShortcut(
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), shortcutName ?? ""));

@@ -12,11 +12,12 @@ namespace TeltaDex.Managers
     {
         public static BitmapImage Base64StringToBitmap(string base64string)
         {
-            var bitmap = SvgDocument.Open<SvgDocument>(new MemoryStream(Convert.FromBase64String(base64string))).Draw();
+            using var bitmap = SvgDocument.Open<SvgDocument>(new MemoryStream(Convert.FromBase64String(base64string))).Draw();
             BitmapImage bitmapImage = new BitmapImage();
             using (MemoryStream ms = new MemoryStream())
             {
                 bitmap.Save(ms, ImageFormat.Png);
+                ms.Position = 0;
                 bitmapImage.BeginInit();
                 bitmapImage.StreamSource = ms;
                 bitmapImage.CacheOption = BitmapCacheOption.OnLoad;

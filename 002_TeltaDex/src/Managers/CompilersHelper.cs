@@ -61,7 +61,7 @@ namespace TeltaDex.Managers
                 appinfo.Branch.Name = "Master";
                 appinfo.Edition.Number = "0.0.1";
                 var vsinfo = _versionController.GetPublicVersionInfo(appinfo,5000);
-                if (vsinfo != null && vsinfo.data.hasNewVersion)
+                if (vsinfo != null && vsinfo.data != null && vsinfo.data.hasNewVersion)
                 {
                     if (vsinfo.data != null && vsinfo.data.versionInfo.Count > 0)
                     {
@@ -158,7 +158,7 @@ namespace TeltaDex.Managers
             {
                 await Task.Run(() =>
                 {
-                    var myProcess = new System.Diagnostics.Process();
+                    using var myProcess = new System.Diagnostics.Process();
                     myProcess.StartInfo.FileName = EMComplierInstallerPath;
                     myProcess.Start();
                     myProcess.WaitForExit();
@@ -461,7 +461,7 @@ namespace TeltaDex.Managers
                                 setting.UpdateShowList();
                             });
                             var vsinfo = _versionController.GetPublicVersionInfo(appinfo, 5000);
-                            if (vsinfo.data != null && vsinfo.data.versionInfo.Count > 0)
+                            if (vsinfo?.data != null && vsinfo.data.versionInfo.Count > 0)
                             {
                                 latestVersion = vsinfo.data.versionInfo.LastOrDefault();
                                 info.Version = latestVersion.versionName;

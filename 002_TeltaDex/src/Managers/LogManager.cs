@@ -34,9 +34,9 @@ namespace TeltaDex.Managers
             var config = NLog.LogManager.Configuration;
             var nlogconfig = new LoggingConfiguration();
             nlogconfig.AddTarget("user_log", fileTarget);
-            LoggingRule rule1 = new LoggingRule("*", LogLevel.Trace, fileTarget);
+            LoggingRule rule1 = new LoggingRule("user_log", LogLevel.Trace, fileTarget);
             nlogconfig.AddTarget("system_log", systemFileTarget);
-            LoggingRule rule2 = new LoggingRule("*", LogLevel.Trace, systemFileTarget);
+            LoggingRule rule2 = new LoggingRule("system_log", LogLevel.Trace, systemFileTarget);
             nlogconfig.LoggingRules.Add(rule1);
             nlogconfig.LoggingRules.Add(rule2);
             logFactory.Configuration = nlogconfig;

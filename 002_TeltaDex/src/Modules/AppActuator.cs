@@ -1016,6 +1016,10 @@ namespace TeltaDex.Modules
                     }
                     IoC.Get<ILogManager>().Logger.Error($"{AppResources.UpdateErrorText}:{ex.Message}");
 
+                    var ErrorMessage = new QUAREFEN.Common.Tool.Events.ErrorEventArgs();
+                    ErrorMessage.ErrorCode = "true";
+                    UpdateFailed?.Invoke(this, ErrorMessage);
+
                     _viewModel.NotifyOfPropertyChange(() => _viewModel.NotInstall);
                     IoC.Get<MainViewModel>().UpdateViewModel();
                 }
@@ -1202,6 +1206,9 @@ namespace TeltaDex.Modules
                 Path.GetFullPath(extractedDir),
                 Path.GetFullPath(tempRoot),
                 StringComparison.OrdinalIgnoreCase);
+            // Set once the installed folder is out of the way; until then appPath is still the
+            // installed app and a failure must leave it in place.
+            var appMovedAside = false;
 
             try
             {
@@ -1216,6 +1223,7 @@ namespace TeltaDex.Modules
                     IoC.Get<ILogManager>().SystemLogger.Info($"移动当前目录到备份:{appPath} -> {backupPath}");
                     Directory.Move(appPath, backupPath);
                 }
+                appMovedAside = true;
 
                 if (Directory.Exists(appPath))
                 {
@@ -1236,7 +1244,7 @@ namespace TeltaDex.Modules
             {
                 try
                 {
-                    if (Directory.Exists(appPath))
+                    if (appMovedAside && Directory.Exists(appPath))
                     {
                         IoC.Get<ILogManager>().SystemLogger.Error($"替换失败，清理当前目录:{appPath}");
                         Directory.Delete(appPath, true);

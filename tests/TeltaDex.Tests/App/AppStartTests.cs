@@ -47,4 +47,18 @@ public class AppStartTests
         Assert.True(Directory.Exists(TeltaDexTempHelper.GetTeltaDexCheckpointDir()));
         Directory.Delete(Path.Combine(temp, "TestApp"), true);
     }
+
+    [Fact]
+    public void Logs_UserAndSystemMessagesGoEachToTheirOwnFile()
+    {
+        var logs = new LogManager();
+        string user = Guid.NewGuid().ToString(), system = Guid.NewGuid().ToString();
+        logs.Logger.Info(user);
+        logs.SystemLogger.Info(system);
+        logs.Logger.Factory.Flush();
+
+        string Log(string folder) => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, folder, DateTime.Now.ToString("yyyy-MM-dd") + ".log"));
+        Assert.True(Log("logs").Contains(user) && !Log("logs").Contains(system), "user log");
+        Assert.True(Log("Systemlog").Contains(system) && !Log("Systemlog").Contains(user), "system log");
+    }
 }

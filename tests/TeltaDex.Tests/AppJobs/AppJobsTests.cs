@@ -205,6 +205,11 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         Assert.Equal("1.0.0", Version());
         Assert.False(Directory.Exists(temp));
         Assert.False(await (Task<bool>)Call(actuator, "RemoveBackUpAsync", app)!);
+
+        // A failure to move the installed folder aside (here a file is in the backup's place) leaves it installed.
+        File.WriteAllText(app + ".backup", "");
+        await Assert.ThrowsAsync<TargetInvocationException>(() => (Task)Call(actuator, "ReplaceWithBackupAsync", app, extracted, temp)!);
+        Assert.Equal("1.0.0", Version());
     }
 
     [Fact]

@@ -39,8 +39,7 @@ namespace TeltaDex.AOP.Attributes
         }
 
         /// <summary>
-        /// Exceptions do not reach the caller: only the message is logged and the caller gets a
-        /// null result.
+        /// An exception's message is logged and the exception goes on to the caller.
         /// </summary>
         [Advice(Kind.Around, Targets = Target.Method)]  //用于记录方法的返回值或捕获异常信息
         public object CatchException([Argument(Source.Target)] Func<object[], object> target, [Argument(Source.Name)] string methodName, [Argument(Source.Arguments)] object[] args)
@@ -54,6 +53,7 @@ namespace TeltaDex.AOP.Attributes
             catch (Exception ex)
             {
                 Logger.Info($"Exception caught in method '{methodName}': {ex.Message}");   // 记录异常信息
+                throw;
             }
 
             return result;  // 返回目标方法的结果

@@ -6,7 +6,7 @@ namespace TeltaDex.Modules.MainWindow.Controls
 {
     /// <summary>
     /// Fixed-size, topmost dialog centered on its owner. ShowDialog(owner) dims the owner while it
-    /// is open.
+    /// is open, and closing the dialog gives the owner its content back.
     /// </summary>
     public class DialogWindowBase : Window
     {
@@ -20,7 +20,12 @@ namespace TeltaDex.Modules.MainWindow.Controls
 
         private void DialogWindowBase_Closed(object sender, System.EventArgs e)
         {
-            _ = Owner.Content;
+            if (Owner?.Content is Grid bg && bg.Children.Count == 2)
+            {
+                var content = bg.Children[0];
+                bg.Children.Clear();
+                Owner.Content = content;
+            }
         }
 
         /// <summary>

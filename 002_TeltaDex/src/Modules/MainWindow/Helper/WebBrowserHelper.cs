@@ -44,12 +44,14 @@ namespace TeltaDex.Modules.MainWindow.Helper
         {
             StringBuilder retVal = new StringBuilder();
             //遍历HTML文件中的各个字符 
-            foreach (char t in HTML)
+            for (int i = 0; i < HTML.Length; i++)
             {
+                char t = HTML[i];
                 //将此字符转换为其 ASCII 编码。 
                 if (System.Convert.ToInt32(t) > 127)
                 {
-                    retVal.Append("&#" + System.Convert.ToInt32(t).ToString() + ";");
+                    // A surrogate pair is one character and gets one reference.
+                    retVal.Append("&#" + (char.IsSurrogatePair(HTML, i) ? char.ConvertToUtf32(HTML, i++) : System.Convert.ToInt32(t)).ToString() + ";");
                 }
                 else
                 {

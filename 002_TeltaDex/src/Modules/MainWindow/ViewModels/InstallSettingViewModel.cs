@@ -200,9 +200,9 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
                 InitVersions();
             }
-            catch
+            catch (Exception ex)
             {
-
+                IoC.Get<ILogManager>().SystemLogger.Error("加载版本信息失败:" + ex.Message);
             }
             finally
             {

@@ -873,8 +873,9 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                IoC.Get<ILogManager>().SystemLogger.Error("TeltaDex更新检查失败:" + ex.Message);
             }
         }
 

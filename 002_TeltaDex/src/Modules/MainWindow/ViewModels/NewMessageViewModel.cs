@@ -256,9 +256,9 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
             newMessageView.Activate();
             newMessageView.Topmost = false;
 
+            // Closing the window without a button returns false, also on a second showing.
+            ViewResult = false;
             newMessageView.ShowDialog();
-            // ViewResult is never reset here. Closing the window without a button returns the last
-            // value set, which is false on a new instance.
             return ViewResult;
         }
 

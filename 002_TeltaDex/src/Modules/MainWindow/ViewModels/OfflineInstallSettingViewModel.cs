@@ -369,6 +369,12 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
             }
             if (IsOffline)
             {
+                // With no version listed there is nothing to download; the dialog stays open.
+                if (SelectedVersion == null)
+                {
+                    NewMessageBox.Show(AppResources.GetVersionError ?? "", Resources.Tip ?? "", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 // The file is named after the application and version: "App" with "1.2" gives
                 // "App_1.2.exe" inside InstallPath.
                 string downloadPath = Path.Combine(InstallPath, _softwareInfo.name + "_" + SelectedVersion.versionName + ".exe");

@@ -1,6 +1,8 @@
 using Caliburn.Micro;
 using System;
 using System.ComponentModel.Composition;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 
 namespace TeltaDex.Modules.MainWindow.ViewModels
@@ -68,6 +70,18 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                 timer.Stop();
                 Retry();
             }
+        }
+
+        /// <summary>
+        /// Closing the window by its frame stops the countdown too, so no retry follows.
+        /// </summary>
+        protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
+        {
+            if (close)
+            {
+                timer.Stop();
+            }
+            return base.OnDeactivateAsync(close, cancellationToken);
         }
 
         /// <summary>

@@ -128,9 +128,9 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
             // the await.
             await Task.Run(() =>
             {
-                AppDetail.LatestVersion = Actuator.GetLatestVersion(null);
                 try
                 {
+                    AppDetail.LatestVersion = Actuator.GetLatestVersion(null);
                     AppSetting setting = TeltaDexHelper.GetAppSetting();
                     var status = Actuator.GetFuncVersions();
                     if (status != null && status.data != null)

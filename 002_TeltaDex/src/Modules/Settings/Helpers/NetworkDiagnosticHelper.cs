@@ -130,7 +130,7 @@ namespace TeltaDex.Modules.Settings.Helpers
             }
             try
             {
-                Ping p1 = new Ping();
+                using Ping p1 = new Ping();
                 PingOptions po = new PingOptions();
                 po.DontFragment = true;
                 int dataLen = 1024;
@@ -148,7 +148,8 @@ namespace TeltaDex.Modules.Settings.Helpers
                     cnt++;
                 }
                 watch.Stop();
-                if (cnt > 0)
+                // No answered ping at all means the host is unavailable, not slow.
+                if (sendBytes > 0)
                 {
                     // Integer math truncates at each step. For example, 10 successes in 200 ms
                     // give 20480/200 = 102, then ×1000 = 102000, then /1024 = 99 KB/s, which is
@@ -185,11 +186,15 @@ namespace TeltaDex.Modules.Settings.Helpers
         public static string CheckNetworkStabilityBySocket(string serverIP, int port)
         {
             string result = Resources.Stable ?? "";
+            if (_netLogger == null)
+            {
+                _netLogger = IoC.Get<ILogManager>().NetDiagnosticLogger;
+            }
             try
             {
                 byte[] bPacket = new byte[1024 * 1];
 
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 socket.Connect(serverIP, port);
                 // This timeout applies to each Receive. A peer that stays silent for 5 s causes an
                 // exception, which is reported as UnavailableText.

@@ -302,7 +302,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
             Properties.AppSettings.Default.UpdateHaveNewVersion = false;
             Properties.AppSettings.Default.Save();
 
-            Process InstallerProcess = new Process();
+            using Process InstallerProcess = new Process();
             InstallerProcess.StartInfo.FileName = InstallerPath;
             InstallerProcess.StartInfo.Arguments = "/silent /suppressmsgboxes";
             InstallerProcess.Start();

@@ -1494,7 +1494,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         DirectoryInfo f = new DirectoryInfo(path);
                         foreach (FileSystemInfo file1 in f.GetFileSystemInfos())
                         {
-                            if (file1.Attributes != FileAttributes.Directory)
+                            if (!file1.Attributes.HasFlag(FileAttributes.Directory))
                             {
                                 File.Delete(file1.FullName);
                             }
