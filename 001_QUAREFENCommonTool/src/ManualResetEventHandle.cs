@@ -110,6 +110,11 @@ public class ManualResetEventHandle<T>
     /// </summary>
     public void WaitOne()
     {
+        // The flags are set and the event reset before the timer task starts, so other threads see
+        // a wait in progress and a task that ends at once still releases this wait.
+        IsWaitOne = true;
+        IsWaitOutTime = false;
+        _ManualResetEvent.Reset();
         // The timer task sleeps through every queued time, including ones added while it sleeps,
         // then marks the wait as timed out and releases it, so the woken thread sees the flags.
         Task.Factory.StartNew(() =>
@@ -123,10 +128,6 @@ public class ManualResetEventHandle<T>
             IsWaitOutTime = true;
             _ManualResetEvent.Set();
         });
-        // The flags are set before blocking, so other threads see a wait in progress.
-        IsWaitOne = true;
-        IsWaitOutTime = false;
-        _ManualResetEvent.Reset();
         _ManualResetEvent.WaitOne();
     }
 

@@ -28,6 +28,14 @@ public class LibraryPipeTests
         }
     }
 
+    // Runs each task on the thread that starts it, so a task started inside WaitOne ends before WaitOne goes on.
+    private sealed class InlineScheduler : TaskScheduler
+    {
+        protected override void QueueTask(Task task) => TryExecuteTask(task);
+        protected override bool TryExecuteTaskInline(Task task, bool queued) => TryExecuteTask(task);
+        protected override IEnumerable<Task>? GetScheduledTasks() => null;
+    }
+
     private static async Task<(Side server, Side client)> Connect()
     {
         // Every pipe end blocks a pool thread; enough threads up front keep the link from waiting on pool growth.
@@ -89,7 +97,7 @@ public class LibraryPipeTests
     }
 
     [Fact]
-    public void ManualResetEventHandle_WaitEndsAfterAllQueuedTimes()
+    public async Task ManualResetEventHandle_WaitEndsAfterAllQueuedTimes()
     {
         var handle = new ManualResetEventHandle<int>(7, 200);
         handle.AddAwaitTimes(100);
@@ -102,5 +110,10 @@ public class LibraryPipeTests
         Assert.True(handle.IsWaitOutTime);
         Assert.False(handle.IsWaitOne);
         Assert.Equal(7, handle.GetValue());
+
+        // A second wait with nothing queued, whose timer ends before the wait blocks, times out at once.
+        await Task.Run(() => Task.Factory.StartNew(handle.WaitOne, CancellationToken.None, TaskCreationOptions.None, new InlineScheduler())).WaitAsync(Limit);
+        Assert.True(handle.IsWaitOutTime);
+        Assert.False(handle.IsWaitOne);
     }
 }
