@@ -39,6 +39,11 @@ public class ManualResetEventHandle<T>
     public bool IsWaitOutTime = false;
 
     /// <summary>
+    /// 当前等待的标记
+    /// </summary>
+    private object _Wait = new object();
+
+    /// <summary>
     /// 构造元素
     /// </summary>
     public ManualResetEventHandle(int awaittimes)
@@ -99,8 +104,10 @@ public class ManualResetEventHandle<T>
     public void Set(T? t)
     {
         // Stores the value, then releases a thread blocked in WaitOne without waiting for the
-        // queued times, so the woken thread reads the new value.
+        // queued times, so the woken thread reads the new value; a new mark stops that wait's
+        // timer task.
         _Data = t;
+        lock (_AwaitTimes) _Wait = new object();
         _ManualResetEvent.Set();
         IsWaitOne = false;
     }
@@ -117,16 +124,22 @@ public class ManualResetEventHandle<T>
         _ManualResetEvent.Reset();
         // The timer task sleeps through every queued time, including ones added while it sleeps,
         // then marks the wait as timed out and releases it, so the woken thread sees the flags.
+        // Once Set or a later wait replaces its mark, it stops without taking times or releasing.
+        object wait = _Wait = new object();
         Task.Factory.StartNew(() =>
         {
-            while (true)
+            while (wait == _Wait)
             {
                 if (!_AwaitTimes.TryDequeue(out int times)) break;
                 Thread.Sleep(times);
             }
-            IsWaitOne = false;
-            IsWaitOutTime = true;
-            _ManualResetEvent.Set();
+            lock (_AwaitTimes)
+            {
+                if (wait != _Wait) return;
+                IsWaitOne = false;
+                IsWaitOutTime = true;
+                _ManualResetEvent.Set();
+            }
         });
         _ManualResetEvent.WaitOne();
     }

@@ -97,6 +97,26 @@ public class LibraryPipeTests
     }
 
     [Fact]
+    public async Task ManualResetEventHandle_SetEndsOnlyTheWaitItReleases()
+    {
+        var handle = new ManualResetEventHandle<string>("old", 300);
+        Task first = Task.Run(handle.WaitOne);
+        while (!handle.IsWaitOne) await Task.Delay(10);
+        await Task.Delay(100);
+        handle.Set("a");
+        await first.WaitAsync(Limit);
+
+        // The first wait's 300 ms timer must not end the next wait, which has 10 s queued.
+        handle.AddAwaitTimes(10000);
+        Task second = Task.Run(handle.WaitOne);
+        await Task.Delay(1500);
+        Assert.False(second.IsCompleted);
+        handle.Set("b");
+        await second.WaitAsync(Limit);
+        Assert.False(handle.IsWaitOutTime);
+    }
+
+    [Fact]
     public async Task ManualResetEventHandle_WaitEndsAfterAllQueuedTimes()
     {
         var handle = new ManualResetEventHandle<int>(7, 200);
