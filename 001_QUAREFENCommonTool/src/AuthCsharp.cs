@@ -30,10 +30,11 @@ public static class AuthCsharp
         ).AddReferences(references)
         ;
         // The compiled library is emitted into this in-memory stream and nothing is written to
-        // disk.
+        // disk; a failed compile throws with the compiler's diagnostics.
         MemoryStream stream = new MemoryStream();
         //添加要编译的代码类               编译到内存流中
         var result = compilation.AddSyntaxTrees(CSharpSyntaxTree.ParseText(code)).Emit(stream);
+        if (!result.Success) throw new Exception("编译失败！" + string.Join(Environment.NewLine, result.Diagnostics));
         return stream;
     }
 }

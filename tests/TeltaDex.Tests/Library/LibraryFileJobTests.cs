@@ -56,6 +56,8 @@ public class LibraryFileJobTests : IDisposable
         Type calc = Assembly.Load(ms.ToArray()).GetType("Calc")!;
         Assert.Equal(42, calc.GetMethod("Twice")!.Invoke(null, new object[] { 21 }));
         Assert.Equal(7, calc.GetMethod("Code")!.Invoke(null, null));
+
+        Assert.Contains("CS0103", Assert.Throws<Exception>(() => "public static class Bad { public static int F() => y; }".BuildAssembly()).Message);
     }
 
     [Fact]
