@@ -122,7 +122,7 @@ public class PipelineLink
             if (_Stream.ContainsKey(sendID))
             {
                 // An unknown ID is dropped without error, and a failed write removes that
-                // connection.
+                // connection and throws to the sender.
                 try
                 {
                     //成功 则推送到流
@@ -133,6 +133,7 @@ public class PipelineLink
                 {
                     //失败 则移除连接
                     RemoveStream(sendID);
+                    throw;
                 }
             }
         }
@@ -296,7 +297,7 @@ public class PipelineLink
             }
 
             //获取管道返回流
-            StreamReader stream = new StreamReader(pipeClient);
+            using StreamReader stream = new StreamReader(pipeClient);
             string line = "";
             List<byte> list = new List<byte>();
             // Lines are read until the peer closes the pipe and ReadLine returns null.
