@@ -139,6 +139,9 @@ namespace QUAREFEN.Common.Tool.Implementations
                 {
                     // A missing record is created instead, so an update also works as an insert.
                     AddAppInfo(app);
+
+                    key.Close();
+                    key.Dispose();
                 }
 
             }
@@ -173,7 +176,7 @@ namespace QUAREFEN.Common.Tool.Implementations
             if (key != null)
             {
                 RegistryKey subKey = key.OpenSubKey(name, true);
-                if (subKey == null) { return null; }
+                if (subKey == null) { key.Close(); key.Dispose(); return null; }
 
                 app.Name = subKey.GetValue("Name", "") as string;
                 app.StartupArgs = subKey.GetValue("StartupArgs", "") as string;
@@ -236,6 +239,9 @@ namespace QUAREFEN.Common.Tool.Implementations
                 if (key != null)
                 {
                     key.SetValue(name, value, RegistryValueKind.String);
+
+                    key.Close();
+                    key.Dispose();
                 }
             }
             catch (Exception)
