@@ -171,6 +171,8 @@ public class SettingsJobsTests
         Assert.False(NetworkDiagnosticHelper.CheckNetworkStatus("127.0.0.1", closed));
         Assert.Equal(Resources.UnavailableText, NetworkDiagnosticHelper.CheckNetworkStabilityBySocket("127.0.0.1", closed));
         Assert.Equal(Resources.PoorText, NetworkDiagnosticHelper.CheckNetworkStabilityBySocket("127.0.0.1", WebPlatformFixture.Peer(1, Reply(16, 300))));
+        // A documentation address (RFC 5737) answers no ping.
+        Assert.Equal(Resources.UnavailableText, NetworkDiagnosticHelper.CheckNetworkStability("192.0.2.77"));
     }
 
     [Fact]
