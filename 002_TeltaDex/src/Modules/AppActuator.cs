@@ -572,7 +572,10 @@ namespace TeltaDex.Modules
 
                     var extractedDir = ResolveExtractedAppDir(tempInstallDir, parentDir.Name);
                     IoC.Get<ILogManager>().Logger.Info($"准备替换目录:{localConfig.StartupPath} <- {extractedDir}");
+                    // The app's open history is kept across the replacement, as across a reinstall.
+                    BackupOpenHistory();
                     await ReplaceWithBackupAsync(localConfig.StartupPath, extractedDir, tempInstallDir);
+                    RestoreOpenHistory(_appInfo.name);
                     IoC.Get<ILogManager>().Logger.Info("目录替换完成");
 
                     _appScriptManager.AfterInstall();//执行更新脚本
@@ -1830,7 +1833,7 @@ namespace TeltaDex.Modules
             catch (Exception e)
             {
                 IoC.Get<ILogManager>().SystemLogger.Error("启动软件失败:" + e.Message);
-                throw;
+                NewMessageBox.Show(e.Message, Resources.Error ?? "", MessageBoxButton.OK, MessageBoxImage.Information);
             }
 
         }

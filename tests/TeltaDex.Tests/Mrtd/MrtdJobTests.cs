@@ -113,10 +113,12 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         var steps = TestIoC.New<RTPCUpdateStatusViewModel>();
 
         // The reboot wait is the configured one, so the RTPC is tried at once, not after 29 s of 180.
-        Assert.False(await PasswordShownWhile(Actuator(v: version).StartUpdate1(steps, new CancellationTokenSource()).WaitAsync(TimeSpan.FromSeconds(25))),
+        // One app to adapt, which the package has no files for: its error stays in view at the end.
+        TestIoC.Get<MRTDViewModel>().IsUpdateApp = true;
+        Assert.False(await PasswordShownWhile(Actuator(v: version).StartUpdate1(steps, new CancellationTokenSource(), updateApps: ["VCarEA"]).WaitAsync(TimeSpan.FromSeconds(25))),
             "the sudo password stood in a command line on the RTPC");
 
-        Assert.Equal((AppResources.InstallDone, 100), (steps.Message, steps.SelectStepIndex));
+        Assert.Equal(($"VCarEA {AppResources.UpdateErrorText}：{AppResources.UpdateErrorText}", 100), (steps.Message, steps.SelectStepIndex));
         Assert.Contains($"\"number\":\"{version.versionName}\"", File.ReadAllText(InfoFile));
         Assert.True(File.Exists(Downloads + "mrtd-install-" + version.versionName));
         Assert.Equal(("active", "active"), (State("mrtd"), State("drtd")));
@@ -141,6 +143,15 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         Assert.Equal($"{AppResources.UpdateErrorText}:{AppResources.InstallErrorText}:{error}", steps.Message);
         Assert.Equal(!wrongLogin, File.Exists(Downloads + "mrtd-install-1.3.0"));
         Assert.Contains($"\"number\":\"{Env["RTPC_MRTD_VERSION"]}\"", File.ReadAllText(InfoFile));
+
+        // A package that can't be unpacked (a file left from an interrupted update is in the way) is the user's and stays.
+        if (!wrongLogin)
+        {
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mrtd"));
+            File.WriteAllText(Path.Combine(Path.GetTempPath(), "mrtd", "mrtd-install-1.3.0"), "");
+            await Actuator().StartUpdate1(TestIoC.New<RTPCUpdateStatusViewModel>(), new CancellationTokenSource(), package).WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.True(File.Exists(package));
+        }
         Directory.Delete(Path.GetDirectoryName(package)!, true);
     }
 

@@ -182,6 +182,7 @@ public class SettingsJobsTests
         const string host = "http://www.service-portal.example/";
         Assert.True(NetworkDiagnosticHelper.CheckNetworkAgent(host));
         Assert.True(NetworkDiagnosticHelper.CheckDNSServer("localhost"));
+        Assert.True(NetworkDiagnosticHelper.CheckDNSServer("192.0.2.77")); // a platform address given as an IP without a reverse name
 
         var before = WebRequest.DefaultWebProxy;
         int proxy = WebPlatformFixture.Peer(1, socket =>

@@ -475,7 +475,9 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                             {
                                 foreach (Process process in matchprocess)
                                 {
-                                    process.Kill();
+                                    // A process this user may not end (e.g. one running elevated)
+                                    // is left; the recheck below tells the user.
+                                    try { process.Kill(); } catch (Exception) { }
                                 }
                                 // Kill does not wait for the process to exit. The one-second
                                 // pause, which blocks the UI thread, gives the processes time to

@@ -379,8 +379,8 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         }
 
         /// <summary>
-        /// Closes with a true result only when InstallPath passes savePathCheck; otherwise an error
-        /// box is shown and the dialog stays open.
+        /// Closes with a true result only when InstallPath passes savePathCheck and a version is
+        /// selected; otherwise an error box is shown and the dialog stays open.
         /// </summary>
         public void Confirm()
         {
@@ -390,6 +390,12 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
             {
                 
                  NewMessageBox.Show(message, Resources.Tip ?? "", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            // With no version listed there is nothing to install; the dialog stays open.
+            if (SelectedVersion == null)
+            {
+                NewMessageBox.Show(AppResources.GetVersionError ?? "", Resources.Tip ?? "", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             else

@@ -242,9 +242,10 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
             _view = newMessageView;
 
             // Without an explicit Owner the main window is used so the box centres over it. If
-            // neither exists, the window keeps its default startup location.
+            // neither exists, or the box is itself the first window (and so the main window), the
+            // window keeps its default startup location.
             var owner = Owner ?? Application.Current?.MainWindow;
-            if (owner != null)
+            if (owner != null && owner != newMessageView)
             {
                 newMessageView.Owner = owner;
                 newMessageView.WindowStartupLocation = WindowStartupLocation.CenterOwner;

@@ -95,7 +95,8 @@ namespace TeltaDex.Modules.Settings.Helpers
         }
 
         /// <summary>
-        /// Passes when the name resolves. Only a SocketException counts as a failure.
+        /// Passes when the name resolves; an IP address needs no lookup. Only a SocketException
+        /// counts as a failure.
         /// </summary>
         public static bool CheckDNSServer(string address)
         {
@@ -106,7 +107,7 @@ namespace TeltaDex.Modules.Settings.Helpers
             bool flag = false;
             try
             {
-                Dns.GetHostEntry(address);
+                Dns.GetHostAddresses(address);
                 flag = true;
                 _netLogger.Info("DNS服务检查完成");
             }

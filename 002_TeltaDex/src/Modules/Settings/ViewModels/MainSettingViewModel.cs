@@ -251,7 +251,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
                 string DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
                 this.DownloadErrorMessage = DownloadErrorMessage;
             }
-            catch (System.IO.IOException ex)
+            catch (Exception ex)
             {
                 string DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
                 this.DownloadErrorMessage = DownloadErrorMessage;

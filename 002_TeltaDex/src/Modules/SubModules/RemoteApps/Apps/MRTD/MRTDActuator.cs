@@ -1010,7 +1010,11 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 }
                 catch (Exception e)
                 {
-                    File.Delete(zipFilePath);
+                    // Only the downloaded package is thrown away; a package the user chose stays.
+                    if (zipFilePath == zipPath)
+                    {
+                        File.Delete(zipFilePath);
+                    }
                     IoC.Get<ILogManager>().SystemLogger.Error($"解压MRTD失败:{e.Message}");
                     throw e;
                 }
@@ -1855,6 +1859,8 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         InstallCheck(rtpcupdatefile);
                     });
 
+                    // An app whose adaptation failed keeps its error in view to the end.
+                    string appError = null;
                     if (IoC.Get<MRTDViewModel>().IsUpdateApp && updateApps != null && updateApps.Count > 0)
                     {
                         statusViewModel.Message = Properties.Resources.UpdateComponentsText + "...";
@@ -1875,14 +1881,14 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                             }
                             catch (Exception e)
                             {
-                                statusViewModel.Message = updateApps[i] + $" {AppResources.UpdateErrorText}：{e.Message}";
+                                statusViewModel.Message = appError = updateApps[i] + $" {AppResources.UpdateErrorText}：{e.Message}";
                             }
                         }
-                        statusViewModel.Message = Properties.Resources.UpdateComponentsDone + "...";
+                        statusViewModel.Message = appError ?? Properties.Resources.UpdateComponentsDone + "...";
                         statusViewModel.SelectStepIndex1 = 5;
                         Thread.Sleep(2000);
                     }
-                    statusViewModel.Message = AppResources.InstallDone ?? "";
+                    statusViewModel.Message = appError ?? AppResources.InstallDone ?? "";
                     statusViewModel.SelectStepIndex = 100;
                     statusViewModel.SelectStepIndex1 = 100;
                 }
