@@ -58,7 +58,8 @@ public class AppStartTests
         logs.Logger.Factory.Flush();
 
         string Log(string folder) => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, folder, DateTime.Now.ToString("yyyy-MM-dd") + ".log"));
-        Assert.True(Log("logs").Contains(user) && !Log("logs").Contains(system), "user log");
-        Assert.True(Log("Systemlog").Contains(system) && !Log("Systemlog").Contains(user), "system log");
+        string userLog = Log("logs"), systemLog = Log("Systemlog");
+        Assert.True(userLog.Contains(user) && !userLog.Contains(system), "user log");
+        Assert.True(systemLog.Contains(system) && !systemLog.Contains(user), "system log");
     }
 }
