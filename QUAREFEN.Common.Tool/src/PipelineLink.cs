@@ -72,29 +72,29 @@ public class PipelineLink
         SendData(sendID, start);
         // Chunk size is 16 MiB (2^24 bytes); e.g. 40 MiB of data goes as two full chunks plus one
         // 8 MiB chunk.
-        int dataLength = 16777216;
+        int chunkSize = 16777216;
         //数据截断传输
-        if (length > dataLength)
+        if (length > chunkSize)
         {
-            int foreachCount = length / dataLength;
-            int mod = length % dataLength;
+            int chunkCount = length / chunkSize;
+            int mod = length % chunkSize;
             int lastIndex = 0;
             // The buffer is reused for every full chunk; each chunk is encoded before the next
             // copy overwrites it.
-            byte[] tmpData = new byte[dataLength];
+            byte[] chunk = new byte[chunkSize];
 
-            for (int i = 0; i < foreachCount; i++)
+            for (int i = 0; i < chunkCount; i++)
             {
-                lastIndex = i * dataLength;
-                Array.Copy(data, lastIndex, tmpData, 0, dataLength);
-                SendData(sendID, Convert.ToBase64String(tmpData));
+                lastIndex = i * chunkSize;
+                Array.Copy(data, lastIndex, chunk, 0, chunkSize);
+                SendData(sendID, Convert.ToBase64String(chunk));
             }
             //小于约定数据直接传输
             if (mod > 0)
             {
-                byte[] tmpData1 = new byte[mod];
-                Array.Copy(data, foreachCount * dataLength, tmpData1, 0, mod);
-                SendData(sendID, Convert.ToBase64String(tmpData1));
+                byte[] lastChunk = new byte[mod];
+                Array.Copy(data, chunkCount * chunkSize, lastChunk, 0, mod);
+                SendData(sendID, Convert.ToBase64String(lastChunk));
             }
             SendData(sendID, end);
             return;
@@ -143,7 +143,7 @@ public class PipelineLink
     /// 开启服务
     /// </summary>
     /// <param name="name">连接管道名称</param>
-    public void ServiceStrart(string name)
+    public void ServiceStart(string name)
     {
         try
         {
@@ -161,14 +161,14 @@ public class PipelineLink
                     ManualResetEventHandle<bool> eventHandle = new ManualResetEventHandle<bool>(1000);
                     // The outgoing pipe named by this side's ID is created before the ID is sent,
                     // so the peer has a pipe to connect to.
-                    CreationServer(cID, eventHandle);
-                    byte[] b = Encoding.UTF8.GetBytes(cID);
-                    namedPipeServerStream.Write(b, 0, b.Length);
-                    byte[] b1 = new byte[32];
+                    CreateServer(cID, eventHandle);
+                    byte[] idBytes = Encoding.UTF8.GetBytes(cID);
+                    namedPipeServerStream.Write(idBytes, 0, idBytes.Length);
+                    byte[] peerIdBytes = new byte[32];
                     // Reads the peer's 32-character ID, then connects to the pipe named by it.
-                    namedPipeServerStream.Read(b1, 0, 32);
-                    string sID = Encoding.UTF8.GetString(b1);
-                    CreationClient(cID, sID, eventHandle);
+                    namedPipeServerStream.Read(peerIdBytes, 0, 32);
+                    string sID = Encoding.UTF8.GetString(peerIdBytes);
+                    CreateClient(cID, sID, eventHandle);
                     namedPipeServerStream.Close();
                 }
             });
@@ -181,23 +181,23 @@ public class PipelineLink
     /// </summary>
     public void ClientStart(string name)
     {
-        // The client mirrors ServiceStrart: it reads the server's ID first, then sends its own.
+        // The client mirrors ServiceStart: it reads the server's ID first, then sends its own.
         Task.Factory.StartNew(() =>
         {
-            NamedPipeClientStream NamedPipeClientStream = new NamedPipeClientStream(".", name, PipeDirection.InOut);
-            NamedPipeClientStream.Connect();
-            byte[] b = new byte[32];
-            NamedPipeClientStream.Read(b, 0, 32);
-            string sID = Encoding.UTF8.GetString(b);
+            NamedPipeClientStream namedPipeClientStream = new NamedPipeClientStream(".", name, PipeDirection.InOut);
+            namedPipeClientStream.Connect();
+            byte[] peerIdBytes = new byte[32];
+            namedPipeClientStream.Read(peerIdBytes, 0, 32);
+            string sID = Encoding.UTF8.GetString(peerIdBytes);
             string cID = GetGuid();
             ManualResetEventHandle<bool> eventHandle = new ManualResetEventHandle<bool>(1000);
             // Connects to the server's outgoing pipe before sending this side's ID.
-            CreationClient(cID, sID, eventHandle);
+            CreateClient(cID, sID, eventHandle);
             byte[] buffer = Encoding.UTF8.GetBytes(cID);
-            NamedPipeClientStream.Write(buffer, 0, buffer.Length);
-            CreationServer(cID, eventHandle);
-            NamedPipeClientStream.Flush();
-            NamedPipeClientStream.Close();
+            namedPipeClientStream.Write(buffer, 0, buffer.Length);
+            CreateServer(cID, eventHandle);
+            namedPipeClientStream.Flush();
+            namedPipeClientStream.Close();
         });
     }
 
@@ -213,7 +213,7 @@ public class PipelineLink
     /// <summary>
     /// 创建服务端流
     /// </summary>
-    private void CreationServer(string serviceID, ManualResetEventHandle<bool> eventHandle)
+    private void CreateServer(string serviceID, ManualResetEventHandle<bool> eventHandle)
     {
         // Each side writes on the pipe named by its own ID and reads from the pipe named by the
         // peer's ID.
@@ -256,11 +256,11 @@ public class PipelineLink
     {
         // On the client, removing any stream also stops the link, so later Sends throw.
         if (IsClient) _IsStart = false;
-        if (_Stream.TryRemove(serviceID, out StreamWriter? ss))
+        if (_Stream.TryRemove(serviceID, out StreamWriter? writer))
         {
             try
             {
-                ss.Close();
+                writer.Close();
             }
             catch { }
         }
@@ -269,7 +269,7 @@ public class PipelineLink
     /// <summary>
     /// 创建客户端
     /// </summary>
-    private void CreationClient(string serviceID, string clientID, ManualResetEventHandle<bool> eventHandle)
+    private void CreateClient(string serviceID, string clientID, ManualResetEventHandle<bool> eventHandle)
     {
         Task.Factory.StartNew(() =>
         {
@@ -343,8 +343,8 @@ public class PipelineLink
         {
             try
             {
-                _Stream.TryRemove(item, out StreamWriter ss);
-                ss.Close();
+                _Stream.TryRemove(item, out StreamWriter writer);
+                writer.Close();
             }
             catch { }
         }
@@ -375,8 +375,8 @@ public class PipelineLink
         {
             try
             {
-                _Stream.TryRemove(item, out StreamWriter ss);
-                ss.Close();
+                _Stream.TryRemove(item, out StreamWriter writer);
+                writer.Close();
             }
             catch { }
         }

@@ -76,7 +76,7 @@ internal static class Program
         string name = "tdx-example-" + Environment.ProcessId;
         var server = Side("server", false);
         var client = Side("client", true);
-        server.Link.ServiceStrart(name);
+        server.Link.ServiceStart(name);
         client.Link.ClientStart(name);
         string serverId = await server.Id.WaitAsync(Limit), clientId = await client.Id.WaitAsync(Limit);
         client.Link.SendPipelineMessage(1, new[] { "hello" }, clientId);

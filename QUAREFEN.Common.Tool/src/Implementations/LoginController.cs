@@ -31,7 +31,7 @@ namespace QUAREFEN.Common.Tool.Implementations
             try
             {
                 // The password is sent only in this encrypted form, never as plain text.
-                string encpsw = RSAHelper.EncryptContent(password, RSAHelper.DefautPublicKey!);
+                string encryptedPassword = RSAHelper.EncryptContent(password, RSAHelper.DefaultPublicKey);
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(WebUrl.GetLoginDataUrl!);
                 if (WebUrl.Language == "en")
                 {
@@ -45,7 +45,7 @@ namespace QUAREFEN.Common.Tool.Implementations
                 var jsonData = new
                 {
                     userName = username,
-                    password =encpsw
+                    password =encryptedPassword
                 };
                 string postData = JsonConvert.SerializeObject(jsonData);
                 byte[] data = Encoding.UTF8.GetBytes(postData);
@@ -103,19 +103,19 @@ namespace QUAREFEN.Common.Tool.Implementations
         /// </summary>
         internal static string NetErrorText(WebException webex)
         {
-            string messge = Properties.Resources.NetrequestError;
+            string message = Properties.Resources.NetrequestError;
             // Connection failures (which .NET reports as UnknownError around a ConnectionError)
             // and timeouts get their own messages; every other status uses the generic one.
             switch(webex.InnerException is HttpRequestException { HttpRequestError: HttpRequestError.ConnectionError } ? WebExceptionStatus.ConnectFailure : webex.Status)
             {
                 case WebExceptionStatus.ConnectFailure:
-                    messge= Properties.Resources.NetConnectionError;
+                    message= Properties.Resources.NetConnectionError;
                     break;
                 case WebExceptionStatus.Timeout:
-                    messge=Properties.Resources.TimedoutError;
+                    message=Properties.Resources.TimedoutError;
                     break;
             }
-            return messge;
+            return message;
         }
  
     }

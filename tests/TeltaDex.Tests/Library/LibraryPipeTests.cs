@@ -43,7 +43,7 @@ public class LibraryPipeTests
         string name = "tdx" + Guid.NewGuid().ToString("N");
         var server = new Side(false);
         var client = new Side(true);
-        server.Link.ServiceStrart(name);
+        server.Link.ServiceStart(name);
         client.Link.ClientStart(name);
         await Task.WhenAll(server.Linked.Task, client.Linked.Task).WaitAsync(Limit);
         return (server, client);
