@@ -125,18 +125,18 @@ public class ConfigSet
         while ((line = reader.ReadLine()) != null)
         {
             line = line.Trim();
-            string configName;
-            string configValue;
+            string name;
+            string value;
             // Lines are split at the first ':', the form WriteConfigToFile writes; lines without
             // one are skipped.
             string[] res = line.Split(':', 2);
             if (res.Length == 2)
             {
-                configName = res[0].ToLower();
+                name = res[0].ToLower();
                 // Both name and value are lower-cased when read.
-                configValue = res[1].ToLower();
-                this.configName.Add(configName);
-                this.configValue.Add(configValue);
+                value = res[1].ToLower();
+                this.configName.Add(name);
+                this.configValue.Add(value);
             }
         }
         reader.Close();

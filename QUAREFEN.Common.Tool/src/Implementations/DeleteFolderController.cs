@@ -26,14 +26,14 @@ namespace QUAREFEN.Common.Tool.Implementations
 
                 // The total counts only top-level entries: a folder holding 3 files and 1
                 // subfolder gives 4.
-                double totalSize = GetDirectorySize(dirPath);
+                double totalCount = GetEntryCount(dirPath);
                 var progressArgs = new ProgressChangedEventArgs();
                 // Top-level names containing ".exe" are removed before the counted pass, and their
                 // count seeds the deleted tally so progress starts past them.
                 int exeCount = DeleteExeFiles(dirPath);
                 // Only this top-level call counts; nested folders are emptied without reports, so
                 // each subfolder counts as one step.
-                DeleteDirectoryContents(dirPath, totalSize, exeCount, progressArgs, true);
+                DeleteDirectoryContents(dirPath, totalCount, exeCount, progressArgs, true);
 
                 // The directory is empty by now, so the recursive flag only matters if entries
                 // appeared meanwhile.
@@ -67,18 +67,18 @@ namespace QUAREFEN.Common.Tool.Implementations
             return count;
         }
 
-        private double GetDirectorySize(string dirPath)
+        private double GetEntryCount(string dirPath)
         {
-            int fileSize = Directory.GetFiles(dirPath).Length;
-            int folderSize = Directory.GetDirectories(dirPath).Length;
-            return fileSize + folderSize;
+            int fileCount = Directory.GetFiles(dirPath).Length;
+            int folderCount = Directory.GetDirectories(dirPath).Length;
+            return fileCount + folderCount;
         }
 
         /// <summary>
-        /// deletedSize is passed by value, so increments inside a nested call never reach the
+        /// deletedCount is passed by value, so increments inside a nested call never reach the
         /// caller's tally.
         /// </summary>
-        private void DeleteDirectoryContents(string dirPath, double totalSize, double deletedSize,
+        private void DeleteDirectoryContents(string dirPath, double totalCount, double deletedCount,
     ProgressChangedEventArgs progressArgs, bool needCount = false)
         {
             foreach (var file in Directory.GetFiles(dirPath))
@@ -87,31 +87,31 @@ namespace QUAREFEN.Common.Tool.Implementations
                 fileInfo.Delete();
                 if (needCount)
                 {
-                    deletedSize++;
-                    ReportProgress(totalSize, deletedSize, progressArgs);
+                    deletedCount++;
+                    ReportProgress(totalCount, deletedCount, progressArgs);
                 }
             }
 
             foreach (var directory in Directory.GetDirectories(dirPath))
             {
-                DeleteDirectoryContents(directory, totalSize, deletedSize, progressArgs, false);
+                DeleteDirectoryContents(directory, totalCount, deletedCount, progressArgs, false);
                 DirectoryInfo directoryInfo = new DirectoryInfo(directory);
                 directoryInfo.Delete();
                 if (needCount)
                 {
-                    deletedSize++;
-                    ReportProgress(totalSize, deletedSize, progressArgs);
+                    deletedCount++;
+                    ReportProgress(totalCount, deletedCount, progressArgs);
                 }
             }
         }
 
-        private void ReportProgress(double totalSize, double deletedSize, ProgressChangedEventArgs progressArgs)
+        private void ReportProgress(double totalCount, double deletedCount, ProgressChangedEventArgs progressArgs)
         {
             // An empty folder gives a total of zero, and nothing is reported until the final 100.
-            if (totalSize > 0)
+            if (totalCount > 0)
             {
                 // With 4 entries and 1 exe, the first counted delete gives 2 of 4, so 50.
-                double progress = (double)((deletedSize * 100) / totalSize);
+                double progress = (deletedCount * 100) / totalCount;
                 progressArgs.Progress = progress;
                 DeleteProgressChanged?.Invoke(this, progressArgs);
             }

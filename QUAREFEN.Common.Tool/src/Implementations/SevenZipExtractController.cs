@@ -16,7 +16,7 @@ namespace QUAREFEN.Common.Tool.Implementations
         public ProgressChangedEventArgs progressChangedEventArgs { get; set; }
 
         public void Extract7zFileWithProgress(string zipPath, string extractPath, 
-            bool deletezip=true,bool overwrite = true)
+            bool deleteZip=true,bool overwrite = true)
         {
             // Only a .7z extension is accepted; the check is on the file name, not the content.
             if (string.IsNullOrEmpty(zipPath) 
@@ -34,10 +34,8 @@ namespace QUAREFEN.Common.Tool.Implementations
             }
             try
             {
-                var fullPath = Path.GetFullPath(zipPath);
                 ProgressChangedEventArgs progressArgs = new ProgressChangedEventArgs();
                 progressArgs.Detail = "开始解压";
-                double progress = 0;
                 // The native library must sit in a lib folder next to the running application.
                 string libPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"lib", "7z.dll");
                 if (!File.Exists(libPath))
@@ -60,8 +58,7 @@ namespace QUAREFEN.Common.Tool.Implementations
                     extractor.Extracting += (sender, e) =>
                     {
                         // PercentDone runs from 0 to 100.
-                        progress = Convert.ToDouble(e.PercentDone);
-                        progressArgs.Progress = progress;
+                        progressArgs.Progress = Convert.ToDouble(e.PercentDone);
                         progressArgs.IsCompleted = false;
                         ExtractProgressChanged?.Invoke(this, progressArgs);
 
@@ -69,7 +66,7 @@ namespace QUAREFEN.Common.Tool.Implementations
                     extractor.ExtractArchive(extractPath);
                 }
                 // The archive is deleted only after extraction returned without an exception.
-                if(deletezip)
+                if(deleteZip)
                 {
                     File.Delete(zipPath);
                 } 

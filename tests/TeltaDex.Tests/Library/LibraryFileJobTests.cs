@@ -122,7 +122,7 @@ public class LibraryFileJobTests : IDisposable
     {
         string zip = CopyArchive();
         var extractor = new SevenZipExtractController();
-        extractor.Extract7zFileWithProgress(zip, Path.Combine(_dir, "out"), deletezip: false);
+        extractor.Extract7zFileWithProgress(zip, Path.Combine(_dir, "out"), deleteZip: false);
         Assert.True(File.Exists(zip));
 
         string zipNamed = Path.ChangeExtension(zip, ".zip");
