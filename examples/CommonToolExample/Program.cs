@@ -47,14 +47,14 @@ internal static class Program
         var read = new ConfigSet(path, true);
         read.SetConfigValue("PORT", "9090");
         read.WriteConfigToFile(ConfigFile.newFile);
-        Console.WriteLine("1 ConfigSet, read back with Port changed: " + string.Join(", ", File.ReadAllLines(path)));
+        Console.WriteLine("ConfigSet, read back with Port changed: " + string.Join(", ", File.ReadAllLines(path)));
     }
 
     private static void CompileJob()
     {
         using MemoryStream ms = "public static class Greeter { public static string Hello(string n) => \"Hello, \" + n; }".BuildAssembly();
         MethodInfo hello = Assembly.Load(ms.ToArray()).GetType("Greeter")!.GetMethod("Hello")!;
-        Console.WriteLine("2 AuthCsharp: " + hello.Invoke(null, new object[] { "TeltaDex" }));
+        Console.WriteLine("AuthCsharp: " + hello.Invoke(null, new object[] { "TeltaDex" }));
     }
 
     private static (PipelineLink Link, Task<string> Id, Task<byte[]> Got) Side(string who, bool isClient)
@@ -63,7 +63,7 @@ internal static class Program
         var got = new TaskCompletionSource<byte[]>(TaskCreationOptions.RunContinuationsAsynchronously);
         var link = new PipelineLink((_, data) => got.TrySetResult(data), (state, sid, _) =>
         {
-            Console.WriteLine($"3 PipelineLink: {who} {state}");
+            Console.WriteLine($"PipelineLink: {who} {state}");
             if (state == EStateType.LINK_SUCCESS) id.TrySetResult(sid);
         }) { IsClient = isClient };
         return (link, id.Task, got.Task);
@@ -80,9 +80,9 @@ internal static class Program
         client.Link.ClientStart(name);
         string serverId = await server.Id.WaitAsync(Limit), clientId = await client.Id.WaitAsync(Limit);
         client.Link.SendPipelineMessage(1, new[] { "hello" }, clientId);
-        Console.WriteLine("3 PipelineLink: server got " + Encoding.UTF8.GetString(await server.Got.WaitAsync(Limit)));
+        Console.WriteLine("PipelineLink: server got " + Encoding.UTF8.GetString(await server.Got.WaitAsync(Limit)));
         server.Link.Send(serverId, new byte[3 * 1024 * 1024]);
-        Console.WriteLine($"3 PipelineLink: client got {(await client.Got.WaitAsync(Limit)).Length} bytes");
+        Console.WriteLine($"PipelineLink: client got {(await client.Got.WaitAsync(Limit)).Length} bytes");
         client.Link.Dispose();
         server.Link.Dispose();
     }
@@ -97,11 +97,11 @@ internal static class Program
             handle.Set("done");
         });
         handle.WaitOne();
-        Console.WriteLine($"4 ManualResetEventHandle: released by Set with \"{handle.GetValue()}\", timed out: {handle.IsWaitOutTime}");
+        Console.WriteLine($"ManualResetEventHandle: released by Set with \"{handle.GetValue()}\", timed out: {handle.IsWaitOutTime}");
         var timed = new ManualResetEventHandle<string>("none", 300);
         timed.AddAwaitTimes(200);
         timed.WaitOne();
-        Console.WriteLine($"4 ManualResetEventHandle: released after 300+200 ms with \"{timed.GetValue()}\", timed out: {timed.IsWaitOutTime}");
+        Console.WriteLine($"ManualResetEventHandle: released after 300+200 ms with \"{timed.GetValue()}\", timed out: {timed.IsWaitOutTime}");
     }
 
     private static void DeleteJob(string dir)
@@ -112,16 +112,16 @@ internal static class Program
         File.WriteAllText(Path.Combine(root, "a.txt"), "a");
         File.WriteAllText(Path.Combine(root, "sub", "b.txt"), "b");
         var deleter = new DeleteFolderController();
-        deleter.DeleteProgressChanged += (_, e) => Console.WriteLine($"5 DeleteFolderController: {e.Progress:0.##}% completed: {e.IsCompleted}");
+        deleter.DeleteProgressChanged += (_, e) => Console.WriteLine($"DeleteFolderController: {e.Progress:0.##}% completed: {e.IsCompleted}");
         deleter.DeleteDirectory(root);
-        Console.WriteLine($"5 DeleteFolderController: folder still there: {Directory.Exists(root)}");
+        Console.WriteLine($"DeleteFolderController: folder still there: {Directory.Exists(root)}");
     }
 
     private static void SevenZipJob(string dir, string? archive)
     {
         if (archive == null || !File.Exists(archive))
         {
-            Console.WriteLine("6 SevenZipExtractController: skipped; pass a .7z path, e.g. tests/TeltaDex.Tests/Data/sample.7z");
+            Console.WriteLine("SevenZipExtractController: skipped; pass a .7z path, e.g. tests/TeltaDex.Tests/Data/sample.7z");
             return;
         }
         // The controller wants <AppBase>/lib/7z.dll; the SevenZipSharp stand-in loads no native library.
@@ -132,10 +132,10 @@ internal static class Program
         File.Copy(archive, copy);
         string outDir = Path.Combine(dir, "out");
         var extractor = new SevenZipExtractController();
-        extractor.ExtractProgressChanged += (_, e) => Console.WriteLine($"6 SevenZipExtractController: {e.Progress}% completed: {e.IsCompleted}");
+        extractor.ExtractProgressChanged += (_, e) => Console.WriteLine($"SevenZipExtractController: {e.Progress}% completed: {e.IsCompleted}");
         extractor.Extract7zFileWithProgress(copy, outDir);
         foreach (string f in Directory.GetFiles(outDir, "*", SearchOption.AllDirectories))
-            Console.WriteLine($"6 SevenZipExtractController: {Path.GetRelativePath(outDir, f)} = {File.ReadAllText(f).Trim()}");
-        Console.WriteLine($"6 SevenZipExtractController: archive copy deleted: {!File.Exists(copy)}");
+            Console.WriteLine($"SevenZipExtractController: {Path.GetRelativePath(outDir, f)} = {File.ReadAllText(f).Trim()}");
+        Console.WriteLine($"SevenZipExtractController: archive copy deleted: {!File.Exists(copy)}");
     }
 }

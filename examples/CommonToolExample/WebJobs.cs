@@ -8,7 +8,7 @@ using QUAREFEN.Common.Tool.Models;
 namespace CommonToolExample;
 
 /// <summary>
-/// The library's web-platform jobs 1-5 against a running stand-in platform:
+/// The library's web-platform jobs against a running stand-in platform:
 ///   dotnet run --project stubs/WebPlatform -- --port 5080 --data /tmp/webplatform
 ///   dotnet run --project examples/CommonToolExample [-- http://127.0.0.1:5080]
 /// The address is the first http(s) argument, else Config/Service.config in the current folder
@@ -41,19 +41,19 @@ internal static class WebJobs
             var status = login.Login("demo", "demo123")!;
             var software = status.data!.user!.softwares[0];
             string token = login.Token!;
-            Console.WriteLine($"W1 login at {url.BaseUrl}: statusCode {status.data.statusCode}, softwares {string.Join(", ", status.data.user.softwares.Select(s => s.name))}");
+            Console.WriteLine($"Login at {url.BaseUrl}: statusCode {status.data.statusCode}, softwares {string.Join(", ", status.data.user.softwares.Select(s => s.name))}");
             var refused = login.Login("demo", "wrong")!.data!;
-            Console.WriteLine($"W1 wrong password: statusCode {refused.statusCode} ({refused.errorInfo})");
+            Console.WriteLine($"Wrong password: statusCode {refused.statusCode} ({refused.errorInfo})");
 
             // 2. Version checks: public (the launcher itself) and with the token (an installed app's softwareInfo.json).
             var versions = new VersionController { WebUrl = url };
             var launcher = new AppSoftwareInfo { SoftwareType = "teltadex", Branch = new Branch { Name = "Release" }, Edition = new Edition { Number = "1.0.0" } };
             var update = versions.GetPublicVersionInfo(launcher, 5000)!.data!;
-            Console.WriteLine($"W2 public check from 1.0.0: new {update.hasNewVersion}, force {update.hasForceUpdate}, newest {update.versionInfo!.LastOrDefault()?.versionName}");
+            Console.WriteLine($"Public check from 1.0.0: new {update.hasNewVersion}, force {update.hasForceUpdate}, newest {update.versionInfo!.LastOrDefault()?.versionName}");
             string info = Path.Combine(dir, "softwareInfo.json");
             File.WriteAllText(info, JsonConvert.SerializeObject(new { SoftwareType = software.name, Branch = new { Name = software.branch }, Edition = new { Number = software.versions[0].versionName } }));
             var own = versions.GetVersionInfo(info, token)!.data!;
-            Console.WriteLine($"W2 {software.name} {software.versions[0].versionName} with token: new {own.hasNewVersion}, newest {own.versionInfo!.LastOrDefault()?.versionName}");
+            Console.WriteLine($"{software.name} {software.versions[0].versionName} with token: new {own.hasNewVersion}, newest {own.versionInfo!.LastOrDefault()?.versionName}");
 
             // 3. Download: cancel part way, then the same checkpoint folder resumes it.
             string zip = Path.Combine(dir, software.name + ".zip"), checkpoints = Path.Combine(dir, "checkpoints");
@@ -62,7 +62,7 @@ internal static class WebJobs
             {
                 var first = new UpdateDownloader(url);
                 first.ProgressChanged += (s, e) => { if (e.Progress > 50) cts.Cancel(); };
-                first.Canceled += (s, e) => Console.WriteLine("W3 download canceled past 50%");
+                first.Canceled += (s, e) => Console.WriteLine("Download canceled past 50%");
                 try
                 {
                     await first.ResualeDownloadStart(zip, versionId, token, checkpoints, cts.Token, cloud: "online");
@@ -74,26 +74,26 @@ internal static class WebJobs
             var second = new UpdateDownloader(url);
             double? resumedAt = null, last = null;
             second.ProgressChanged += (s, e) => { resumedAt ??= e.Progress; last = e.Progress; };
-            second.Completed += (s, e) => Console.WriteLine($"W3 resumed at {resumedAt:0}%, ended at {last}%: {new FileInfo(zip).Length} bytes");
+            second.Completed += (s, e) => Console.WriteLine($"Download resumed at {resumedAt:0}%, ended at {last}%: {new FileInfo(zip).Length} bytes");
             await second.ResualeDownloadStart(zip, versionId, token, checkpoints, CancellationToken.None, cloud: "online");
 
             // 4. Unzip with progress, as an install does.
             string install = Path.Combine(dir, "install");
             var extractor = new ZipExtractController();
-            extractor.ExtractProgressChanged += (s, e) => { if (e.IsCompleted) Console.WriteLine($"W4 unzipped: {string.Join(", ", Directory.GetFileSystemEntries(install, "*", SearchOption.AllDirectories).Select(p => Path.GetRelativePath(install, p)))}"); };
+            extractor.ExtractProgressChanged += (s, e) => { if (e.IsCompleted) Console.WriteLine($"Unzipped: {string.Join(", ", Directory.GetFileSystemEntries(install, "*", SearchOption.AllDirectories).Select(p => Path.GetRelativePath(install, p)))}"); };
             await extractor.ExtractToDirectoryWithProgress(zip, install, true);
 
             // 5. Download records: append, replace by app name, get, remove.
             string records = Path.Combine(dir, "LatestDownloadInfo.json");
             DownloadRecoderHelper.AppendDownloadInfo(new DownloadRecoderInfo { AppName = software.name!, Id = software.versions[0].versionId!, InstallPath = install, CheckPointFilePath = "" }, records);
             DownloadRecoderHelper.AppendDownloadInfo(new DownloadRecoderInfo { AppName = software.name!, Id = versionId, InstallPath = install, CheckPointFilePath = "" }, records);
-            Console.WriteLine($"W5 record of {software.name}: version {DownloadRecoderHelper.GetRecoderInfo(records, software.name!)?.Id}");
+            Console.WriteLine($"Record of {software.name}: version {DownloadRecoderHelper.GetRecoderInfo(records, software.name!)?.Id}");
             DownloadRecoderHelper.RemoveRecoderInfo(records, software.name!);
-            Console.WriteLine($"W5 after remove: {(DownloadRecoderHelper.GetRecoderInfo(records, software.name!) == null ? "no record" : "still there")}");
+            Console.WriteLine($"After remove: {(DownloadRecoderHelper.GetRecoderInfo(records, software.name!) == null ? "no record" : "still there")}");
         }
         catch (WebException e)
         {
-            Console.WriteLine($"W  web platform at {url.BaseUrl} not reached: {e.Message} (start stubs/WebPlatform first)");
+            Console.WriteLine($"Web platform at {url.BaseUrl} not reached: {e.Message} (start stubs/WebPlatform first)");
         }
         finally
         {
