@@ -127,7 +127,7 @@ namespace TeltaDex.Modules
                         File.Delete(zipPath);
                     }
 
-                    string recoderFilePath = System.IO.Path.Combine(
+                    string recorderFilePath = System.IO.Path.Combine(
               TeltaDexTempHelper.GetTeltaDexTemp(), "LatestDownloadInfo.json");
                     _viewModel.InstallProgress = 0;
                     _cancellationTokenSource = new CancellationTokenSource();
@@ -138,7 +138,7 @@ namespace TeltaDex.Modules
                             var downloader = new UpdateDownloader(IoC.Get<MainViewModel>().WebUrlManager);
                             downloader.DownloaderReady += (sender, args) =>
                             {
-                                var recoderInfo = new DownloadRecoderInfo
+                                var recorderInfo = new DownloadRecoderInfo
                                 {
                                     AppName = _viewModel.Title,
                                     Id = selectedVersion,
@@ -149,10 +149,10 @@ namespace TeltaDex.Modules
                                 System.Windows.Application.Current.Dispatcher.Invoke(
                                  new System.Action(() =>
                                  {
-                                     _viewModel.DownloadRecoderInfo = recoderInfo;
+                                     _viewModel.DownloadRecoderInfo = recorderInfo;
                                  })
                          );
-                                DownloadRecoderHelper.AppendDownloadInfo(recoderInfo, recoderFilePath);
+                                DownloadRecoderHelper.AppendDownloadInfo(recorderInfo, recorderFilePath);
                             };
                             downloader.Completed += (sender, args) =>
                             {
@@ -168,12 +168,12 @@ namespace TeltaDex.Modules
                                     _viewModel.DownloadLabel = ((int)args.Progress).ToString() + "%";
                                 }));
                             };
-                            downloader.Canceled += (sender, artgs) =>
+                            downloader.Canceled += (sender, args) =>
                             {
                             };
                             string token = UserTokenHelper.GetToken(IoC.Get<MainViewModel>().LoginedUser.LoginUserName, IoC.Get<MainViewModel>().LoginedUser.LoginPassword, IoC.Get<MainViewModel>().WebUrlManager);
                             await downloader.ResualeDownloadStart(zipPath, selectedVersion, token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), _cancellationTokenSource.Token, cloud: "online");
-                            DownloadRecoderHelper.RemoveRecoderInfo(recoderFilePath, _viewModel.Title);
+                            DownloadRecoderHelper.RemoveRecoderInfo(recorderFilePath, _viewModel.Title);
                             _viewModel.DownloadRecoderInfo = null;
                             _viewModel.CanCancel = false;
                             _viewModel.CancelVisiable = false;
@@ -297,13 +297,13 @@ namespace TeltaDex.Modules
                             {
                                 _syslogger.Error($"Error:{e.Source}|{e.StackTrace}{e.Message}");
                             }
-                            bool continuDownload = false;
+                            bool continueDownload = false;
                             await Application.Current.Dispatcher.InvokeAsync(() =>
                             {
                                 var downloadCheck = IoC.Get<IWindowManager>().ShowDialogAsync(new OvertimeViewModel(() => { }, () => { }, 10)).Result;
-                                continuDownload = downloadCheck == true;
+                                continueDownload = downloadCheck == true;
                             });
-                            if (continuDownload)
+                            if (continueDownload)
                             {
                                 Task.Run(() =>
                                 {
@@ -409,9 +409,9 @@ namespace TeltaDex.Modules
 
                 }
             }
-            catch (Exception exr)
+            catch (Exception ex)
             {
-                IoC.Get<TeltaDex.Managers.LogManager>().Logger.Error(exr.Message);
+                IoC.Get<TeltaDex.Managers.LogManager>().Logger.Error(ex.Message);
             }
 
         }
@@ -439,7 +439,7 @@ namespace TeltaDex.Modules
         /// <summary>
         /// 更新应用程序
         /// </summary>
-        public async void UpdateApp(string versionId,bool createShotcut=false, bool isBackground = false)
+        public async void UpdateApp(string versionId,bool createShortcut=false, bool isBackground = false)
         {
 
             var backItem = IoC.Get<MainSettingViewModel>().AppUpdateList.Where(p => p.Name == _viewModel.Title && p.IsDownlaoding).FirstOrDefault();
@@ -538,7 +538,7 @@ namespace TeltaDex.Modules
                                 _viewModel.DownloadLabel = ((int)args.Progress).ToString() + "%";
                             }));
                         };
-                        downloader.Canceled += (sender, artgs) =>
+                        downloader.Canceled += (sender, args) =>
                         {
                         };
 
@@ -627,7 +627,7 @@ namespace TeltaDex.Modules
                         }
                         catch { }
                     }
-                    if (createShotcut)
+                    if (createShortcut)
                     {
                         var appPath = Path.Combine(localConfig.StartupPath, localConfig.StartupName);
                         ApplicationShortCutManager.CreateShortcut(Path.GetFileNameWithoutExtension(appPath), Environment.GetFolderPath(Environment.SpecialFolder.Desktop), appPath);
@@ -673,19 +673,19 @@ namespace TeltaDex.Modules
                     }
                     IoC.Get<ILogManager>().Logger.Error($"更新出错:" + (e.Message));
 
-                    bool continuDownload = false;
+                    bool continueDownload = false;
                     await Application.Current.Dispatcher.InvokeAsync(() =>
                     {
                         var downloadCheck = IoC.Get<IWindowManager>().ShowDialogAsync(new OvertimeViewModel(() => { }, () => { }, 10)).Result;
-                        continuDownload = downloadCheck == true;
+                        continueDownload = downloadCheck == true;
                     });
-                    if (continuDownload)
+                    if (continueDownload)
                     {
                         Task.Run(() =>
                         {
                             Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
-                                UpdateApp(versionId, createShotcut, false);
+                                UpdateApp(versionId, createShortcut, false);
                             }));
                         });
                         return;
@@ -729,7 +729,7 @@ namespace TeltaDex.Modules
                             {
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    UpdateApp(versionId, createShotcut, isBackground);
+                                    UpdateApp(versionId, createShortcut, isBackground);
                                 }));
                             });
                         }
@@ -801,7 +801,7 @@ namespace TeltaDex.Modules
                                         IoC.Get<MainSettingViewModel>().AppUpdateList.Remove(updateItem);
                                         IoC.Get<MainSettingViewModel>().UpdateShowList();
                                     }
-                                    UpdateApp(versionId, createShotcut, false);
+                                    UpdateApp(versionId, createShortcut, false);
                                 }));
                             });
                             return;
@@ -864,7 +864,7 @@ namespace TeltaDex.Modules
                             _viewModel.DownloadLabel = ((int)args.Progress).ToString() + "%";
                         }));
                     };
-                    downloader.Canceled += (sender, artgs) =>
+                    downloader.Canceled += (sender, args) =>
                     {
                     };
                     _viewModel.CanCancel = true;
@@ -1330,10 +1330,10 @@ namespace TeltaDex.Modules
         /// </summary>
         public void OpenFileDictionary()
         {
-            var ss = RegistryKeyManager.Instance.GetAppInfo(_appInfo.name).StartupPath;
-            if (Directory.Exists(ss))
+            var startupPath = RegistryKeyManager.Instance.GetAppInfo(_appInfo.name).StartupPath;
+            if (Directory.Exists(startupPath))
             {
-                Process.Start("explorer.exe", ss);
+                Process.Start("explorer.exe", startupPath);
             }
             else
             {
@@ -1662,17 +1662,17 @@ namespace TeltaDex.Modules
                 var loginStatus = vm.LoginController.Login(vm.LoginedUser?.LoginUserName, vm.LoginedUser?.LoginPassword, 5000);
                 if (loginStatus != null && loginStatus.status == "200" && int.Parse(loginStatus.data.statusCode) == 0)
                 {
-                    var go = loginStatus.data.user.softwares.Where(p => p.name == appName).FirstOrDefault();
-                    if (go != null && go.versions != null && go.versions.Count > 0)
+                    var software = loginStatus.data.user.softwares.Where(p => p.name == appName).FirstOrDefault();
+                    if (software != null && software.versions != null && software.versions.Count > 0)
                     {
-                        version = go.versions.LastOrDefault().versionName;
+                        version = software.versions.LastOrDefault().versionName;
                         if (appName == "MRTD")
                         {
                             return AppResources.MRTLatestVersion + "：" + version;
                         }
                         else
                         {
-                            return $"{AppResources.LatestVersion}：{go.branch}_{version}";
+                            return $"{AppResources.LatestVersion}：{software.branch}_{version}";
                         }
                   
 
@@ -1889,7 +1889,7 @@ namespace TeltaDex.Modules
                                 info.InstallProgress = args.Progress;
                             }));
                         };
-                        downloader.Canceled += (sender, artgs) =>
+                        downloader.Canceled += (sender, args) =>
                         {
                         };
                         string token = UserTokenHelper.GetToken(IoC.Get<MainViewModel>().LoginedUser.LoginUserName, IoC.Get<MainViewModel>().LoginedUser.LoginPassword, IoC.Get<MainViewModel>().WebUrlManager);                    
@@ -1901,7 +1901,7 @@ namespace TeltaDex.Modules
                     info.DownloadLabel = AppResources.NeedUpdate;
                     Execute.OnUIThread(() =>
                     {
-                        var mianView = IoC.Get<MainViewModel>().View;
+                        var mainView = IoC.Get<MainViewModel>().View;
                         if (IoC.Get<MainSettingViewModel>().AppUpdateList.Any(p => p.Name == info.Name))
                         {
                             if (info.Name == "VCarEM")
@@ -1909,10 +1909,10 @@ namespace TeltaDex.Modules
                                 compilersHelper = IoC.Get<MainViewModel>().CompilersHelper;
                                 var result = compilersHelper.CompilersCheckLocalFile();
                                 if (result)
-                                    mianView.notify.ShowBalloonTip(5000, "", info.Name + "  " + AppResources.DownloadDoneText, Syncfusion.Windows.Tools.Controls.BalloonTipIcon.Info);
+                                    mainView.notify.ShowBalloonTip(5000, "", info.Name + "  " + AppResources.DownloadDoneText, Syncfusion.Windows.Tools.Controls.BalloonTipIcon.Info);
                             }
                             else
-                                mianView.notify.ShowBalloonTip(5000, "", info.Name + "   " + AppResources.DownloadDoneText, Syncfusion.Windows.Tools.Controls.BalloonTipIcon.Info);
+                                mainView.notify.ShowBalloonTip(5000, "", info.Name + "   " + AppResources.DownloadDoneText, Syncfusion.Windows.Tools.Controls.BalloonTipIcon.Info);
                         }
                         _viewModel.Function.HaveNewVersion = true;
                         _viewModel.HaveNewVersion = true;
