@@ -1320,7 +1320,7 @@ namespace TeltaDex.Modules
         /// <summary>
         /// 取消下载
         /// </summary>
-        public void CanacelDownload()
+        public void CancelDownload()
         {
             _cancellationTokenSource?.Cancel();
         }
@@ -1843,7 +1843,7 @@ namespace TeltaDex.Modules
             _eventAggregator.PublishOnCurrentThreadAsync(message);
         }
 
-        public async void BackgroundUpdateApp1(AppBackUpdateInfo info, bool reDownload = false)
+        public async void BackgroundDownloadUpdate(AppBackUpdateInfo info, bool reDownload = false)
         {
        
          
@@ -1940,7 +1940,7 @@ namespace TeltaDex.Modules
                     {                            
                         Application.Current.Dispatcher.Invoke(new System.Action(() =>
                         {
-                            BackgroundUpdateApp1(info);
+                            BackgroundDownloadUpdate(info);
                         }));                            
 
                     });
@@ -1995,14 +1995,14 @@ namespace TeltaDex.Modules
         }
        
 
-        public void CanacelBackUpdate()
+        public void CancelBackUpdate()
         {
             _backUpdateCancelTokenSource?.Cancel();
             _viewModel.Function.HaveNewVersion = false;
             _viewModel.HaveNewVersion = false;
         }
 
-        public void DeleteBackupdateZip(AppBackUpdateInfo info)
+        public void DeleteBackUpdateZip(AppBackUpdateInfo info)
         {
             string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir(_appInfo.name, _appInfo.branch), _appInfo.name + "_" + info.VersionId + ".zip");
             try

@@ -137,7 +137,7 @@ public class SettingsJobsTests
         TestIoC.Set(actuator, "_appInfo", new SoftwareInfo { name = "BackgroundTestApp", branch = "Master" });
         TestIoC.Set(actuator, "_syslogger", TestIoC.Get<ILogManager>().SystemLogger);
         var item = new AppBackUpdateInfo { Name = "BackgroundTestApp", VersionId = "nope", IsCancel = true };
-        actuator.BackgroundUpdateApp1(item, reDownload: true);
+        actuator.BackgroundDownloadUpdate(item, reDownload: true);
         Assert.False(item.IsCancel);
     }
 

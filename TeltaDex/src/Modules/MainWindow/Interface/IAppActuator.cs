@@ -8,7 +8,7 @@ namespace TeltaDex.Modules.MainWindow.Interface
     {
         void DownloadApp();
         void StartApp();
-        void DeleteApp(bool needtoDelete = true);
+        void DeleteApp(bool needToCheck = true);
         Tuple<bool, VersionInfo> HasNewVersion();
         string GetVersion();
     }

@@ -633,7 +633,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
         public void DownloadCancel()
         {
-            Actuator.CanacelDownload();
+            Actuator.CancelDownload();
         }
 
         protected override Task OnActivateAsync(System.Threading.CancellationToken cancellationToken)

@@ -614,7 +614,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                         info.Branch = function.appDetailViewModel.Branch;
                                         IoC.Get<MainSettingViewModel>().AppUpdateList.Add(info);
                                         setting.UpdateShowList();
-                                        function.appDetailViewModel.Actuator.BackgroundUpdateApp1(info);
+                                        function.appDetailViewModel.Actuator.BackgroundDownloadUpdate(info);
                                     }
                                     else
                                     {
@@ -625,7 +625,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                         {
                                             if (info.IsCancel)
                                             {
-                                                function.appDetailViewModel.Actuator.BackgroundUpdateApp1(info);
+                                                function.appDetailViewModel.Actuator.BackgroundDownloadUpdate(info);
                                             }
                                             else if (info.InstallProgress == 100)
                                             {
@@ -645,7 +645,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                             }
                                             else
                                             {
-                                                function.appDetailViewModel.Actuator.BackgroundUpdateApp1(info);
+                                                function.appDetailViewModel.Actuator.BackgroundDownloadUpdate(info);
                                             }
                                         }
                                         else
@@ -654,7 +654,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                             // or finished package is deleted before the new
                                             // download starts.
                                             IoC.Get<MainSettingViewModel>().AppUpdateList.Remove(info);
-                                            function.appDetailViewModel.Actuator.DeleteBackupdateZip(info);
+                                            function.appDetailViewModel.Actuator.DeleteBackUpdateZip(info);
                                             AppBackUpdateInfo updateInfo = new AppBackUpdateInfo();
                                             updateInfo.Name = function.Title;
                                             updateInfo.Version = version.versionName;
@@ -662,7 +662,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                             updateInfo.Branch = function.appDetailViewModel.Branch;
                                             IoC.Get<MainSettingViewModel>().AppUpdateList.Add(updateInfo);
                                             setting.UpdateShowList();
-                                            function.appDetailViewModel.Actuator.BackgroundUpdateApp1(updateInfo);
+                                            function.appDetailViewModel.Actuator.BackgroundDownloadUpdate(updateInfo);
                                         }
 
                                     }

@@ -423,7 +423,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
 
             if (BackFunctionInfo != null)
             {
-                BackFunctionInfo.appDetailViewModel.Actuator.CanacelBackUpdate();  
+                BackFunctionInfo.appDetailViewModel.Actuator.CancelBackUpdate();  
                 if (item != null)
                 {
                     item.IsCancel = true;
@@ -446,7 +446,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
             if (BackFunctionInfo != null && item != null)
             {
                 item.InstallProgress = 0;
-                BackFunctionInfo.appDetailViewModel.Actuator.BackgroundUpdateApp1(item,reDownload: true);  
+                BackFunctionInfo.appDetailViewModel.Actuator.BackgroundDownloadUpdate(item,reDownload: true);  
             }
 
         }
@@ -466,7 +466,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
                         IoC.Get<MainSettingViewModel>().UpdateShowList();
                         if (BackFunctionInfo != null)
                         {
-                            BackFunctionInfo.appDetailViewModel.Actuator.DeleteBackupdateZip(appUpdateInfo);
+                            BackFunctionInfo.appDetailViewModel.Actuator.DeleteBackUpdateZip(appUpdateInfo);
                         }
                     }
                 }
