@@ -337,7 +337,7 @@ namespace TeltaDex.Modules
                             {
                                 File.Delete(zipTmpPath);
                             }
-                            DownloadRecoderHelper.RemoveRecoderInfo(_viewModel.RecoderFilePath, _viewModel.Title);
+                            DownloadRecoderHelper.RemoveRecoderInfo(_viewModel.RecorderFilePath, _viewModel.Title);
                             _viewModel.DownloadRecoderInfo = null;
                             _logger.Error("下载出错:" + e.Message);
                             if (e.InnerException != null)
@@ -363,7 +363,7 @@ namespace TeltaDex.Modules
                             {
                                 File.Delete(zipTmpPath);
                             }
-                            DownloadRecoderHelper.RemoveRecoderInfo(_viewModel.RecoderFilePath, _viewModel.Title);
+                            DownloadRecoderHelper.RemoveRecoderInfo(_viewModel.RecorderFilePath, _viewModel.Title);
                             
                             
                             _logger.Error("下载出错:" + ossEx.Message);
@@ -393,7 +393,7 @@ namespace TeltaDex.Modules
                             {
                                 File.Delete(_viewModel.DownloadRecoderInfo.CheckPointFilePath);
                             }
-                            DownloadRecoderHelper.RemoveRecoderInfo(_viewModel.RecoderFilePath, _viewModel.Title);
+                            DownloadRecoderHelper.RemoveRecoderInfo(_viewModel.RecorderFilePath, _viewModel.Title);
                             _logger.Error("下载出错:" + ex.Message);
                             if (ex.InnerException != null)
                             {

@@ -8,14 +8,14 @@ namespace TeltaDex.Modules.MainWindow.Helper
 {
     public class NewMessageBox
     {
-        public static bool Show(string messageBoxText, string caption = "", MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.Asterisk, double heigh = 180d, double width = 360d)
+        public static bool Show(string messageBoxText, string caption = "", MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.Asterisk, double height = 180d, double width = 360d)
         {
             NewMessageViewModel NewMessageViewModel = IoC.Get<NewMessageViewModel>();
             NewMessageViewModel.Message = messageBoxText;
             NewMessageViewModel.Title = caption;
             NewMessageViewModel.MessageBoxButton = button;
             NewMessageViewModel.MessageType = icon;
-            NewMessageViewModel.Height = heigh;
+            NewMessageViewModel.Height = height;
             NewMessageViewModel.Width = width;
 
             // Owner is the active window if there is one, otherwise the main window only when it
@@ -38,14 +38,14 @@ namespace TeltaDex.Modules.MainWindow.Helper
         /// <summary>
         /// Same as above, except the caller chooses the owner and no active-window lookup is done.
         /// </summary>
-        public static bool Show(Window owner, string messageBoxText, string caption = "", MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.Asterisk, double heigh = 180d, double width = 360d)
+        public static bool Show(Window owner, string messageBoxText, string caption = "", MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.Asterisk, double height = 180d, double width = 360d)
         {
             NewMessageViewModel NewMessageViewModel = IoC.Get<NewMessageViewModel>();
             NewMessageViewModel.Message = messageBoxText;
             NewMessageViewModel.Title = caption;
             NewMessageViewModel.MessageBoxButton = button;
             NewMessageViewModel.MessageType = icon;
-            NewMessageViewModel.Height = heigh;
+            NewMessageViewModel.Height = height;
             NewMessageViewModel.Width = width;
             NewMessageViewModel.Owner = owner;
             return NewMessageViewModel.ShowDialog();

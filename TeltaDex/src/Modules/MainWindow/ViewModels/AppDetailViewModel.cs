@@ -178,7 +178,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         /// <summary>
         /// A single JSON file in the temp folder holds records for all tools, keyed by Title.
         /// </summary>
-        public string RecoderFilePath { get; set; } = System.IO.Path.Combine(TeltaDexTempHelper.GetTeltaDexTemp(), "LatestDownloadInfo.json");
+        public string RecorderFilePath { get; set; } = System.IO.Path.Combine(TeltaDexTempHelper.GetTeltaDexTemp(), "LatestDownloadInfo.json");
 
         public IEnumerable<AppTag> Tags { get; set; }
 
@@ -323,12 +323,12 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
             }
            
             // Same test as NeedCompiler, passed to the actuator at creation.
-            bool needConpiler = false;
+            bool needCompiler = false;
             if (this.Title.ToLower() == "vcarem" || this.Title.ToLower() == "vcardas2")
             {
-                needConpiler = true;
+                needCompiler = true;
             }
-            Actuator = new AppActuator(this, software, needConpiler);
+            Actuator = new AppActuator(this, software, needCompiler);
             Actuator.DownloadCompleted += Actuator_DownloadCompleted;
             Actuator.DownloadFailed += Actuator_DownloadFailed;
             Actuator.UpdateCompleted += Actuator_UpdateCompleted;
@@ -541,7 +541,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         public DownloadRecoderInfo GetDownloadRecorderInfo()
         {
             // A null result means no partial download is recorded for this tool.
-            DownloadRecoderInfo result = DownloadRecoderHelper.GetRecoderInfo(this.RecoderFilePath, this.Title);
+            DownloadRecoderInfo result = DownloadRecoderHelper.GetRecoderInfo(this.RecorderFilePath, this.Title);
             return result;
         }
 
@@ -573,7 +573,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                         }
                         else
                         {
-                            DownloadRecoderHelper.RemoveRecoderInfo(this.RecoderFilePath, this.Title);
+                            DownloadRecoderHelper.RemoveRecoderInfo(this.RecorderFilePath, this.Title);
                             this.DownloadRecoderInfo = null;
                             Actuator.DownloadApp();
                         }

@@ -59,7 +59,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         string _installPath = "";
         string _header = AppResources.Retrievinginformation ?? "";
         string _branch = string.Empty;
-        bool _createShorcut = true;
+        bool _createShortcut = true;
         ObservableCollection<string> _branchs = new ObservableCollection<string>();
         ObservableCollection<SoftwareVersion> _softwareVersions = new ObservableCollection<SoftwareVersion>();
         public string Branch
@@ -102,10 +102,10 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
         public bool CreateShotcut
         {
-            get { return _createShorcut; }
+            get { return _createShortcut; }
             set
             {
-                _createShorcut = value;
+                _createShortcut = value;
                 NotifyOfPropertyChange(() => CreateShotcut);
             }
         }

@@ -25,7 +25,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         private bool _hasVersion = true;
         private ObservableCollection<VersionInfo> _versions = new ObservableCollection<VersionInfo>();
         private string _updateLog = "";
-        private bool _createShorcut = true;
+        private bool _createShortcut = true;
 
         private AppActuator Actuator { get; set; }
 
@@ -82,10 +82,10 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
         public bool CreateShotcut
         {
-            get { return _createShorcut; }
+            get { return _createShortcut; }
             set
             {
-                _createShorcut = value;
+                _createShortcut = value;
                 NotifyOfPropertyChange(() => CreateShotcut);
             }
         }

@@ -38,18 +38,18 @@ public partial class AppDetailView : UserControl
         EventHandler onRendering = null;
         onRendering = (sender, e) =>
         {
-            var elapseTime = startTime.Elapsed.TotalSeconds;
+            var elapsedTime = startTime.Elapsed.TotalSeconds;
             // The final frame still scrolls after unsubscribing.
-            if (elapseTime >= animationTime0)
+            if (elapsedTime >= animationTime0)
             {
                 CompositionTarget.Rendering -= onRendering;
                 startTime.Stop();
             }
 
             // Past remain, snap to targetOffset so the end never overshoots.
-            if (remain > Math.Abs(elapseTime * speed0))
+            if (remain > Math.Abs(elapsedTime * speed0))
             {
-                target0.ScrollToHorizontalOffset(startOffset + elapseTime * speed0);
+                target0.ScrollToHorizontalOffset(startOffset + elapsedTime * speed0);
             }
             else
             {
