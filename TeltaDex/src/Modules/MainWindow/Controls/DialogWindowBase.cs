@@ -42,12 +42,12 @@ namespace TeltaDex.Modules.MainWindow.Controls
             };
             var DialogWindowMask = mask;
             //主窗体
-            var _Content = owner.Content as UIElement;
+            var content = owner.Content as UIElement;
             // Detached first because a UIElement can have only one logical parent, so adding it to
             // the new Grid would otherwise throw.
             owner.Content = null;
             var bg = new Grid();
-            bg.Children.Add(_Content);
+            bg.Children.Add(content);
             // Added after the content so it draws on top. Alpha 128 of 255 gives roughly
             // half-transparent black.
             bg.Children.Add(DialogWindowMask);

@@ -10,13 +10,13 @@ namespace TeltaDex.Modules.MainWindow.Helper
     {
         public static bool Show(string messageBoxText, string caption = "", MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.Asterisk, double height = 180d, double width = 360d)
         {
-            NewMessageViewModel NewMessageViewModel = IoC.Get<NewMessageViewModel>();
-            NewMessageViewModel.Message = messageBoxText;
-            NewMessageViewModel.Title = caption;
-            NewMessageViewModel.MessageBoxButton = button;
-            NewMessageViewModel.MessageType = icon;
-            NewMessageViewModel.Height = height;
-            NewMessageViewModel.Width = width;
+            NewMessageViewModel messageViewModel = IoC.Get<NewMessageViewModel>();
+            messageViewModel.Message = messageBoxText;
+            messageViewModel.Title = caption;
+            messageViewModel.MessageBoxButton = button;
+            messageViewModel.MessageType = icon;
+            messageViewModel.Height = height;
+            messageViewModel.Width = width;
 
             // Owner is the active window if there is one, otherwise the main window only when it
             // is a MainView. Failing both, no owner is set.
@@ -24,15 +24,15 @@ namespace TeltaDex.Modules.MainWindow.Helper
 
             if (activeWindow != null)
             {
-                NewMessageViewModel.Owner = activeWindow;
+                messageViewModel.Owner = activeWindow;
             }
             else
             {
-                if (Application.Current.MainWindow is MainView CurrentWindow)
-                    NewMessageViewModel.Owner = CurrentWindow;    //为自己的窗口结果模式对话框设置当前主窗口为其父窗口
+                if (Application.Current.MainWindow is MainView mainView)
+                    messageViewModel.Owner = mainView;    //为自己的窗口结果模式对话框设置当前主窗口为其父窗口
             }
             // Blocks until the dialog closes and returns its result.
-            return NewMessageViewModel.ShowDialog();
+            return messageViewModel.ShowDialog();
         }
 
         /// <summary>
@@ -40,15 +40,15 @@ namespace TeltaDex.Modules.MainWindow.Helper
         /// </summary>
         public static bool Show(Window owner, string messageBoxText, string caption = "", MessageBoxButton button = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.Asterisk, double height = 180d, double width = 360d)
         {
-            NewMessageViewModel NewMessageViewModel = IoC.Get<NewMessageViewModel>();
-            NewMessageViewModel.Message = messageBoxText;
-            NewMessageViewModel.Title = caption;
-            NewMessageViewModel.MessageBoxButton = button;
-            NewMessageViewModel.MessageType = icon;
-            NewMessageViewModel.Height = height;
-            NewMessageViewModel.Width = width;
-            NewMessageViewModel.Owner = owner;
-            return NewMessageViewModel.ShowDialog();
+            NewMessageViewModel messageViewModel = IoC.Get<NewMessageViewModel>();
+            messageViewModel.Message = messageBoxText;
+            messageViewModel.Title = caption;
+            messageViewModel.MessageBoxButton = button;
+            messageViewModel.MessageType = icon;
+            messageViewModel.Height = height;
+            messageViewModel.Width = width;
+            messageViewModel.Owner = owner;
+            return messageViewModel.ShowDialog();
         }
     }
 }

@@ -216,13 +216,13 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
             var mainVM = IoC.Get<MainViewModel>();
             // Logs in again with the stored credentials; only the returned software list is used
             // here.
-            var loginSuccess = mainVM.LoginController.Login(mainVM.LoginedUser?.LoginUserName, mainVM.LoginedUser?.LoginPassword, 5000);
+            var loginStatus = mainVM.LoginController.Login(mainVM.LoginedUser?.LoginUserName, mainVM.LoginedUser?.LoginPassword, 5000);
 
             // All three checks must pass before the entry is replaced. int.Parse throws on a
             // non-numeric statusCode, and that exception reaches the catch in LoadVersionsAsync.
-            if (loginSuccess != null && loginSuccess.status == "200" && int.Parse(loginSuccess.data.statusCode) == 0)
+            if (loginStatus != null && loginStatus.status == "200" && int.Parse(loginStatus.data.statusCode) == 0)
             {
-                var sfInfos = loginSuccess.data.user.softwares;
+                var sfInfos = loginStatus.data.user.softwares;
                 // FirstOrDefault sets _softwareInfo to null if the server no longer lists an
                 // application with this name.
                 _softwareInfo = sfInfos.Where(p => p.name == _softwareInfo.name).FirstOrDefault();
@@ -270,20 +270,20 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         {
             SoftwareVersions.Clear();
 
-            List<SoftwareVersion> exitList = new List<SoftwareVersion>();
+            List<SoftwareVersion> branchVersions = new List<SoftwareVersion>();
 
             foreach (var installVersion in _softwareInfo.versions)
             {
                 if (_softwareInfo.branch == branchName)
                 {
-                    exitList.Add(installVersion);
+                    branchVersions.Add(installVersion);
                 }
 
             }
             // Versions are listed in the reverse of the server's order, so the last one received
             // is shown first and preselected. The sorted lists in _versionInfos are not used here.
-            exitList.Reverse();
-            foreach (var item in exitList)
+            branchVersions.Reverse();
+            foreach (var item in branchVersions)
             {
                 SoftwareVersions.Add(item);
             }

@@ -67,7 +67,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         private bool _showMessage;
         private bool _isDropDownOpen;
         private int _msgCount;
-        private bool _updateinstallerIsReady = false;
+        private bool _installerIsReady = false;
         private bool _isExit;
         private VersionInfo _updateVersion;
         private MainSettingViewModel mainSettingViewModel;
@@ -220,10 +220,10 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
         public bool InstallerIsReady
         {
-            get => _updateinstallerIsReady;
+            get => _installerIsReady;
             set
             {
-                _updateinstallerIsReady = value;
+                _installerIsReady = value;
                 this.NotifyOfPropertyChange(() => InstallerIsReady);
             }
         }
@@ -857,11 +857,11 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
                         // This builds the installer file name from the version, for example
                         // "1.2.3" gives TeltadexUpdate_1.2.3.exe.
-                        var latestZipFile = $"TeltadexUpdate_{item.versionName}.exe";
+                        var installerFileName = $"TeltadexUpdate_{item.versionName}.exe";
 
                         string updateInstallerPath = Path.Combine(
                             TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TeltaDex", ""),
-                            latestZipFile);
+                            installerFileName);
                         IoC.Get<MainSettingViewModel>().StartUpdate(item, updateInstallerPath);
                     }
                     else

@@ -197,11 +197,11 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         private void UpdateSoftwareInfo()
         {
             var mainVM = IoC.Get<MainViewModel>();
-            var loginSuccess = mainVM.LoginController.Login(mainVM.LoginedUser?.LoginUserName, mainVM.LoginedUser?.LoginPassword, 5000);
+            var loginStatus = mainVM.LoginController.Login(mainVM.LoginedUser?.LoginUserName, mainVM.LoginedUser?.LoginPassword, 5000);
 
-            if (loginSuccess != null && loginSuccess.status == "200" && int.Parse(loginSuccess.data.statusCode) == 0)
+            if (loginStatus != null && loginStatus.status == "200" && int.Parse(loginStatus.data.statusCode) == 0)
             {
-                var sfInfos = loginSuccess.data.user.softwares;
+                var sfInfos = loginStatus.data.user.softwares;
                 // FirstOrDefault sets _softwareInfo to null if the server no longer lists this
                 // name.
                 _softwareInfo = sfInfos.Where(p => p.name == _softwareInfo.name).FirstOrDefault();
@@ -244,19 +244,19 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         {
             SoftwareVersions.Clear();
 
-            List<SoftwareVersion> exitList = new List<SoftwareVersion>();
+            List<SoftwareVersion> branchVersions = new List<SoftwareVersion>();
 
             foreach (var installVersion in _softwareInfo.versions)
             {
                 if (_softwareInfo.branch == branchName)
                 {                  
-                        exitList.Add(installVersion);                                 
+                        branchVersions.Add(installVersion);                                 
                  
                 }
             }
             // The last version received from the server is shown first and preselected.
-            exitList.Reverse();
-            foreach (var item in exitList)
+            branchVersions.Reverse();
+            foreach (var item in branchVersions)
             {               
                     SoftwareVersions.Add(item);
                
@@ -416,8 +416,8 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                        loginController.Login(mainVM.LoginedUser.LoginUserName, mainVM.LoginedUser.LoginPassword, 10000);
 
 
-                       UpdateDownloader dw = new UpdateDownloader(IoC.Get<MainViewModel>().WebUrlManager);
-                       dw.ProgressChanged += (sender, args) =>
+                       UpdateDownloader downloader = new UpdateDownloader(IoC.Get<MainViewModel>().WebUrlManager);
+                       downloader.ProgressChanged += (sender, args) =>
                        {
                            // The handler can run off the UI thread, so Invoke moves the Header
                            // update onto the dispatcher. Progress is rounded to two places:
@@ -427,14 +427,14 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                Header = $"{AppResources.Downloading}......{Math.Round(args.Progress, 2)}%";
                            });
                        };
-                       dw.Completed += (sender, args) =>
+                       downloader.Completed += (sender, args) =>
                        {
                            IoC.Get<ILogManager>().Logger.Info("下载成功");
                        };
                        string versionId = SelectedVersion.versionId;
                        // Awaited, so the folder is opened and the dialog closed only after the
                        // download has finished.
-                       await dw.ResualeDownloadStart(downloadPath, versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(),_cancellationTokenSource.Token, "offline");
+                       await downloader.ResualeDownloadStart(downloadPath, versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(),_cancellationTokenSource.Token, "offline");
 
                        IsBusy = false;
                        Process.Start("explorer.exe", InstallPath);

@@ -32,18 +32,18 @@ public partial class AppDetailView : UserControl
         var startOffset = target0.HorizontalOffset;
         var targetOffset = target0.HorizontalOffset + speed0 * animationTime0;
         // 时间追踪定时器，动画时间作为终止条件
-        var startTime = new Stopwatch();
-        startTime.Start();
+        var stopwatch = new Stopwatch();
+        stopwatch.Start();
         // Set to null first so the lambda can unsubscribe itself.
         EventHandler onRendering = null;
         onRendering = (sender, e) =>
         {
-            var elapsedTime = startTime.Elapsed.TotalSeconds;
+            var elapsedTime = stopwatch.Elapsed.TotalSeconds;
             // The final frame still scrolls after unsubscribing.
             if (elapsedTime >= animationTime0)
             {
                 CompositionTarget.Rendering -= onRendering;
-                startTime.Stop();
+                stopwatch.Stop();
             }
 
             // Past remain, snap to targetOffset so the end never overshoots.
