@@ -1386,7 +1386,7 @@ namespace TeltaDex.Modules
             if (canDelete.Value)
             {
                 System.Threading.Thread.Sleep(500);
-                TryDeleteApp(needToCheck ? true : false);
+                TryDeleteApp(needToCheck);
             }
             _viewModel.MainButtonEnable = true;
            

@@ -40,7 +40,6 @@ namespace TeltaDex.Modules.MainWindow.Controls
             {
                 Background = new SolidColorBrush(Color.FromArgb(128, 0, 0, 0))
             };
-            var DialogWindowMask = mask;
             //主窗体
             var content = owner.Content as UIElement;
             // Detached first because a UIElement can have only one logical parent, so adding it to
@@ -50,7 +49,7 @@ namespace TeltaDex.Modules.MainWindow.Controls
             bg.Children.Add(content);
             // Added after the content so it draws on top. Alpha 128 of 255 gives roughly
             // half-transparent black.
-            bg.Children.Add(DialogWindowMask);
+            bg.Children.Add(mask);
             owner.Content = bg;
             //设置对话框的父窗口为主窗口 
             Owner = owner;

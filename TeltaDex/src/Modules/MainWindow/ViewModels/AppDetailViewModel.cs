@@ -318,8 +318,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
             if (software.images != null)
             {
-                List<Shot> shots = software.images.Select(image => new Shot { ImagePath = image }).ToList();
-                this.Shots = shots;
+                this.Shots = software.images.Select(image => new Shot { ImagePath = image }).ToList();
             }
            
             // Same test as NeedCompiler, passed to the actuator at creation.
@@ -541,8 +540,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         public DownloadRecoderInfo GetDownloadRecorderInfo()
         {
             // A null result means no partial download is recorded for this tool.
-            DownloadRecoderInfo result = DownloadRecoderHelper.GetRecoderInfo(this.RecorderFilePath, this.Title);
-            return result;
+            return DownloadRecoderHelper.GetRecoderInfo(this.RecorderFilePath, this.Title);
         }
 
         public void Install()

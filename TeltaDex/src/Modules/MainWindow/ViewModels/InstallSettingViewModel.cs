@@ -353,18 +353,17 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         /// </summary>
         bool savePathCheck(string savePath, out string message)
         {
-            var proPath = savePath;
-            if (String.IsNullOrEmpty(proPath))
+            if (String.IsNullOrEmpty(savePath))
             {
                 message = AppResources.PathNotNull ?? "";
                 return false;
             }
-            if (System.Text.RegularExpressions.Regex.IsMatch(proPath, "[一-\u9fa5]"))//匹配汉字
+            if (System.Text.RegularExpressions.Regex.IsMatch(savePath, "[一-\u9fa5]"))//匹配汉字
             {
                 message = AppResources.PathNoChinese ?? "";
                 return false;
             }
-            if (proPath.Any(x => char.IsWhiteSpace(x)))
+            if (savePath.Any(x => char.IsWhiteSpace(x)))
             {
                 message = AppResources.PathNoSpace ?? "";
                 return false;

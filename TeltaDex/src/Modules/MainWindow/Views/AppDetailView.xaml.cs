@@ -25,12 +25,9 @@ public partial class AppDetailView : UserControl
     /// </summary>
     private void Animate(ScrollViewer target, double speed, double animationTime)
     {
-        var animationTime0 = animationTime;
-        var remain = Math.Abs(speed * animationTime0);
-        var speed0 = speed;
-        var target0 = target;
-        var startOffset = target0.HorizontalOffset;
-        var targetOffset = target0.HorizontalOffset + speed0 * animationTime0;
+        var remain = Math.Abs(speed * animationTime);
+        var startOffset = target.HorizontalOffset;
+        var targetOffset = target.HorizontalOffset + speed * animationTime;
         // 时间追踪定时器，动画时间作为终止条件
         var stopwatch = new Stopwatch();
         stopwatch.Start();
@@ -40,20 +37,20 @@ public partial class AppDetailView : UserControl
         {
             var elapsedTime = stopwatch.Elapsed.TotalSeconds;
             // The final frame still scrolls after unsubscribing.
-            if (elapsedTime >= animationTime0)
+            if (elapsedTime >= animationTime)
             {
                 CompositionTarget.Rendering -= onRendering;
                 stopwatch.Stop();
             }
 
             // Past remain, snap to targetOffset so the end never overshoots.
-            if (remain > Math.Abs(elapsedTime * speed0))
+            if (remain > Math.Abs(elapsedTime * speed))
             {
-                target0.ScrollToHorizontalOffset(startOffset + elapsedTime * speed0);
+                target.ScrollToHorizontalOffset(startOffset + elapsedTime * speed);
             }
             else
             {
-                target0.ScrollToHorizontalOffset(targetOffset);
+                target.ScrollToHorizontalOffset(targetOffset);
             }
         };
         CompositionTarget.Rendering += onRendering;
