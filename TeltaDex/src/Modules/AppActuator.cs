@@ -429,12 +429,12 @@ namespace TeltaDex.Modules
         {
             var registerKeyManager = RegistryKeyManager.Instance;
             var _info = registerKeyManager.GetAppInfo(_appInfo.name);
-            Dictionary<int, string> process = new Dictionary<int, string>();
+            Dictionary<int, string> processes = new Dictionary<int, string>();
             await Task.Run(() =>
             {
-                process = AppHelper.ProcessCheck(_info.StartupPath);
+                processes = AppHelper.ProcessCheck(_info.StartupPath);
             });
-            return process;
+            return processes;
         }
         /// <summary>
         /// 更新应用程序
@@ -463,15 +463,15 @@ namespace TeltaDex.Modules
             _viewModel.CanUpdate = false;
             _viewModel.InstallProgress = 0;
             _viewModel.DownloadLabel = AppResources.Checking ?? "";
-            var process = await CheckProcess();
-            if (process.Count > 0)
+            var processes = await CheckProcess();
+            if (processes.Count > 0)
             {
-                IoC.Get<ILogManager>().SystemLogger.Info($"检测到进程占用，数量:{process.Count}");
+                IoC.Get<ILogManager>().SystemLogger.Info($"检测到进程占用，数量:{processes.Count}");
                 var registerKeyManager = RegistryKeyManager.Instance;
                 var _info = registerKeyManager.GetAppInfo(_appInfo.name);
                 if (_info != null)
                 {
-                    AppHelper.TryCloseProcesses(process); //尝试关闭进程
+                    AppHelper.TryCloseProcesses(processes); //尝试关闭进程
                     var recheck = AppHelper.ProcessCheck(_info.StartupPath);
                     if (recheck.Count > 0)
                     {
@@ -1364,15 +1364,15 @@ namespace TeltaDex.Modules
             }
 
             //执行一个进程检查
-            var process = await CheckProcess();
+            var processes = await CheckProcess();
             _viewModel.Installing = false;
             _viewModel.DownloadLabel = "";
 
             bool? canDelete = false;
-            if (process.Count > 0)
+            if (processes.Count > 0)
             {
 
-                AppProcessCheckViewModel pcVm = new AppProcessCheckViewModel(process);
+                AppProcessCheckViewModel pcVm = new AppProcessCheckViewModel(processes);
                 Execute.OnUIThread(() =>
                 {
 

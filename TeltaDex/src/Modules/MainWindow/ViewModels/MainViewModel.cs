@@ -57,7 +57,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         private System.Timers.Timer _timer = new System.Timers.Timer();
         private ObservableCollection<FunctionPage> pages;
         private string _msgIconPath = "MainView/msg-default.png";
-        private string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MessageFile.json");
+        private string messageFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MessageFile.json");
         private string localPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TeltaDex");
         private FunctionPage selectedPage;
         private User _user;
@@ -956,17 +956,17 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         /// </summary>
         public void SaveMessages(ObservableCollection<MessageInfo> messages)
         {
-            if (!File.Exists(filePath))
+            if (!File.Exists(messageFilePath))
             {
                 // 如果文件不存在，创建一个新的文件
-                using (File.Create(filePath))
+                using (File.Create(messageFilePath))
                 {
                     // 创建文件后不写入任何内容
                 }
             }
             string jsonString = JsonConvert.SerializeObject(messages);
             // The whole file is replaced with the serialized message list.
-            File.WriteAllText(filePath, jsonString);
+            File.WriteAllText(messageFilePath, jsonString);
         }
 
         /// <summary>
