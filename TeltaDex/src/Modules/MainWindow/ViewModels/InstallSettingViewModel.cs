@@ -59,7 +59,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         string _installPath = "";
         string _header = AppResources.Retrievinginformation ?? "";
         string _branch = string.Empty;
-        bool _createShorcut = true;
+        bool _createShortcut = true;
         ObservableCollection<string> _branchs = new ObservableCollection<string>();
         ObservableCollection<SoftwareVersion> _softwareVersions = new ObservableCollection<SoftwareVersion>();
         public string Branch
@@ -102,10 +102,10 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
         public bool CreateShotcut
         {
-            get { return _createShorcut; }
+            get { return _createShortcut; }
             set
             {
-                _createShorcut = value;
+                _createShortcut = value;
                 NotifyOfPropertyChange(() => CreateShotcut);
             }
         }
@@ -216,13 +216,13 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
             var mainVM = IoC.Get<MainViewModel>();
             // Logs in again with the stored credentials; only the returned software list is used
             // here.
-            var loginSuccess = mainVM.LoginController.Login(mainVM.LoginedUser?.LoginUserName, mainVM.LoginedUser?.LoginPassword, 5000);
+            var loginStatus = mainVM.LoginController.Login(mainVM.LoginedUser?.LoginUserName, mainVM.LoginedUser?.LoginPassword, 5000);
 
             // All three checks must pass before the entry is replaced. int.Parse throws on a
             // non-numeric statusCode, and that exception reaches the catch in LoadVersionsAsync.
-            if (loginSuccess != null && loginSuccess.status == "200" && int.Parse(loginSuccess.data.statusCode) == 0)
+            if (loginStatus != null && loginStatus.status == "200" && int.Parse(loginStatus.data.statusCode) == 0)
             {
-                var sfInfos = loginSuccess.data.user.softwares;
+                var sfInfos = loginStatus.data.user.softwares;
                 // FirstOrDefault sets _softwareInfo to null if the server no longer lists an
                 // application with this name.
                 _softwareInfo = sfInfos.Where(p => p.name == _softwareInfo.name).FirstOrDefault();
@@ -270,20 +270,20 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         {
             SoftwareVersions.Clear();
 
-            List<SoftwareVersion> exitList = new List<SoftwareVersion>();
+            List<SoftwareVersion> branchVersions = new List<SoftwareVersion>();
 
             foreach (var installVersion in _softwareInfo.versions)
             {
                 if (_softwareInfo.branch == branchName)
                 {
-                    exitList.Add(installVersion);
+                    branchVersions.Add(installVersion);
                 }
 
             }
             // Versions are listed in the reverse of the server's order, so the last one received
             // is shown first and preselected. The sorted lists in _versionInfos are not used here.
-            exitList.Reverse();
-            foreach (var item in exitList)
+            branchVersions.Reverse();
+            foreach (var item in branchVersions)
             {
                 SoftwareVersions.Add(item);
             }
@@ -353,18 +353,17 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         /// </summary>
         bool savePathCheck(string savePath, out string message)
         {
-            var proPath = savePath;
-            if (String.IsNullOrEmpty(proPath))
+            if (String.IsNullOrEmpty(savePath))
             {
                 message = AppResources.PathNotNull ?? "";
                 return false;
             }
-            if (System.Text.RegularExpressions.Regex.IsMatch(proPath, "[一-\u9fa5]"))//匹配汉字
+            if (System.Text.RegularExpressions.Regex.IsMatch(savePath, "[一-\u9fa5]"))//匹配汉字
             {
                 message = AppResources.PathNoChinese ?? "";
                 return false;
             }
-            if (proPath.Any(x => char.IsWhiteSpace(x)))
+            if (savePath.Any(x => char.IsWhiteSpace(x)))
             {
                 message = AppResources.PathNoSpace ?? "";
                 return false;

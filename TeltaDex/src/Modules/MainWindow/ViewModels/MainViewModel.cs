@@ -57,7 +57,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         private System.Timers.Timer _timer = new System.Timers.Timer();
         private ObservableCollection<FunctionPage> pages;
         private string _msgIconPath = "MainView/msg-default.png";
-        private string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MessageFile.json");
+        private string messageFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MessageFile.json");
         private string localPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TeltaDex");
         private FunctionPage selectedPage;
         private User _user;
@@ -67,7 +67,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         private bool _showMessage;
         private bool _isDropDownOpen;
         private int _msgCount;
-        private bool _updateinstallerIsReady = false;
+        private bool _installerIsReady = false;
         private bool _isExit;
         private VersionInfo _updateVersion;
         private MainSettingViewModel mainSettingViewModel;
@@ -220,10 +220,10 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
         public bool InstallerIsReady
         {
-            get => _updateinstallerIsReady;
+            get => _installerIsReady;
             set
             {
-                _updateinstallerIsReady = value;
+                _installerIsReady = value;
                 this.NotifyOfPropertyChange(() => InstallerIsReady);
             }
         }
@@ -614,7 +614,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                         info.Branch = function.appDetailViewModel.Branch;
                                         IoC.Get<MainSettingViewModel>().AppUpdateList.Add(info);
                                         setting.UpdateShowList();
-                                        function.appDetailViewModel.Actuator.BackgroundUpdateApp1(info);
+                                        function.appDetailViewModel.Actuator.BackgroundDownloadUpdate(info);
                                     }
                                     else
                                     {
@@ -625,7 +625,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                         {
                                             if (info.IsCancel)
                                             {
-                                                function.appDetailViewModel.Actuator.BackgroundUpdateApp1(info);
+                                                function.appDetailViewModel.Actuator.BackgroundDownloadUpdate(info);
                                             }
                                             else if (info.InstallProgress == 100)
                                             {
@@ -645,7 +645,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                             }
                                             else
                                             {
-                                                function.appDetailViewModel.Actuator.BackgroundUpdateApp1(info);
+                                                function.appDetailViewModel.Actuator.BackgroundDownloadUpdate(info);
                                             }
                                         }
                                         else
@@ -654,7 +654,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                             // or finished package is deleted before the new
                                             // download starts.
                                             IoC.Get<MainSettingViewModel>().AppUpdateList.Remove(info);
-                                            function.appDetailViewModel.Actuator.DeleteBackupdateZip(info);
+                                            function.appDetailViewModel.Actuator.DeleteBackUpdateZip(info);
                                             AppBackUpdateInfo updateInfo = new AppBackUpdateInfo();
                                             updateInfo.Name = function.Title;
                                             updateInfo.Version = version.versionName;
@@ -662,7 +662,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                                             updateInfo.Branch = function.appDetailViewModel.Branch;
                                             IoC.Get<MainSettingViewModel>().AppUpdateList.Add(updateInfo);
                                             setting.UpdateShowList();
-                                            function.appDetailViewModel.Actuator.BackgroundUpdateApp1(updateInfo);
+                                            function.appDetailViewModel.Actuator.BackgroundDownloadUpdate(updateInfo);
                                         }
 
                                     }
@@ -857,11 +857,11 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
                         // This builds the installer file name from the version, for example
                         // "1.2.3" gives TeltadexUpdate_1.2.3.exe.
-                        var latestZipFile = $"TeltadexUpdate_{item.versionName}.exe";
+                        var installerFileName = $"TeltadexUpdate_{item.versionName}.exe";
 
                         string updateInstallerPath = Path.Combine(
                             TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TeltaDex", ""),
-                            latestZipFile);
+                            installerFileName);
                         IoC.Get<MainSettingViewModel>().StartUpdate(item, updateInstallerPath);
                     }
                     else
@@ -956,17 +956,17 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         /// </summary>
         public void SaveMessages(ObservableCollection<MessageInfo> messages)
         {
-            if (!File.Exists(filePath))
+            if (!File.Exists(messageFilePath))
             {
                 // 如果文件不存在，创建一个新的文件
-                using (File.Create(filePath))
+                using (File.Create(messageFilePath))
                 {
                     // 创建文件后不写入任何内容
                 }
             }
             string jsonString = JsonConvert.SerializeObject(messages);
             // The whole file is replaced with the serialized message list.
-            File.WriteAllText(filePath, jsonString);
+            File.WriteAllText(messageFilePath, jsonString);
         }
 
         /// <summary>

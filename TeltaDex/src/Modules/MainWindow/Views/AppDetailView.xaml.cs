@@ -25,35 +25,32 @@ public partial class AppDetailView : UserControl
     /// </summary>
     private void Animate(ScrollViewer target, double speed, double animationTime)
     {
-        var animationTime0 = animationTime;
-        var remain = Math.Abs(speed * animationTime0);
-        var speed0 = speed;
-        var target0 = target;
-        var startOffset = target0.HorizontalOffset;
-        var targetOffset = target0.HorizontalOffset + speed0 * animationTime0;
+        var remain = Math.Abs(speed * animationTime);
+        var startOffset = target.HorizontalOffset;
+        var targetOffset = target.HorizontalOffset + speed * animationTime;
         // 时间追踪定时器，动画时间作为终止条件
-        var startTime = new Stopwatch();
-        startTime.Start();
+        var stopwatch = new Stopwatch();
+        stopwatch.Start();
         // Set to null first so the lambda can unsubscribe itself.
         EventHandler onRendering = null;
         onRendering = (sender, e) =>
         {
-            var elapseTime = startTime.Elapsed.TotalSeconds;
+            var elapsedTime = stopwatch.Elapsed.TotalSeconds;
             // The final frame still scrolls after unsubscribing.
-            if (elapseTime >= animationTime0)
+            if (elapsedTime >= animationTime)
             {
                 CompositionTarget.Rendering -= onRendering;
-                startTime.Stop();
+                stopwatch.Stop();
             }
 
             // Past remain, snap to targetOffset so the end never overshoots.
-            if (remain > Math.Abs(elapseTime * speed0))
+            if (remain > Math.Abs(elapsedTime * speed))
             {
-                target0.ScrollToHorizontalOffset(startOffset + elapseTime * speed0);
+                target.ScrollToHorizontalOffset(startOffset + elapsedTime * speed);
             }
             else
             {
-                target0.ScrollToHorizontalOffset(targetOffset);
+                target.ScrollToHorizontalOffset(targetOffset);
             }
         };
         CompositionTarget.Rendering += onRendering;
