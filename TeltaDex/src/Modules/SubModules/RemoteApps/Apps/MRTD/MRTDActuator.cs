@@ -60,13 +60,13 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
         public string IpAddress { get; set; }
         
         private int _remainingSeconds = 360; //RTPC重启等待时间
-        public SoftwareVersion MRTDVerion { get; set; }//当前升级版本
+        public SoftwareVersion MRTDVersion { get; set; }//当前升级版本
         public IBusyIndicatorWindow viewModel { get; set; }
         private string ToolPath = Path.Combine(Environment.CurrentDirectory, "Tools");
         private string TempPath = Path.GetTempPath();
         private string MrtdPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexTemp(), "MRTD");
         CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
-        public CancellationTokenSource UpdateancellationTokenSource
+        public CancellationTokenSource UpdateCancellationTokenSource
         {
             get
             {
@@ -77,20 +77,20 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
 
 
-        public MRTDActuator(string username, string password,string rootPassword, string ipAddress,SoftwareVersion mrtdVerion)
+        public MRTDActuator(string username, string password,string rootPassword, string ipAddress,SoftwareVersion mrtdVersion)
         {
             Username = username;
             Password = password;
             RootPassword = rootPassword;
             IpAddress = ipAddress;
-            MRTDVerion = mrtdVerion;
+            MRTDVersion = mrtdVersion;
             viewModel = IoC.Get<MRTDViewModel>();
             _eventAggregator = IoC.Get<IEventAggregator>();
             SetMrtdPath();
         }
-        public MRTDActuator(SoftwareVersion mrtdVerion,IBusyIndicatorWindow busyIndicatorWindow)
+        public MRTDActuator(SoftwareVersion mrtdVersion,IBusyIndicatorWindow busyIndicatorWindow)
         {
-            MRTDVerion = mrtdVerion;
+            MRTDVersion = mrtdVersion;
             viewModel=busyIndicatorWindow;
             _eventAggregator = IoC.Get<IEventAggregator>();
             SetMrtdPath();
@@ -98,14 +98,14 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         private void SetMrtdPath()
         {
-            if (MRTDVerion != null)
+            if (MRTDVersion != null)
             {
-                branchPath = Path.Combine(MrtdPath, MRTDVerion.branch);
+                branchPath = Path.Combine(MrtdPath, MRTDVersion.branch);
                 if (!Directory.Exists(branchPath))
                 {
                     Directory.CreateDirectory(branchPath);
                 }
-                zipPath = Path.Combine(branchPath, "mrtd_" + MRTDVerion.versionName + ".zip");
+                zipPath = Path.Combine(branchPath, "mrtd_" + MRTDVersion.versionName + ".zip");
             }
             linuxMrtdFilePath = Path.Combine(Path.GetTempPath(), "mrtd", "mrtd.tar.gz");
             WindowsMrtdPath = Path.Combine(Path.GetTempPath(), "mrtd", "windows");
@@ -198,7 +198,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 viewModel.BusyMessage = AppResources.Retrievinginformation;
                 if (rtpcupdatefile == null)
                 {
-                    CompareMRTDVersion(MRTDVerion.versionName, currentVersion);
+                    CompareMRTDVersion(MRTDVersion.versionName, currentVersion);
                     viewModel.BusyMessage = AppResources.Downloading + "RTPC";
                     await DownloadMRTD();
                     viewModel.BusyMessage = AppResources.Unzipping + "RTPC";
@@ -640,7 +640,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                             string success = JsonConvert.DeserializeObject<AppSoftwareInfo>(CheckInstallCommand.Result).Edition.Number.Trim();
                             if (localPath == null)
                             {
-                                responseVersion = MRTDVerion.versionName.Trim();
+                                responseVersion = MRTDVersion.versionName.Trim();
                             }
                             else
                             {
@@ -690,7 +690,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 string updateFile = "";
                 if (localpath == null)
                 {
-                    updateFile = GetMRTDInstallFileName(Path.Combine(Path.GetTempPath(), "mrtd"), MRTDVerion.versionName);
+                    updateFile = GetMRTDInstallFileName(Path.Combine(Path.GetTempPath(), "mrtd"), MRTDVersion.versionName);
 
                 }
                 else
@@ -901,14 +901,14 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         }
 
-        private int CompareMRTDVersion(string selectiedVerison, string currentVersion)
+        private int CompareMRTDVersion(string selectedVersion, string currentVersion)
         {
             if (currentVersion == null)
             {
                 return 1;
             }
             var select = new Version(currentVersion);
-            var current = new Version(selectiedVerison);
+            var current = new Version(selectedVersion);
             int comparisonResult = current.CompareTo(select);
 
             return comparisonResult;
@@ -952,7 +952,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         viewModel.BusyMessage = AppResources.Downloading + "MRTD......" + ((int)args.Progress).ToString() + "%";
                     });
                 };
-                downloader.Canceled += (sender, artgs) =>
+                downloader.Canceled += (sender, args) =>
                 {
 
                 };
@@ -975,7 +975,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 }
                 if (!File.Exists(zipPath))
                 {
-                    await downloader.ResualeDownloadStart(zipPath, MRTDVerion.versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), cancellationToken.Token);
+                    await downloader.ResualeDownloadStart(zipPath, MRTDVersion.versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), cancellationToken.Token);
                 }
             }
             catch (Exception e)
@@ -1032,7 +1032,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 string updateFile = "";
                 if (localPath == null)
                 {
-                    updateFile = GetMRTDInstallFileName(Path.Combine(Path.GetTempPath(), "mrtd"), MRTDVerion.versionName);
+                    updateFile = GetMRTDInstallFileName(Path.Combine(Path.GetTempPath(), "mrtd"), MRTDVersion.versionName);
 
                 }
                 else
@@ -1108,7 +1108,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         }
 
-        private void UpdateMRTDProcee_OutputDataReceived(object sender, DataReceivedEventArgs e)
+        private void UpdateMRTDProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
             // 显示进度
 
@@ -1749,7 +1749,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
             if (rtpcupdatefile == null)
             {
                 string currentVersion = await GetMRTDVersion();
-                result = CompareMRTDVersion(MRTDVerion.versionName, currentVersion);
+                result = CompareMRTDVersion(MRTDVersion.versionName, currentVersion);
             }
             return result;
         }

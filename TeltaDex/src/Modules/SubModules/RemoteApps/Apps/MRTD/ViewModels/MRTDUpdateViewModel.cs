@@ -27,7 +27,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         private bool _isBusy = false;
         private string _appName;
         private string _busyMessage = "";
-        private CancellationTokenSource _updateCancelTokenSouce;
+        private CancellationTokenSource _updateCancelTokenSource;
         public MRTDUpdateViewModel(string appname)
         {
             MRTDVersions = new ObservableCollection<SoftwareVersion>();
@@ -124,7 +124,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
                 MRTDActuator mrtdActuator = new MRTDActuator(SelectedVersion, this);
                 // Keeping the actuator's token lets CanCloseAsync cancel a running update. The
                 // finally block clears it.
-                _updateCancelTokenSouce = mrtdActuator.UpdateancellationTokenSource;
+                _updateCancelTokenSource = mrtdActuator.UpdateCancellationTokenSource;
                 IsBusy = true;
                 BusyMessage = $"{RTPCResources.UpdateComponentsText}";
                 // The token passed to Task.Run only stops the task from starting. Stopping
@@ -144,7 +144,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
                         Execute.OnUIThread(() => NewMessageBox.Show(ex.Message));
                         IoC.Get<ILogManager>().SystemLogger.Error($"更新MRTD失败:{ex.Message}");
                     }
-                }, _updateCancelTokenSouce.Token);
+                }, _updateCancelTokenSource.Token);
             }
             catch (Exception ex)
             {
@@ -152,7 +152,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
             }
             finally
             {              
-                _updateCancelTokenSouce = null;
+                _updateCancelTokenSource = null;
                 IsBusy = false;
                 // The temporary mrtd folder is removed after every attempt, whether it succeeded
                 // or failed.
@@ -166,8 +166,8 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         public override Task<bool> CanCloseAsync(CancellationToken cancellationToken = default)
         {
             // Closing during an update signals cancellation and does not wait for it to finish.
-            if (_updateCancelTokenSouce is not null)
-                _updateCancelTokenSouce.Cancel();
+            if (_updateCancelTokenSource is not null)
+                _updateCancelTokenSource.Cancel();
             return base.CanCloseAsync(cancellationToken);
         }
 

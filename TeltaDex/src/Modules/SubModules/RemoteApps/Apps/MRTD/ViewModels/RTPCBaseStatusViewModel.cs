@@ -6,7 +6,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
 {
     /// <summary>
     /// Base for the step-progress dialogs. StepViewItems lists the steps, SelectStepIndex marks the
-    /// current step, and Message shows the status. Subclasses fill in InitData and ExcuteData.
+    /// current step, and Message shows the status. Subclasses fill in InitData and ExecuteData.
     /// </summary>
     public class RTPCBaseStatusViewModel : Screen
     {
@@ -57,7 +57,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         /// <summary>
         /// Does nothing by default. Subclasses call these hooks from their constructors.
         /// </summary>
-        public virtual void ExcuteData()
+        public virtual void ExecuteData()
         {
 
         }

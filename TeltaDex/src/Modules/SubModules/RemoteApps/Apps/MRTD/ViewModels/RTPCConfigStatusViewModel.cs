@@ -17,9 +17,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
             Info = configInfo;
             Actuator = mrtdActuator;
             InitData();
-            // ExcuteData is async void, so the constructor returns at its first await. Exceptions
+            // ExecuteData is async void, so the constructor returns at its first await. Exceptions
             // are caught inside it.
-            ExcuteData();
+            ExecuteData();
         }
         public override void InitData()
         {
@@ -34,7 +34,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
             this.StepViewItems.Add(actionitem5);
             this.SelectStepIndex = 0;
         }
-        public async override void ExcuteData()
+        public async override void ExecuteData()
         {
             try
             {

@@ -17,7 +17,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         private string _hostName;
         private bool _isBusy;
         private bool _isMasterHost;
-        private bool _isSinmple;
+        private bool _isSimple;
         private bool _isSlaveHost;
         private bool _isGateway;
         private string _hostIPAddress;
@@ -68,10 +68,10 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         
         public bool IsSimple
         {
-            get { return _isSinmple; }
+            get { return _isSimple; }
             set
             {
-                _isSinmple = value;
+                _isSimple = value;
                 UpdateHostIpAddress();
                 NotifyOfPropertyChange(() => IsSimple);
             }

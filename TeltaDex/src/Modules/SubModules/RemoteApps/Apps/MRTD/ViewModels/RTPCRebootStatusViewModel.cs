@@ -18,10 +18,10 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         public RTPCRebootStatusViewModel(MRTDActuator actuator)
         {
             Actuator = actuator;
-            // The steps must exist before ExcuteData starts, since the actuator receives this view
+            // The steps must exist before ExecuteData starts, since the actuator receives this view
             // model while the reboot runs.
             InitData();
-            ExcuteData();
+            ExecuteData();
         }
 
         public override void InitData()
@@ -43,7 +43,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         /// async void, started from the constructor. Every exception is caught below, so none
         /// escapes.
         /// </summary>
-        public async override void ExcuteData()
+        public async override void ExecuteData()
         {
             try
             {
