@@ -60,7 +60,7 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
     {
         string message = "";
 
-        Assert.True(Actuator().SyncRTPCTimer(ref message));
+        Assert.True(Actuator().SyncRTPCTime(ref message));
 
         Assert.Equal(Resources.SyncSuccess, message);
         var set = DateTime.Parse(File.ReadAllText(Path.Combine(Env["RTPC_STATE"], "clock"))[..19]);

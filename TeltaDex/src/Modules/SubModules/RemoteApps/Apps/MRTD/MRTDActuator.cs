@@ -139,7 +139,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
         /// <summary>
         /// 同步RTPC系统时间
         /// </summary>
-        public bool SyncRTPCTimer(ref string message)
+        public bool SyncRTPCTime(ref string message)
         {
             try
             {
@@ -634,20 +634,20 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                     var CheckInstallCommand = sshClient.RunCommand("cat /opt/mrtd/SoftwareInfo.json");
                     if (CheckInstallCommand != null)
                     {
-                        string responseVersion = null;
+                        string expectedVersion = null;
                         try
                         {
-                            string success = JsonConvert.DeserializeObject<AppSoftwareInfo>(CheckInstallCommand.Result).Edition.Number.Trim();
+                            string installedVersion = JsonConvert.DeserializeObject<AppSoftwareInfo>(CheckInstallCommand.Result).Edition.Number.Trim();
                             if (localPath == null)
                             {
-                                responseVersion = MRTDVersion.versionName.Trim();
+                                expectedVersion = MRTDVersion.versionName.Trim();
                             }
                             else
                             {
                                 string pattern = @"(?<=mrtd\-install\-)\d+(\.\d+)+";
-                                responseVersion = Regex.Match(localPath, pattern).Value;
+                                expectedVersion = Regex.Match(localPath, pattern).Value;
                             }
-                            if (success.Equals(responseVersion))
+                            if (installedVersion.Equals(expectedVersion))
                             {
                                 viewModel.BusyMessage = (AppResources.Checking);
                                 Thread.Sleep(1000);
@@ -907,9 +907,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
             {
                 return 1;
             }
-            var select = new Version(currentVersion);
-            var current = new Version(selectedVersion);
-            int comparisonResult = current.CompareTo(select);
+            var current = new Version(currentVersion);
+            var selected = new Version(selectedVersion);
+            int comparisonResult = selected.CompareTo(current);
 
             return comparisonResult;
         }

@@ -486,7 +486,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
                 await Task.Run(() =>
                 {
                     // The actuator fills the captured message through ref when the sync fails.
-                    syncresult = actuator.SyncRTPCTimer(ref message);
+                    syncresult = actuator.SyncRTPCTime(ref message);
 
                 });
 

@@ -62,9 +62,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
                             // Distinct keeps first-seen order, so this is the folder of the first
                             // entry only. "mrtd/a.zip" gives "mrtd", while an entry at the archive
                             // root gives "" and fails.
-                            string filename = (from e in archive.Entries
+                            string folderName = (from e in archive.Entries
                                                select Path.GetDirectoryName(e.FullName)).Distinct().FirstOrDefault();
-                            if (filename != null && filename == "mrtd")
+                            if (folderName != null && folderName == "mrtd")
                             {
                                 var RtpcUpdateFile = (from p in archive.Entries
                                                       where p.Name.Contains("mrtd_w64.zip")
