@@ -279,7 +279,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         private bool RebootRTPC(string rtpcupdatefile = null, RTPCUpdateStatusViewModel statusViewModel = null)
         {
-            var flag = false;
+            var reconnected = false;
             //重启RTPC
             using (var sshClient = SSHHelper.GetSSHClient(IpAddress, Username, Password))
             {
@@ -320,7 +320,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         sshClient.Connect();
                         if (sshClient.IsConnected)
                         {
-                            flag = true;
+                            reconnected = true;
                             break;
                         }
                         else
@@ -355,7 +355,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                     Thread.Sleep(1000);
                 }
             }
-            return flag;
+            return reconnected;
         }
 
         /// <summary>
@@ -631,13 +631,13 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
                     //检测Installer版本是否和下位机返回的一致
 
-                    var CheckInstallCommand = sshClient.RunCommand("cat /opt/mrtd/SoftwareInfo.json");
-                    if (CheckInstallCommand != null)
+                    var checkInstallCommand = sshClient.RunCommand("cat /opt/mrtd/SoftwareInfo.json");
+                    if (checkInstallCommand != null)
                     {
                         string expectedVersion = null;
                         try
                         {
-                            string installedVersion = JsonConvert.DeserializeObject<AppSoftwareInfo>(CheckInstallCommand.Result).Edition.Number.Trim();
+                            string installedVersion = JsonConvert.DeserializeObject<AppSoftwareInfo>(checkInstallCommand.Result).Edition.Number.Trim();
                             if (localPath == null)
                             {
                                 expectedVersion = MRTDVersion.versionName.Trim();
@@ -831,10 +831,10 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 }
                 else
                 {
-                    DirectoryInfo d1 = new DirectoryInfo(d);
-                    if (d1.GetFiles().Length != 0)
+                    DirectoryInfo subDirectory = new DirectoryInfo(d);
+                    if (subDirectory.GetFiles().Length != 0)
                     {
-                        DeleteFolder(d1.FullName);////递归删除子文件夹
+                        DeleteFolder(subDirectory.FullName);////递归删除子文件夹
                     }
                     Directory.Delete(d, true);
                 }
@@ -922,12 +922,12 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
         /// <exception cref="Exception"></exception>
         private async Task DownloadMRTD(RTPCUpdateStatusViewModel statusViewModel = null, CancellationTokenSource cancellationToken = null)
         {
-            var mainviewmodel = IoC.Get<MainViewModel>();
+            var mainViewModel = IoC.Get<MainViewModel>();
             LoginController loginController = new LoginController();
-            loginController.WebUrl = mainviewmodel.WebUrlManager;
+            loginController.WebUrl = mainViewModel.WebUrlManager;
             try
             {
-                loginController.Login(mainviewmodel.LoginedUser.LoginUserName, mainviewmodel.LoginedUser.LoginPassword);
+                loginController.Login(mainViewModel.LoginedUser.LoginUserName, mainViewModel.LoginedUser.LoginPassword);
 
                 UpdateDownloader downloader = new UpdateDownloader(IoC.Get<MainViewModel>().WebUrlManager);
                 downloader.Completed += (sender, args) =>
@@ -1495,12 +1495,12 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 {
                     try
                     {
-                        DirectoryInfo f = new DirectoryInfo(path);
-                        foreach (FileSystemInfo file1 in f.GetFileSystemInfos())
+                        DirectoryInfo directory = new DirectoryInfo(path);
+                        foreach (FileSystemInfo entry in directory.GetFileSystemInfos())
                         {
-                            if (!file1.Attributes.HasFlag(FileAttributes.Directory))
+                            if (!entry.Attributes.HasFlag(FileAttributes.Directory))
                             {
-                                File.Delete(file1.FullName);
+                                File.Delete(entry.FullName);
                             }
                         }
                     }
@@ -1608,19 +1608,19 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         public RTPCStatus GetRTPCStatus()
         {
-            RTPCStatus rTPCStatus = new RTPCStatus();
+            RTPCStatus status = new RTPCStatus();
             SshClient sshClient = SSHHelper.GetSSHClient(IpAddress, Username, Password);
             try
             {
 
 
                 viewModel.BusyMessage = ("");
-                rTPCStatus.RTPCVersion = GetRTPCVersion(sshClient);
+                status.RTPCVersion = GetRTPCVersion(sshClient);
 
 
-                rTPCStatus.MRTDStatus = MRTDCheck(sshClient, true);
-                rTPCStatus.DRTDStatus = DRTDCheck(sshClient, true);
-                return rTPCStatus;
+                status.MRTDStatus = MRTDCheck(sshClient, true);
+                status.DRTDStatus = DRTDCheck(sshClient, true);
+                return status;
             }
             catch (Exception e)
             {
@@ -1718,21 +1718,21 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
             }
             try
             {
-                SshCommand cmd2 = sshClient.RunCommand("systemctl is-active drtd");
+                SshCommand cmd = sshClient.RunCommand("systemctl is-active drtd");
                 // Status : 0-ok;3-inactive
-                if (cmd2.ExitStatus == 0)
+                if (cmd.ExitStatus == 0)
                 {
-                    string result = cmd2.Result;
+                    string result = cmd.Result;
                     return true;
                 }
-                else if (cmd2.ExitStatus == 3)
+                else if (cmd.ExitStatus == 3)
                 {
-                    string error = cmd2.Result;
+                    string error = cmd.Result;
                     return false;
                 }
                 else
                 {
-                    throw new Exception(AppResources.CheckError + ":" + cmd2.Error);
+                    throw new Exception(AppResources.CheckError + ":" + cmd.Error);
                 }
             }
             catch (Exception ex)
@@ -1753,7 +1753,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
             }
             return result;
         }
-        public  async Task StartUpdate1(RTPCUpdateStatusViewModel statusViewModel, CancellationTokenSource _cancellationTokenSource1, string rtpcupdatefile = null, List<string> updateApps = null)
+        public  async Task StartUpdate1(RTPCUpdateStatusViewModel statusViewModel, CancellationTokenSource cancellationTokenSource, string rtpcupdatefile = null, List<string> updateApps = null)
         {
             var sshClient = SSHHelper.GetSSHClient(IpAddress, Username, Password);
             var sftpClient = SSHHelper.GetsftpClient(IpAddress, Username, Password);
@@ -1767,7 +1767,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 if (rtpcupdatefile == null)
                 {
                     statusViewModel.Message = Properties.AppResources.Downloading + "  RTPC";
-                    await DownloadMRTD(statusViewModel, _cancellationTokenSource1);
+                    await DownloadMRTD(statusViewModel, cancellationTokenSource);
                     statusViewModel.SelectStepIndex1 = 1;
                     await Task.Run(() => Thread.Sleep(1000));
                     statusViewModel.SelectStepIndex = 1;
@@ -1808,9 +1808,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         if (versionCheckResult != 0)
                         {
                             statusViewModel.Message = (AppResources.Uploading + " RTPC");
-                            UploadMRTD(rtpcupdatefile, statusViewModel, _cancellationTokenSource1);
+                            UploadMRTD(rtpcupdatefile, statusViewModel, cancellationTokenSource);
                             statusViewModel.CanCancel = false;
-                            if (!_cancellationTokenSource1.IsCancellationRequested)
+                            if (!cancellationTokenSource.IsCancellationRequested)
                             {
                                 statusViewModel.Message = (AppResources.InstallingText + "  RTPC");
                                 UpdateMRTDByInstaller(rtpcupdatefile);
@@ -1824,9 +1824,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         throw new Exception(AppResources.InstallErrorText + ":" + ex.Message);
                     }
 
-                }, _cancellationTokenSource1.Token);
+                }, cancellationTokenSource.Token);
                 statusViewModel.CanCancel = false;
-                if (!_cancellationTokenSource1.IsCancellationRequested)
+                if (!cancellationTokenSource.IsCancellationRequested)
                 {
                     statusViewModel.Message = (AppResources.InstallDone + "..." + Resources.RestartingRTPC);
                     statusViewModel.SelectStepIndex = 2;

@@ -211,9 +211,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         /// </summary>
         protected override void OnViewLoaded(object view)
         {
-            MRTDView lview = (MRTDView)view;
-            lview.pw.Password = Password;
-            lview.Sudopw.Password = SudoPassword;
+            MRTDView mrtdView = (MRTDView)view;
+            mrtdView.pw.Password = Password;
+            mrtdView.Sudopw.Password = SudoPassword;
         }
 
 
@@ -535,8 +535,8 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
 
         public void CheckRTPCUpdateInfo()
         {
-            var m = new RTPCUpdateSummaryViewModel();
-            IoC.Get<IWindowManager>().ShowDialogAsync(m);
+            var summaryViewModel = new RTPCUpdateSummaryViewModel();
+            IoC.Get<IWindowManager>().ShowDialogAsync(summaryViewModel);
         }
         public async void UpdateRTPCConfigInfo()
         {
@@ -582,12 +582,12 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         public void MRTDOfflineUpdate()
         {
             var v = new RTPCOfflineUpdateViewModel();
-            Dictionary<string, object> ldict = new Dictionary<string, object>
+            Dictionary<string, object> dialogSettings = new Dictionary<string, object>
                 {
                     { "ResizeMode",  ResizeMode.NoResize},
                     { "Title",  Properties.Resources.OfflineUpdate}
                 };
-            bool result = IoC.Get<IWindowManager>().ShowDialogAsync(v, null, ldict).Result == true;
+            bool result = IoC.Get<IWindowManager>().ShowDialogAsync(v, null, dialogSettings).Result == true;
             if (result)
             {
                 // The path must be set before StartUpdate runs, because StartUpdate reads this

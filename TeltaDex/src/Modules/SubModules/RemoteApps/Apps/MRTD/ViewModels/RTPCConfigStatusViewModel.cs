@@ -24,14 +24,14 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         public override void InitData()
         {
             this.Message = "";
-            var actionitem1 = new StepItem { ModelText = "修改配置" };
-            var actionitem2 = new StepItem { ModelText = "重启DRTD" };
+            var modifyConfigItem = new StepItem { ModelText = "修改配置" };
+            var restartDrtdItem = new StepItem { ModelText = "重启DRTD" };
 
-            var actionitem5 = new StepItem { ModelText = "重启完成" };
+            var restartDoneItem = new StepItem { ModelText = "重启完成" };
 
-            this.StepViewItems.Add(actionitem1);
-            this.StepViewItems.Add(actionitem2);
-            this.StepViewItems.Add(actionitem5);
+            this.StepViewItems.Add(modifyConfigItem);
+            this.StepViewItems.Add(restartDrtdItem);
+            this.StepViewItems.Add(restartDoneItem);
             this.SelectStepIndex = 0;
         }
         public async override void ExecuteData()

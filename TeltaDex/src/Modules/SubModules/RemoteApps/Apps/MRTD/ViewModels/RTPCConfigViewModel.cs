@@ -99,10 +99,10 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
             }
         }
         private string _busyMessage = "";
-        public RTPCConfigViewModel(MRTDViewModel viewModel, MRTDActuator mRTDActuator)
+        public RTPCConfigViewModel(MRTDViewModel viewModel, MRTDActuator mrtdActuator)
         {
             ViewModel = viewModel;
-            MRTDActuator = mRTDActuator;
+            MRTDActuator = mrtdActuator;
             GetRtpcHMSHost();
         }
 

@@ -66,20 +66,20 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
                                                select Path.GetDirectoryName(e.FullName)).Distinct().FirstOrDefault();
                             if (folderName != null && folderName == "mrtd")
                             {
-                                var RtpcUpdateFile = (from p in archive.Entries
+                                var rtpcUpdateFile = (from p in archive.Entries
                                                       where p.Name.Contains("mrtd_w64.zip")
                                                       select p).FirstOrDefault();
                                 // Both checks run, so a package missing both files shows the
                                 // message twice.
-                                if (RtpcUpdateFile == null)
+                                if (rtpcUpdateFile == null)
                                 {
                                     result = false;
                                     NewMessageBox.Show(Resources.LoseUpdateFile);
                                 }
-                                var RTPCInstallFile = (from p in archive.Entries
+                                var rtpcInstallFile = (from p in archive.Entries
                                                        where p.Name.Contains("mrtd-install")
                                                        select p).FirstOrDefault();
-                                if (RTPCInstallFile == null)
+                                if (rtpcInstallFile == null)
                                 {
                                     result = false;
                                     NewMessageBox.Show(Resources.LoseUpdateFile);
