@@ -861,8 +861,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         {
                             try
                             {
-                                string s = JsonConvert.DeserializeObject<AppSoftwareInfo>(command.Result).Edition.Number.Trim();
-                                responseVersion = s;
+                                responseVersion = JsonConvert.DeserializeObject<AppSoftwareInfo>(command.Result).Edition.Number.Trim();
                             }
                             catch
                             {
@@ -909,9 +908,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
             }
             var current = new Version(currentVersion);
             var selected = new Version(selectedVersion);
-            int comparisonResult = selected.CompareTo(current);
-
-            return comparisonResult;
+            return selected.CompareTo(current);
         }
         /// <summary>
         /// 下载MRTD
@@ -1651,8 +1648,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 {
                     try
                     {
-                        string s = JsonConvert.DeserializeObject<AppSoftwareInfo>(cat.Result).Edition.Number.Trim();
-                        version = s;
+                        version = JsonConvert.DeserializeObject<AppSoftwareInfo>(cat.Result).Edition.Number.Trim();
                         return version;
                     }
                     catch

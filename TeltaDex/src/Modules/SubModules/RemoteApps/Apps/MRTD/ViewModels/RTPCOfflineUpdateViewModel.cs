@@ -33,7 +33,6 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         /// </summary>
         public void GetLocalMRTDFilePath()
         {
-            string aa = "";
             var dialog = new OpenFileDialog() //调用打开文件方法
             {
                 Multiselect = false,//该值确定是否可以选择多个文件
@@ -95,8 +94,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
                     // A rejected file leaves any previously accepted path in place.
                     if (result)
                     {
-                        aa = dialog.FileName;
-                        LocalMRTDfilePath = aa;
+                        LocalMRTDfilePath = dialog.FileName;
                     }
                 }
                 catch (Exception ex)
