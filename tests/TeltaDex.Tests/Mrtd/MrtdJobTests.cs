@@ -115,7 +115,7 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         // The reboot wait is the configured one, so the RTPC is tried at once, not after 29 s of 180.
         // One app to adapt, which the package has no files for: its error stays in view at the end.
         TestIoC.Get<MRTDViewModel>().IsUpdateApp = true;
-        Assert.False(await PasswordShownWhile(Actuator(v: version).StartUpdate1(steps, new CancellationTokenSource(), updateApps: ["VCarEA"]).WaitAsync(TimeSpan.FromSeconds(25))),
+        Assert.False(await PasswordShownWhile(Actuator(v: version).StartUpdate(steps, new CancellationTokenSource(), updateApps: ["VCarEA"]).WaitAsync(TimeSpan.FromSeconds(25))),
             "the sudo password stood in a command line on the RTPC");
 
         Assert.Equal(($"VCarEA {AppResources.UpdateErrorText}：{AppResources.UpdateErrorText}", 100), (steps.Message, steps.SelectStepIndex));
@@ -137,7 +137,7 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
             zip.CreateEntryFromFile(Path.Combine(Root, "stubs", "RTPC", "mrtd-install-template.sh"), "mrtd/mrtd-install-1.3.0");
         var steps = TestIoC.New<RTPCUpdateStatusViewModel>();
 
-        await Actuator(wrongLogin ? "wrong" : null, wrongLogin ? null : "wrong").StartUpdate1(steps, new CancellationTokenSource(), package).WaitAsync(TimeSpan.FromSeconds(30));
+        await Actuator(wrongLogin ? "wrong" : null, wrongLogin ? null : "wrong").StartUpdate(steps, new CancellationTokenSource(), package).WaitAsync(TimeSpan.FromSeconds(30));
 
         string error = wrongLogin ? Resources.DeviceValidationError : AppResources.UpdateErrorText;
         Assert.Equal($"{AppResources.UpdateErrorText}:{AppResources.InstallErrorText}:{error}", steps.Message);
@@ -149,7 +149,7 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         {
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mrtd"));
             File.WriteAllText(Path.Combine(Path.GetTempPath(), "mrtd", "mrtd-install-1.3.0"), "");
-            await Actuator().StartUpdate1(TestIoC.New<RTPCUpdateStatusViewModel>(), new CancellationTokenSource(), package).WaitAsync(TimeSpan.FromSeconds(30));
+            await Actuator().StartUpdate(TestIoC.New<RTPCUpdateStatusViewModel>(), new CancellationTokenSource(), package).WaitAsync(TimeSpan.FromSeconds(30));
             Assert.True(File.Exists(package));
         }
         Directory.Delete(Path.GetDirectoryName(package)!, true);

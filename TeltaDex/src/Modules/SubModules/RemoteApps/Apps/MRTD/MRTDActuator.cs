@@ -1749,7 +1749,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
             }
             return result;
         }
-        public  async Task StartUpdate1(RTPCUpdateStatusViewModel statusViewModel, CancellationTokenSource cancellationTokenSource, string rtpcupdatefile = null, List<string> updateApps = null)
+        public  async Task StartUpdate(RTPCUpdateStatusViewModel statusViewModel, CancellationTokenSource cancellationTokenSource, string rtpcupdatefile = null, List<string> updateApps = null)
         {
             var sshClient = SSHHelper.GetSSHClient(IpAddress, Username, Password);
             var sftpClient = SSHHelper.GetsftpClient(IpAddress, Username, Password);

@@ -13,7 +13,7 @@ using TeltaDex.Properties;
 namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
 {
     /// <summary>
-    /// Progress view for an update. MRTDActuator.StartUpdate1 runs the update and receives this
+    /// Progress view for an update. MRTDActuator.StartUpdate runs the update and receives this
     /// view model and the cancellation source.
     /// </summary>
     [Export]
@@ -96,7 +96,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
 
             try
             {
-                await MRTDActuator.StartUpdate1(this, _cancellationTokenSource, _rtpcupdatefile, _updateApps);
+                await MRTDActuator.StartUpdate(this, _cancellationTokenSource, _rtpcupdatefile, _updateApps);
             }
             catch (System.Exception)
             {
