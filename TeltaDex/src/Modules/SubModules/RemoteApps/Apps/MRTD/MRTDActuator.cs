@@ -60,13 +60,13 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
         public string IpAddress { get; set; }
         
         private int _remainingSeconds = 360; //RTPC重启等待时间
-        public SoftwareVersion MRTDVerion { get; set; }//当前升级版本
+        public SoftwareVersion MRTDVersion { get; set; }//当前升级版本
         public IBusyIndicatorWindow viewModel { get; set; }
         private string ToolPath = Path.Combine(Environment.CurrentDirectory, "Tools");
         private string TempPath = Path.GetTempPath();
         private string MrtdPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexTemp(), "MRTD");
         CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
-        public CancellationTokenSource UpdateancellationTokenSource
+        public CancellationTokenSource UpdateCancellationTokenSource
         {
             get
             {
@@ -77,20 +77,20 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
 
 
-        public MRTDActuator(string username, string password,string rootPassword, string ipAddress,SoftwareVersion mrtdVerion)
+        public MRTDActuator(string username, string password,string rootPassword, string ipAddress,SoftwareVersion mrtdVersion)
         {
             Username = username;
             Password = password;
             RootPassword = rootPassword;
             IpAddress = ipAddress;
-            MRTDVerion = mrtdVerion;
+            MRTDVersion = mrtdVersion;
             viewModel = IoC.Get<MRTDViewModel>();
             _eventAggregator = IoC.Get<IEventAggregator>();
             SetMrtdPath();
         }
-        public MRTDActuator(SoftwareVersion mrtdVerion,IBusyIndicatorWindow busyIndicatorWindow)
+        public MRTDActuator(SoftwareVersion mrtdVersion,IBusyIndicatorWindow busyIndicatorWindow)
         {
-            MRTDVerion = mrtdVerion;
+            MRTDVersion = mrtdVersion;
             viewModel=busyIndicatorWindow;
             _eventAggregator = IoC.Get<IEventAggregator>();
             SetMrtdPath();
@@ -98,14 +98,14 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         private void SetMrtdPath()
         {
-            if (MRTDVerion != null)
+            if (MRTDVersion != null)
             {
-                branchPath = Path.Combine(MrtdPath, MRTDVerion.branch);
+                branchPath = Path.Combine(MrtdPath, MRTDVersion.branch);
                 if (!Directory.Exists(branchPath))
                 {
                     Directory.CreateDirectory(branchPath);
                 }
-                zipPath = Path.Combine(branchPath, "mrtd_" + MRTDVerion.versionName + ".zip");
+                zipPath = Path.Combine(branchPath, "mrtd_" + MRTDVersion.versionName + ".zip");
             }
             linuxMrtdFilePath = Path.Combine(Path.GetTempPath(), "mrtd", "mrtd.tar.gz");
             WindowsMrtdPath = Path.Combine(Path.GetTempPath(), "mrtd", "windows");
@@ -139,7 +139,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
         /// <summary>
         /// 同步RTPC系统时间
         /// </summary>
-        public bool SyncRTPCTimer(ref string message)
+        public bool SyncRTPCTime(ref string message)
         {
             try
             {
@@ -198,7 +198,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 viewModel.BusyMessage = AppResources.Retrievinginformation;
                 if (rtpcupdatefile == null)
                 {
-                    CompareMRTDVersion(MRTDVerion.versionName, currentVersion);
+                    CompareMRTDVersion(MRTDVersion.versionName, currentVersion);
                     viewModel.BusyMessage = AppResources.Downloading + "RTPC";
                     await DownloadMRTD();
                     viewModel.BusyMessage = AppResources.Unzipping + "RTPC";
@@ -279,7 +279,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         private bool RebootRTPC(string rtpcupdatefile = null, RTPCUpdateStatusViewModel statusViewModel = null)
         {
-            var flag = false;
+            var reconnected = false;
             //重启RTPC
             using (var sshClient = SSHHelper.GetSSHClient(IpAddress, Username, Password))
             {
@@ -320,7 +320,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         sshClient.Connect();
                         if (sshClient.IsConnected)
                         {
-                            flag = true;
+                            reconnected = true;
                             break;
                         }
                         else
@@ -355,7 +355,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                     Thread.Sleep(1000);
                 }
             }
-            return flag;
+            return reconnected;
         }
 
         /// <summary>
@@ -631,23 +631,23 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
                     //检测Installer版本是否和下位机返回的一致
 
-                    var CheckInstallCommand = sshClient.RunCommand("cat /opt/mrtd/SoftwareInfo.json");
-                    if (CheckInstallCommand != null)
+                    var checkInstallCommand = sshClient.RunCommand("cat /opt/mrtd/SoftwareInfo.json");
+                    if (checkInstallCommand != null)
                     {
-                        string responseVersion = null;
+                        string expectedVersion = null;
                         try
                         {
-                            string success = JsonConvert.DeserializeObject<AppSoftwareInfo>(CheckInstallCommand.Result).Edition.Number.Trim();
+                            string installedVersion = JsonConvert.DeserializeObject<AppSoftwareInfo>(checkInstallCommand.Result).Edition.Number.Trim();
                             if (localPath == null)
                             {
-                                responseVersion = MRTDVerion.versionName.Trim();
+                                expectedVersion = MRTDVersion.versionName.Trim();
                             }
                             else
                             {
                                 string pattern = @"(?<=mrtd\-install\-)\d+(\.\d+)+";
-                                responseVersion = Regex.Match(localPath, pattern).Value;
+                                expectedVersion = Regex.Match(localPath, pattern).Value;
                             }
-                            if (success.Equals(responseVersion))
+                            if (installedVersion.Equals(expectedVersion))
                             {
                                 viewModel.BusyMessage = (AppResources.Checking);
                                 Thread.Sleep(1000);
@@ -690,7 +690,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 string updateFile = "";
                 if (localpath == null)
                 {
-                    updateFile = GetMRTDInstallFileName(Path.Combine(Path.GetTempPath(), "mrtd"), MRTDVerion.versionName);
+                    updateFile = GetMRTDInstallFileName(Path.Combine(Path.GetTempPath(), "mrtd"), MRTDVersion.versionName);
 
                 }
                 else
@@ -831,10 +831,10 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 }
                 else
                 {
-                    DirectoryInfo d1 = new DirectoryInfo(d);
-                    if (d1.GetFiles().Length != 0)
+                    DirectoryInfo subDirectory = new DirectoryInfo(d);
+                    if (subDirectory.GetFiles().Length != 0)
                     {
-                        DeleteFolder(d1.FullName);////递归删除子文件夹
+                        DeleteFolder(subDirectory.FullName);////递归删除子文件夹
                     }
                     Directory.Delete(d, true);
                 }
@@ -861,8 +861,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         {
                             try
                             {
-                                string s = JsonConvert.DeserializeObject<AppSoftwareInfo>(command.Result).Edition.Number.Trim();
-                                responseVersion = s;
+                                responseVersion = JsonConvert.DeserializeObject<AppSoftwareInfo>(command.Result).Edition.Number.Trim();
                             }
                             catch
                             {
@@ -901,17 +900,15 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         }
 
-        private int CompareMRTDVersion(string selectiedVerison, string currentVersion)
+        private int CompareMRTDVersion(string selectedVersion, string currentVersion)
         {
             if (currentVersion == null)
             {
                 return 1;
             }
-            var select = new Version(currentVersion);
-            var current = new Version(selectiedVerison);
-            int comparisonResult = current.CompareTo(select);
-
-            return comparisonResult;
+            var current = new Version(currentVersion);
+            var selected = new Version(selectedVersion);
+            return selected.CompareTo(current);
         }
         /// <summary>
         /// 下载MRTD
@@ -922,12 +919,12 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
         /// <exception cref="Exception"></exception>
         private async Task DownloadMRTD(RTPCUpdateStatusViewModel statusViewModel = null, CancellationTokenSource cancellationToken = null)
         {
-            var mainviewmodel = IoC.Get<MainViewModel>();
+            var mainViewModel = IoC.Get<MainViewModel>();
             LoginController loginController = new LoginController();
-            loginController.WebUrl = mainviewmodel.WebUrlManager;
+            loginController.WebUrl = mainViewModel.WebUrlManager;
             try
             {
-                loginController.Login(mainviewmodel.LoginedUser.LoginUserName, mainviewmodel.LoginedUser.LoginPassword);
+                loginController.Login(mainViewModel.LoginedUser.LoginUserName, mainViewModel.LoginedUser.LoginPassword);
 
                 UpdateDownloader downloader = new UpdateDownloader(IoC.Get<MainViewModel>().WebUrlManager);
                 downloader.Completed += (sender, args) =>
@@ -952,7 +949,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         viewModel.BusyMessage = AppResources.Downloading + "MRTD......" + ((int)args.Progress).ToString() + "%";
                     });
                 };
-                downloader.Canceled += (sender, artgs) =>
+                downloader.Canceled += (sender, args) =>
                 {
 
                 };
@@ -975,7 +972,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 }
                 if (!File.Exists(zipPath))
                 {
-                    await downloader.ResualeDownloadStart(zipPath, MRTDVerion.versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), cancellationToken.Token);
+                    await downloader.ResualeDownloadStart(zipPath, MRTDVersion.versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), cancellationToken.Token);
                 }
             }
             catch (Exception e)
@@ -1032,7 +1029,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 string updateFile = "";
                 if (localPath == null)
                 {
-                    updateFile = GetMRTDInstallFileName(Path.Combine(Path.GetTempPath(), "mrtd"), MRTDVerion.versionName);
+                    updateFile = GetMRTDInstallFileName(Path.Combine(Path.GetTempPath(), "mrtd"), MRTDVersion.versionName);
 
                 }
                 else
@@ -1108,7 +1105,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         }
 
-        private void UpdateMRTDProcee_OutputDataReceived(object sender, DataReceivedEventArgs e)
+        private void UpdateMRTDProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
             // 显示进度
 
@@ -1495,12 +1492,12 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 {
                     try
                     {
-                        DirectoryInfo f = new DirectoryInfo(path);
-                        foreach (FileSystemInfo file1 in f.GetFileSystemInfos())
+                        DirectoryInfo directory = new DirectoryInfo(path);
+                        foreach (FileSystemInfo entry in directory.GetFileSystemInfos())
                         {
-                            if (!file1.Attributes.HasFlag(FileAttributes.Directory))
+                            if (!entry.Attributes.HasFlag(FileAttributes.Directory))
                             {
-                                File.Delete(file1.FullName);
+                                File.Delete(entry.FullName);
                             }
                         }
                     }
@@ -1608,19 +1605,19 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
 
         public RTPCStatus GetRTPCStatus()
         {
-            RTPCStatus rTPCStatus = new RTPCStatus();
+            RTPCStatus status = new RTPCStatus();
             SshClient sshClient = SSHHelper.GetSSHClient(IpAddress, Username, Password);
             try
             {
 
 
                 viewModel.BusyMessage = ("");
-                rTPCStatus.RTPCVersion = GetRTPCVersion(sshClient);
+                status.RTPCVersion = GetRTPCVersion(sshClient);
 
 
-                rTPCStatus.MRTDStatus = MRTDCheck(sshClient, true);
-                rTPCStatus.DRTDStatus = DRTDCheck(sshClient, true);
-                return rTPCStatus;
+                status.MRTDStatus = MRTDCheck(sshClient, true);
+                status.DRTDStatus = DRTDCheck(sshClient, true);
+                return status;
             }
             catch (Exception e)
             {
@@ -1651,8 +1648,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 {
                     try
                     {
-                        string s = JsonConvert.DeserializeObject<AppSoftwareInfo>(cat.Result).Edition.Number.Trim();
-                        version = s;
+                        version = JsonConvert.DeserializeObject<AppSoftwareInfo>(cat.Result).Edition.Number.Trim();
                         return version;
                     }
                     catch
@@ -1718,21 +1714,21 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
             }
             try
             {
-                SshCommand cmd2 = sshClient.RunCommand("systemctl is-active drtd");
+                SshCommand cmd = sshClient.RunCommand("systemctl is-active drtd");
                 // Status : 0-ok;3-inactive
-                if (cmd2.ExitStatus == 0)
+                if (cmd.ExitStatus == 0)
                 {
-                    string result = cmd2.Result;
+                    string result = cmd.Result;
                     return true;
                 }
-                else if (cmd2.ExitStatus == 3)
+                else if (cmd.ExitStatus == 3)
                 {
-                    string error = cmd2.Result;
+                    string error = cmd.Result;
                     return false;
                 }
                 else
                 {
-                    throw new Exception(AppResources.CheckError + ":" + cmd2.Error);
+                    throw new Exception(AppResources.CheckError + ":" + cmd.Error);
                 }
             }
             catch (Exception ex)
@@ -1749,11 +1745,11 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
             if (rtpcupdatefile == null)
             {
                 string currentVersion = await GetMRTDVersion();
-                result = CompareMRTDVersion(MRTDVerion.versionName, currentVersion);
+                result = CompareMRTDVersion(MRTDVersion.versionName, currentVersion);
             }
             return result;
         }
-        public  async Task StartUpdate1(RTPCUpdateStatusViewModel statusViewModel, CancellationTokenSource _cancellationTokenSource1, string rtpcupdatefile = null, List<string> updateApps = null)
+        public  async Task StartUpdate(RTPCUpdateStatusViewModel statusViewModel, CancellationTokenSource cancellationTokenSource, string rtpcupdatefile = null, List<string> updateApps = null)
         {
             var sshClient = SSHHelper.GetSSHClient(IpAddress, Username, Password);
             var sftpClient = SSHHelper.GetsftpClient(IpAddress, Username, Password);
@@ -1767,7 +1763,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 if (rtpcupdatefile == null)
                 {
                     statusViewModel.Message = Properties.AppResources.Downloading + "  RTPC";
-                    await DownloadMRTD(statusViewModel, _cancellationTokenSource1);
+                    await DownloadMRTD(statusViewModel, cancellationTokenSource);
                     statusViewModel.SelectStepIndex1 = 1;
                     await Task.Run(() => Thread.Sleep(1000));
                     statusViewModel.SelectStepIndex = 1;
@@ -1808,9 +1804,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         if (versionCheckResult != 0)
                         {
                             statusViewModel.Message = (AppResources.Uploading + " RTPC");
-                            UploadMRTD(rtpcupdatefile, statusViewModel, _cancellationTokenSource1);
+                            UploadMRTD(rtpcupdatefile, statusViewModel, cancellationTokenSource);
                             statusViewModel.CanCancel = false;
-                            if (!_cancellationTokenSource1.IsCancellationRequested)
+                            if (!cancellationTokenSource.IsCancellationRequested)
                             {
                                 statusViewModel.Message = (AppResources.InstallingText + "  RTPC");
                                 UpdateMRTDByInstaller(rtpcupdatefile);
@@ -1824,9 +1820,9 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                         throw new Exception(AppResources.InstallErrorText + ":" + ex.Message);
                     }
 
-                }, _cancellationTokenSource1.Token);
+                }, cancellationTokenSource.Token);
                 statusViewModel.CanCancel = false;
-                if (!_cancellationTokenSource1.IsCancellationRequested)
+                if (!cancellationTokenSource.IsCancellationRequested)
                 {
                     statusViewModel.Message = (AppResources.InstallDone + "..." + Resources.RestartingRTPC);
                     statusViewModel.SelectStepIndex = 2;

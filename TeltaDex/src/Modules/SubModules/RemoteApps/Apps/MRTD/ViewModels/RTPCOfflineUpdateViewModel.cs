@@ -33,7 +33,6 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
         /// </summary>
         public void GetLocalMRTDFilePath()
         {
-            string aa = "";
             var dialog = new OpenFileDialog() //调用打开文件方法
             {
                 Multiselect = false,//该值确定是否可以选择多个文件
@@ -62,24 +61,24 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
                             // Distinct keeps first-seen order, so this is the folder of the first
                             // entry only. "mrtd/a.zip" gives "mrtd", while an entry at the archive
                             // root gives "" and fails.
-                            string filename = (from e in archive.Entries
+                            string folderName = (from e in archive.Entries
                                                select Path.GetDirectoryName(e.FullName)).Distinct().FirstOrDefault();
-                            if (filename != null && filename == "mrtd")
+                            if (folderName != null && folderName == "mrtd")
                             {
-                                var RtpcUpdateFile = (from p in archive.Entries
+                                var rtpcUpdateFile = (from p in archive.Entries
                                                       where p.Name.Contains("mrtd_w64.zip")
                                                       select p).FirstOrDefault();
                                 // Both checks run, so a package missing both files shows the
                                 // message twice.
-                                if (RtpcUpdateFile == null)
+                                if (rtpcUpdateFile == null)
                                 {
                                     result = false;
                                     NewMessageBox.Show(Resources.LoseUpdateFile);
                                 }
-                                var RTPCInstallFile = (from p in archive.Entries
+                                var rtpcInstallFile = (from p in archive.Entries
                                                        where p.Name.Contains("mrtd-install")
                                                        select p).FirstOrDefault();
-                                if (RTPCInstallFile == null)
+                                if (rtpcInstallFile == null)
                                 {
                                     result = false;
                                     NewMessageBox.Show(Resources.LoseUpdateFile);
@@ -95,8 +94,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD.ViewModels
                     // A rejected file leaves any previously accepted path in place.
                     if (result)
                     {
-                        aa = dialog.FileName;
-                        LocalMRTDfilePath = aa;
+                        LocalMRTDfilePath = dialog.FileName;
                     }
                 }
                 catch (Exception ex)
