@@ -34,10 +34,10 @@ namespace TeltaDex.Managers
         private CancellationTokenSource _backCanceltoken;
         List<string> compilersName = new List<string>();
         List<CompilerInfo> compilerInfos;
-        private string EMComplierInstallerPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("EMCompilers", "Master"), "EMComplier.exe");
+        private string EMCompilerInstallerPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("EMCompilers", "Master"), "EMComplier.exe");
         private NLog.ILogger _log;
         public CompilersHelper(IWebUrl WebUrlManager) {
-            EMComplierInstallerPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("EMCompilers", "Master"), "EMComplier.exe");
+            EMCompilerInstallerPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("EMCompilers", "Master"), "EMComplier.exe");
             _versionController = new VersionController();
             _versionController.WebUrl = WebUrlManager;
             _log = IoC.Get<ILogManager>().Logger;
@@ -89,7 +89,7 @@ namespace TeltaDex.Managers
                         _canceltoken = cancellationToken;
                         try
                         {
-                            if (!File.Exists(EMComplierInstallerPath))
+                            if (!File.Exists(EMCompilerInstallerPath))
                             {
                                 vm.IsDownloading = true;
                                 vm.InstallProgress = 0;
@@ -122,7 +122,7 @@ namespace TeltaDex.Managers
                                        
                                     };
 
-                                    await updateDownloader.DownloadPublic(EMComplierInstallerPath, latestVersion.fileMd5, latestVersion.id, _canceltoken, TeltaDexTempHelper.GetTeltaDexCheckpointDir());
+                                    await updateDownloader.DownloadPublic(EMCompilerInstallerPath, latestVersion.fileMd5, latestVersion.id, _canceltoken, TeltaDexTempHelper.GetTeltaDexCheckpointDir());
                                 }, cancellationToken);
                             }
                             else
@@ -153,19 +153,19 @@ namespace TeltaDex.Managers
         }
         public async Task<bool> InstallCompilers()
         {
-            bool Installreuslt = false;
+            bool installResult = false;
             try
             {
                 await Task.Run(() =>
                 {
                     using var myProcess = new System.Diagnostics.Process();
-                    myProcess.StartInfo.FileName = EMComplierInstallerPath;
+                    myProcess.StartInfo.FileName = EMCompilerInstallerPath;
                     myProcess.Start();
                     myProcess.WaitForExit();
                     var exitCode = myProcess.ExitCode;
                     if (exitCode == 0)
                     {
-                        Installreuslt = true;
+                        installResult = true;
                     }
                 });
             }
@@ -173,9 +173,9 @@ namespace TeltaDex.Managers
             {
                 IoC.Get<ILogManager>().SystemLogger.Error(ex.Message);
                 IoC.Get<ILogManager>().Logger.Error(ex.Message);
-                Installreuslt = false;
+                installResult = false;
             }
-            return Installreuslt;
+            return installResult;
 
         }
         public void UpadteCompilerInfo(string appPath="")
@@ -183,7 +183,7 @@ namespace TeltaDex.Managers
             List<Models.AppEnvirmentInfo> applist = new List<Models.AppEnvirmentInfo>();
             
             var compilerPath = RegistryKeyManager.Instance.GetCompilerPath();
-            string vcarappEnvirmentPath = Path.Combine(TeltaDexTempHelper.GetTeltadexAppEnvirmentInfoPath("VCarEM"), "Envirments.json");
+            string vcarappEnvironmentPath = Path.Combine(TeltaDexTempHelper.GetTeltadexAppEnvirmentInfoPath("VCarEM"), "Envirments.json");
             string cachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),"Teltadex");
             string cachePathFile = Path.Combine(cachePath,"Envirments.json");
             if (!Directory.Exists(cachePath))
@@ -193,7 +193,7 @@ namespace TeltaDex.Managers
             Models.AppEnvirmentInfo compilerInfo = new Models.AppEnvirmentInfo() { EnvirmentName = "Compiler", EnvirmentPath = compilerPath ?? "" };
             applist.Add(compilerInfo);
             var json = JsonConvert.SerializeObject(applist);
-            File.WriteAllText(vcarappEnvirmentPath, json);
+            File.WriteAllText(vcarappEnvironmentPath, json);
             File.WriteAllText(cachePathFile, json);
             if (!string.IsNullOrEmpty(appPath))
             {
@@ -201,14 +201,14 @@ namespace TeltaDex.Managers
             }
         }
         public bool CompilersCheckLocalFile() {
-            if (File.Exists(EMComplierInstallerPath)) {
-                var fileinfo = new FileInfo(EMComplierInstallerPath);
+            if (File.Exists(EMCompilerInstallerPath)) {
+                var fileinfo = new FileInfo(EMCompilerInstallerPath);
                 var filesize = fileinfo.Length;
-                long oldcompilerszie = 942524372;
-                if (filesize == oldcompilerszie) {
+                long oldCompilerSize = 942524372;
+                if (filesize == oldCompilerSize) {
                     return true;
                 }
-                File.Delete(EMComplierInstallerPath);
+                File.Delete(EMCompilerInstallerPath);
                 return false;
             }
             return false;
@@ -236,10 +236,10 @@ namespace TeltaDex.Managers
             {
                 if (Directory.Exists(registerPath))
                 {
-                    var comlilerInfo = GetCompilers(registerPath);
-                    if (comlilerInfo != null && comlilerInfo.Count > 0)
+                    var compilerInfo = GetCompilers(registerPath);
+                    if (compilerInfo != null && compilerInfo.Count > 0)
                     {
-                        compilerInfos = comlilerInfo;
+                        compilerInfos = compilerInfo;
                         return true;
                     }
                     else
@@ -260,7 +260,7 @@ namespace TeltaDex.Managers
         }
         public bool CompilerInstallerCheck()
         {
-            if (File.Exists(EMComplierInstallerPath))
+            if (File.Exists(EMCompilerInstallerPath))
             {
                 return true;
             }
@@ -329,7 +329,7 @@ namespace TeltaDex.Managers
             return copyResult;
         }
         public async Task<bool> EMCompilersBackup(string emPath, bool isRollback = false) {
-            bool backupreuslt=false;
+            bool backupResult=false;
             var emdir = new DirectoryInfo(emPath);
             string backupPath = Path.Combine(emdir.Parent.FullName, "CompilersBackup");
             if (!Directory.Exists(backupPath))
@@ -360,13 +360,13 @@ namespace TeltaDex.Managers
                         }
                     }
                 });
-                backupreuslt = true;
+                backupResult = true;
             }
             catch (Exception ex)
             {
-                backupreuslt = false;
+                backupResult = false;
             }
-            return backupreuslt;
+            return backupResult;
 
         }
         public bool MoveCompilers(string srcdir, string desdir)
@@ -569,7 +569,7 @@ namespace TeltaDex.Managers
                             }
                         }
 
-                        await updateDownloader.DownloadPublic(EMComplierInstallerPath, fileMd5, info.VersionId, cancellationToken.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir());
+                        await updateDownloader.DownloadPublic(EMCompilerInstallerPath, fileMd5, info.VersionId, cancellationToken.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir());
                         if (info.InstallProgress == 100)
                         {
                             info.DownloadLabel = Properties.Resources.NeedUpdate ?? "";
