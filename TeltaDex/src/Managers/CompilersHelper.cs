@@ -178,7 +178,7 @@ namespace TeltaDex.Managers
             return installResult;
 
         }
-        public void UpadteCompilerInfo(string appPath="")
+        public void UpdateCompilerInfo(string appPath="")
         {
             List<Models.AppEnvirmentInfo> applist = new List<Models.AppEnvirmentInfo>();
             

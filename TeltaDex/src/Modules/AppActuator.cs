@@ -241,7 +241,7 @@ namespace TeltaDex.Modules
                                     {
                                         await IoC.Get<IWindowManager>().ShowDialogAsync(new CompilerDetailViewModel(appinfo.StartupPath), null, settings);
                                         var path = appinfo.StartupPath ?? "";
-                                        compilersHelper.UpadteCompilerInfo(path);
+                                        compilersHelper.UpdateCompilerInfo(path);
                                     }));
                                 }
                             }
@@ -647,7 +647,7 @@ namespace TeltaDex.Modules
                             await Application.Current.Dispatcher.BeginInvoke(new Func<Task>(async () =>
                             {
                                 await IoC.Get<IWindowManager>().ShowDialogAsync(new CompilerDetailViewModel(localConfig.StartupPath), null, settings);
-                                compilersHelper.UpadteCompilerInfo(localConfig.StartupPath ?? "");
+                                compilersHelper.UpdateCompilerInfo(localConfig.StartupPath ?? "");
                             }));
                         }
                     }
@@ -1726,13 +1726,13 @@ namespace TeltaDex.Modules
                 settings["Title"] = AppResources.CompilerInstller;
                 await IoC.Get<IWindowManager>().ShowDialogAsync(new CompilerDetailViewModel(_info.StartupPath), null, settings);
                 var path = _info.StartupPath ?? "";
-                compilersHelper.UpadteCompilerInfo(path);
+                compilersHelper.UpdateCompilerInfo(path);
             }
             else
             {
                 var appPath = _info.StartupPath;
                 //提示重装
-                compilersHelper.UpadteCompilerInfo(appPath);
+                compilersHelper.UpdateCompilerInfo(appPath);
                 bool reInstall = NewMessageBox.Show(AppResources.ComplierExist, Resources.Tip, MessageBoxButton.YesNo, MessageBoxImage.Information);
                 if (reInstall)
                 {
@@ -1741,7 +1741,7 @@ namespace TeltaDex.Modules
                     settings["ResizeMode"] = ResizeMode.NoResize;
                     settings["Title"] = AppResources.CompilerInstller;
                     await IoC.Get<IWindowManager>().ShowDialogAsync(new CompilerDetailViewModel(_info.StartupPath), null, settings);
-                    compilersHelper.UpadteCompilerInfo(appPath ?? "");
+                    compilersHelper.UpdateCompilerInfo(appPath ?? "");
                 }
 
             }
@@ -1785,7 +1785,7 @@ namespace TeltaDex.Modules
                             }
                         }
                         var path = _info.StartupPath ?? "";
-                        compilersHelper.UpadteCompilerInfo(path);
+                        compilersHelper.UpdateCompilerInfo(path);
                     }
                     var startUpPath = Path.Combine(_info.StartupPath, _info.StartupName);
                     if (File.Exists(startUpPath))
