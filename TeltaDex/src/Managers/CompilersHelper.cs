@@ -77,7 +77,7 @@ namespace TeltaDex.Managers
                             if (info.IsDownlaoding)
                             {
                                 info.IsAutoCancel = true;
-                                CancelDownloadCompilersAsync(info);
+                                CancelDownloadCompilers(info);
                             }
                             await Application.Current.Dispatcher.InvokeAsync(() =>
                             {
@@ -578,7 +578,7 @@ namespace TeltaDex.Managers
 
                     }, cancellationToken.Token);
         }
-        public void CancelDownloadCompilersAsync(AppBackUpdateInfo info)
+        public void CancelDownloadCompilers(AppBackUpdateInfo info)
         {
            
              _backCanceltoken?.Cancel();
