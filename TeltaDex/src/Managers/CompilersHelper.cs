@@ -74,7 +74,7 @@ namespace TeltaDex.Managers
                          p.Name == "EMCompilers" ).FirstOrDefault();
                         if (info != null)
                         {
-                            if (info.IsDownlaoding)
+                            if (info.IsDownloading)
                             {
                                 info.IsAutoCancel = true;
                                 CancelDownloadCompilers(info);
@@ -431,9 +431,9 @@ namespace TeltaDex.Managers
                       p.Name == "EMCompilers").FirstOrDefault();
                 if (info != null)
                 {
-                    if (info.InstallProgress != 100 && info.IsDownlaoding == false)
+                    if (info.InstallProgress != 100 && info.IsDownloading == false)
                     {
-                        info.IsDownlaoding = true;
+                        info.IsDownloading = true;
                         await DownloadCompilersAsync(info, _backCanceltoken);
                     }
                 }
@@ -466,7 +466,7 @@ namespace TeltaDex.Managers
                                 latestVersion = vsinfo.data.versionInfo.LastOrDefault();
                                 info.Version = latestVersion.versionName;
                                 info.VersionId = latestVersion.id;
-                                info.IsDownlaoding = true;
+                                info.IsDownloading = true;
                                 await DownloadCompilersAsync(info, _backCanceltoken);
                                 return;
                             }
@@ -493,7 +493,7 @@ namespace TeltaDex.Managers
                       p.Name == "EMCompilers").FirstOrDefault();
                 if (info != null)
                 {
-                    info.IsDownlaoding = false;
+                    info.IsDownloading = false;
                 }
                 System.Threading.Thread.Sleep(5 * 60 * 1000);
                 BackgroundDownloadCompilers(_backCanceltoken);
@@ -505,7 +505,7 @@ namespace TeltaDex.Managers
                       p.Name == "EMCompilers").FirstOrDefault();
                 if (info != null)
                 {
-                    info.IsDownlaoding = false;
+                    info.IsDownloading = false;
                 }
                 System.Threading.Thread.Sleep(30 * 1000);
                 BackgroundDownloadCompilers(_backCanceltoken);
@@ -573,7 +573,7 @@ namespace TeltaDex.Managers
                         if (info.InstallProgress == 100)
                         {
                             info.DownloadLabel = Properties.Resources.NeedUpdate ?? "";
-                            info.IsDownlaoding = false;
+                            info.IsDownloading = false;
                         }
 
                     }, cancellationToken.Token);

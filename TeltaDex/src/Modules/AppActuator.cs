@@ -442,7 +442,7 @@ namespace TeltaDex.Modules
         public async void UpdateApp(string versionId,bool createShotcut=false, bool isBackground = false)
         {
 
-            var backItem = IoC.Get<MainSettingViewModel>().AppUpdateList.Where(p => p.Name == _viewModel.Title && p.IsDownlaoding).FirstOrDefault();
+            var backItem = IoC.Get<MainSettingViewModel>().AppUpdateList.Where(p => p.Name == _viewModel.Title && p.IsDownloading).FirstOrDefault();
             if (backItem != null)
             {
                 backItem.IsAutoCancel = true;
@@ -1850,7 +1850,7 @@ namespace TeltaDex.Modules
             string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir(_appInfo.name, _appInfo.branch), _appInfo.name + "_" + info.VersionId + ".zip");
             _backUpdateCancelTokenSource = new CancellationTokenSource();
             info.DownloadLabel = AppResources.Downloading;
-            info.IsDownlaoding = true;
+            info.IsDownloading = true;
             info.IsCancel = false;
             info.CanCancel = true;
             await Task.Run(async () =>
@@ -1897,7 +1897,7 @@ namespace TeltaDex.Modules
                     }
                     info.InstallProgress = 100;
                     info.CanCancel = false;
-                    info.IsDownlaoding = false;
+                    info.IsDownloading = false;
                     info.DownloadLabel = AppResources.NeedUpdate;
                     Execute.OnUIThread(() =>
                     {

@@ -430,7 +430,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                 MainSettingViewModel settingModel = IoC.Get<MainSettingViewModel>();
                 // A version counts as prepared in the background when its name matches, it is not
                 // downloading and its progress is exactly 100.
-                var appInfoItem = settingModel.AppUpdateList.Where(p => p.Name == this.Title && !p.IsDownlaoding && p.InstallProgress == 100).FirstOrDefault();
+                var appInfoItem = settingModel.AppUpdateList.Where(p => p.Name == this.Title && !p.IsDownloading && p.InstallProgress == 100).FirstOrDefault();
                 // Both conditions must hold. The prepared version is then applied directly and the
                 // version dialog is skipped.
                 if (settingModel.IsDownloadAppBackground & appInfoItem != null)

@@ -8,7 +8,7 @@ public class AppBackUpdateInfo : INotifyPropertyChanged
 
 
     /// <summary>
-    /// Plain auto-properties like this one, through IsDownlaoding, raise no change notice, so a
+    /// Plain auto-properties like this one, through IsDownloading, raise no change notice, so a
     /// bound view keeps the value it first read.
     /// </summary>
     public string Name
@@ -28,7 +28,7 @@ public class AppBackUpdateInfo : INotifyPropertyChanged
     public bool IsCancel { get; set; }
     public bool IsAutoCancel { get; set; }
 
-    public bool IsDownlaoding { get; set; }
+    public bool IsDownloading { get; set; }
 
     private string _downloadLabel;
 

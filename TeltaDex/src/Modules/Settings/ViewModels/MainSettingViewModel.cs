@@ -428,7 +428,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
                 {
                     item.IsCancel = true;
                     item.DownloadLabel = Resources.DonwloadCanceled;
-                    item.IsDownlaoding = false;
+                    item.IsDownloading = false;
                 }
             }
         }
