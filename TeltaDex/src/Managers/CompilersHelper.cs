@@ -180,17 +180,17 @@ namespace TeltaDex.Managers
         }
         public void UpdateCompilerInfo(string appPath="")
         {
-            List<Models.AppEnvirmentInfo> applist = new List<Models.AppEnvirmentInfo>();
+            List<Models.AppEnvironmentInfo> applist = new List<Models.AppEnvironmentInfo>();
             
             var compilerPath = RegistryKeyManager.Instance.GetCompilerPath();
-            string vcarappEnvironmentPath = Path.Combine(TeltaDexTempHelper.GetTeltadexAppEnvirmentInfoPath("VCarEM"), "Envirments.json");
+            string vcarappEnvironmentPath = Path.Combine(TeltaDexTempHelper.GetTeltadexAppEnvironmentInfoPath("VCarEM"), "Envirments.json");
             string cachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),"Teltadex");
             string cachePathFile = Path.Combine(cachePath,"Envirments.json");
             if (!Directory.Exists(cachePath))
             {
                 Directory.CreateDirectory(cachePath);
             }
-            Models.AppEnvirmentInfo compilerInfo = new Models.AppEnvirmentInfo() { EnvirmentName = "Compiler", EnvirmentPath = compilerPath ?? "" };
+            Models.AppEnvironmentInfo compilerInfo = new Models.AppEnvironmentInfo() { EnvirmentName = "Compiler", EnvirmentPath = compilerPath ?? "" };
             applist.Add(compilerInfo);
             var json = JsonConvert.SerializeObject(applist);
             File.WriteAllText(vcarappEnvironmentPath, json);

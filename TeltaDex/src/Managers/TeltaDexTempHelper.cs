@@ -16,14 +16,14 @@ namespace TeltaDex.Managers
            return TeltaDexTempPath;
 
         }
-        static string TeltaDexEnvirmentInfoPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TeltaDexEnvirments");
-        public static string GetTeltaDexEnvirmentPath()
+        static string TeltaDexEnvironmentInfoPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TeltaDexEnvirments");
+        public static string GetTeltaDexEnvironmentPath()
         {
-            if (!Directory.Exists(TeltaDexEnvirmentInfoPath))
+            if (!Directory.Exists(TeltaDexEnvironmentInfoPath))
             {
-                Directory.CreateDirectory(TeltaDexEnvirmentInfoPath);
+                Directory.CreateDirectory(TeltaDexEnvironmentInfoPath);
             }
-            return TeltaDexEnvirmentInfoPath;
+            return TeltaDexEnvironmentInfoPath;
 
         }
         /// <summary>
@@ -60,14 +60,14 @@ namespace TeltaDex.Managers
         /// </summary>
         /// <param name="appName"></param>
         /// <returns></returns>
-        public static string GetTeltadexAppEnvirmentInfoPath(string appName)
+        public static string GetTeltadexAppEnvironmentInfoPath(string appName)
         {
-            var appEnvirmentInfoPath = Path.Combine(GetTeltaDexEnvirmentPath(), appName);
-            if (!Directory.Exists(appEnvirmentInfoPath))
+            var appEnvironmentInfoPath = Path.Combine(GetTeltaDexEnvironmentPath(), appName);
+            if (!Directory.Exists(appEnvironmentInfoPath))
             {
-                Directory.CreateDirectory(appEnvirmentInfoPath);
+                Directory.CreateDirectory(appEnvironmentInfoPath);
             }
-            return appEnvirmentInfoPath;
+            return appEnvironmentInfoPath;
         }
         /// <summary>
         /// 记录TeltaDex下载保存在tempfile中TeltaDex信息

@@ -1,6 +1,6 @@
 namespace TeltaDex.Models
 {
-    public class AppEnvirmentInfo
+    public class AppEnvironmentInfo
     {
         public string EnvirmentName { get; set;}
         public string EnvirmentPath { get; set;}
