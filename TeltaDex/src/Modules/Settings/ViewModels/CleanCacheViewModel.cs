@@ -36,7 +36,7 @@ public class CleanCacheViewModel : Screen
         }
     }
     /// <summary>
-    /// True while no cleanup runs. InintView clears it and the finally in StartCleanUp sets it
+    /// True while no cleanup runs. InitView clears it and the finally in StartCleanUp sets it
     /// back.
     /// </summary>
     private bool _isCleaning = true;
@@ -98,7 +98,7 @@ public class CleanCacheViewModel : Screen
     {
         try
         {
-            InintView();
+            InitView();
             SelectStepIndex = 1;
             await Task.Run(() =>
             {
@@ -126,7 +126,7 @@ public class CleanCacheViewModel : Screen
 
     }
 
-    public void InintView()
+    public void InitView()
     {
         IsCleaning = false;
         SelectStepIndex = 0;

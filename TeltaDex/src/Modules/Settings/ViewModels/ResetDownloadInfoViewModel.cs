@@ -99,7 +99,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
         {
             try
             {
-                InintView();
+                InitView();
                 SelectStepIndex = 1;
                 await Task.Run(()=> {
                     Thread.Sleep(1000);
@@ -158,7 +158,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
             }
         }
 
-        public void InintView()
+        public void InitView()
         {
             CanResetting = false;
             SelectStepIndex = 0;
