@@ -180,7 +180,7 @@ public class SettingsJobsTests
     {
         TestIoC.Get<ILogManager>();
         const string host = "http://www.service-portal.example/";
-        Assert.True(NetworkDiagnosticHelper.CheckNetworkAgent(host));
+        Assert.True(NetworkDiagnosticHelper.CheckNetworkProxy(host));
         Assert.True(NetworkDiagnosticHelper.CheckDNSServer("localhost"));
         Assert.True(NetworkDiagnosticHelper.CheckDNSServer("192.0.2.77")); // a platform address given as an IP without a reverse name
 
@@ -195,9 +195,9 @@ public class SettingsJobsTests
         {
             // Requests to 127.0.0.1 from tests running alongside bypass these proxies.
             WebRequest.DefaultWebProxy = new WebProxy($"http://127.0.0.1:{proxy}", BypassOnLocal: true);
-            Assert.True(NetworkDiagnosticHelper.CheckNetworkAgent(host));
+            Assert.True(NetworkDiagnosticHelper.CheckNetworkProxy(host));
             WebRequest.DefaultWebProxy = new WebProxy($"http://127.0.0.1:{WebPlatformFixture.FreePort()}", BypassOnLocal: true);
-            Assert.False(NetworkDiagnosticHelper.CheckNetworkAgent(host));
+            Assert.False(NetworkDiagnosticHelper.CheckNetworkProxy(host));
         }
         finally
         {

@@ -58,7 +58,7 @@ namespace TeltaDex.Modules.Settings.Helpers
         /// when such a proxy is configured is a request sent through it, and the check fails on a
         /// WebException.
         /// </summary>
-        public static bool CheckNetworkAgent(string address)
+        public static bool CheckNetworkProxy(string address)
         {
             bool flag = false; 
             if (_netLogger == null)

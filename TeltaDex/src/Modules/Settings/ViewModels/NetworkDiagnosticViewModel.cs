@@ -163,7 +163,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
                     var item = NetStatusList.Where(p => p.Title == SettingResources.NetworkproxyText).FirstOrDefault();
                     if (item != null)
                     {
-                        item.Result = NetworkDiagnosticHelper.CheckNetworkAgent(baseUrl);
+                        item.Result = NetworkDiagnosticHelper.CheckNetworkProxy(baseUrl);
                         item.IsChecking = false;
                         if (item.Result == true)
                         {
