@@ -60,7 +60,7 @@ namespace TeltaDex.Modules.Settings.Helpers
         /// </summary>
         public static bool CheckNetworkProxy(string address)
         {
-            bool flag = false; 
+            bool result = false; 
             if (_netLogger == null)
             {
                 _netLogger = IoC.Get<ILogManager>().NetDiagnosticLogger;
@@ -78,7 +78,7 @@ namespace TeltaDex.Modules.Settings.Helpers
                     // see if we can connect ok
                     using (req.GetResponse())
                     {
-                        flag = true;
+                        result = true;
                     }
                 }
                 catch (WebException ex)
@@ -88,10 +88,10 @@ namespace TeltaDex.Modules.Settings.Helpers
             }
             else
             {
-                flag = true;
+                result = true;
             }
             _netLogger.Info("网络代理检查完成");
-            return flag;
+            return result;
         }
 
         /// <summary>
@@ -104,18 +104,18 @@ namespace TeltaDex.Modules.Settings.Helpers
             {
                 _netLogger = IoC.Get<ILogManager>().NetDiagnosticLogger;
             }
-            bool flag = false;
+            bool result = false;
             try
             {
                 Dns.GetHostAddresses(address);
-                flag = true;
+                result = true;
                 _netLogger.Info("DNS服务检查完成");
             }
             catch (SocketException ex)
             {
                 _netLogger.Error("DNS服务检查Error:" + ex.Message);
             }
-            return flag;
+            return result;
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace TeltaDex.Modules.Settings.Helpers
             }
             try
             {
-                using Ping p1 = new Ping();
+                using Ping ping = new Ping();
                 PingOptions po = new PingOptions();
                 po.DontFragment = true;
                 int dataLen = 1024;
@@ -144,7 +144,7 @@ namespace TeltaDex.Modules.Settings.Helpers
                 watch.Start();
                 while (cnt < sumTest)
                 {
-                    if (p1.Send(IPAddress.Parse(ip), timeOut, bf, po).Status == IPStatus.Success)
+                    if (ping.Send(IPAddress.Parse(ip), timeOut, bf, po).Status == IPStatus.Success)
                         sendBytes += dataLen * 2;
                     cnt++;
                 }
