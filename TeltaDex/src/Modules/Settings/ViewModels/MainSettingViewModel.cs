@@ -33,7 +33,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
         private IWindowManager _windowManager;
 
         private ILogger _logger;
-        private ILogger _systemLoger;
+        private ILogger _systemLogger;
 
         private bool _teltadexAutoUpdate = true; // 是否自动更新
         private string _teltadexVersion; // 当前版本
@@ -218,15 +218,15 @@ namespace TeltaDex.Modules.Settings.ViewModels
         public async void OpenUpdateCheck()
         {
             DownloadErrorMessage = "";
-            var UpdateDetailViewModel = new UpdateDetailViewModel();
-            var result = _windowManager.ShowDialogAsync(UpdateDetailViewModel).Result;
+            var updateDetailViewModel = new UpdateDetailViewModel();
+            var result = _windowManager.ShowDialogAsync(updateDetailViewModel).Result;
 
             if (result == true)
             {
-                var InstallerName = "TeltadexUpdate_" + UpdateDetailViewModel.InstallerVersion.versionName + ".exe";
+                var InstallerName = "TeltadexUpdate_" + updateDetailViewModel.InstallerVersion.versionName + ".exe";
                 var InstallerPath = TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TeltaDex", "");
                 InstallerPath = Path.Combine(InstallerPath, InstallerName);
-                await StartUpdate(UpdateDetailViewModel.InstallerVersion, InstallerPath);
+                await StartUpdate(updateDetailViewModel.InstallerVersion, InstallerPath);
 
             }
         }
@@ -407,8 +407,8 @@ namespace TeltaDex.Modules.Settings.ViewModels
         /// </summary>
         public void NetDiagnostic()
         {
-            var NetworkDiagnosticViewModel1 = new NetworkDiagnosticViewModel();
-            IoC.Get<IWindowManager>().ShowDialogAsync(NetworkDiagnosticViewModel1);
+            var networkDiagnosticViewModel = new NetworkDiagnosticViewModel();
+            IoC.Get<IWindowManager>().ShowDialogAsync(networkDiagnosticViewModel);
         }
 
         /// <summary>
