@@ -90,7 +90,6 @@ namespace TeltaDex.Modules.Update
         /// </summary>
         public async Task TryDownloadInstaller(VersionInfo downloadInfo, string installerPath, CancellationTokenSource cancellationTokenSource, MainSettingViewModel settingViewModel)
         {
-            string currentInstallerPath = installerPath;
             UpdateDownloader downloader = new UpdateDownloader(IoC.Get<MainViewModel>().WebUrlManager);
             // The record under "TeltaDexInstaller" keeps the id, target path and checkpoint file
             // so an interrupted download can resume.
@@ -130,10 +129,9 @@ namespace TeltaDex.Modules.Update
                 settingViewModel.DownloadMessage = "下载失败";
                 settingViewModel.IsDownloading = false;
             };
-            var cancelationTokenSource = cancellationTokenSource;
             try
             {
-                  await downloader.DownloadPublic(currentInstallerPath, downloadInfo.fileMd5, downloadInfo.id, cancelationTokenSource.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir());
+                  await downloader.DownloadPublic(installerPath, downloadInfo.fileMd5, downloadInfo.id, cancellationTokenSource.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir());
             }
             catch (Exception)
             {

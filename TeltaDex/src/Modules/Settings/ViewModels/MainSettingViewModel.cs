@@ -248,13 +248,11 @@ namespace TeltaDex.Modules.Settings.ViewModels
             }
             catch (System.Net.WebException ex)
             {
-                string DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
-                this.DownloadErrorMessage = DownloadErrorMessage;
+                this.DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
             }
             catch (Exception ex)
             {
-                string DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
-                this.DownloadErrorMessage = DownloadErrorMessage;
+                this.DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
             }
 
         }
