@@ -20,7 +20,7 @@ namespace TeltaDex
     /// </summary>
     public partial class App : Application
     {
-        const int SW_SHOWNOMAL = 1;
+        const int SW_SHOWNORMAL = 1;
 
         [DllImport("User32.dll")]
         static extern bool ShowWindowAsync(IntPtr hWnd, int cmdShow);

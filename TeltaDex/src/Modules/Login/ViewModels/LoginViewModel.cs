@@ -233,13 +233,13 @@ namespace TeltaDex.Modules.Login.ViewModels
                                     {
                                         var function = functions.Where(x => x.Title == softwaresItem.name).FirstOrDefault();
                                         functions.Remove(function);
-                                        var newwfunction = new Function(softwaresItem);
+                                        var newFunction = new Function(softwaresItem);
                                         if (mrtdDependencyInfos != null && mrtdDependencyInfos.Any(p => p.AppName.ToLower() == softwaresItem.name.ToLower()))
                                         {
-                                            newwfunction.appDetailViewModel.NeedMRTD = true;
+                                            newFunction.appDetailViewModel.NeedMRTD = true;
                                         }
-                                        newwfunction.Installed = true;
-                                        functions.Insert(0, newwfunction);
+                                        newFunction.Installed = true;
+                                        functions.Insert(0, newFunction);
                                     }
                                 }
                                 Task.Run(() =>

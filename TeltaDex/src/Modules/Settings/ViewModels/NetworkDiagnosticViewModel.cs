@@ -441,8 +441,8 @@ namespace TeltaDex.Modules.Settings.ViewModels
                 System.Windows.Forms.DialogResult result = folder.ShowDialog();
                 if (result == System.Windows.Forms.DialogResult.OK)
                 {
-                    string foldPath = folder.SelectedPath;
-                    if (foldPath != null)
+                    string folderPath = folder.SelectedPath;
+                    if (folderPath != null)
                     {
                         // Only the file named with today's date is looked for. Logs from earlier
                         // days are never offered.
@@ -450,13 +450,13 @@ namespace TeltaDex.Modules.Settings.ViewModels
                         if (File.Exists(originLogPath))
                         {
                             string filename = "NetDiagnostic_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
-                            string toFilePath = Path.Combine(foldPath, filename);
+                            string toFilePath = Path.Combine(folderPath, filename);
                             File.Copy(originLogPath, toFilePath, true);
                             // The folder is opened in Explorer, not the file itself, and only
                             // after the user confirms.
                             if (NewMessageBox.Show(filename + "日志文件下载完成，是否查看？", "提示", MessageBoxButton.OKCancel, MessageBoxImage.Information))
                             {
-                                Process.Start("explorer.exe", foldPath);
+                                Process.Start("explorer.exe", folderPath);
                             }
                         }
                         else
