@@ -121,7 +121,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
             Call(dialog, "InitVersions");
             Assert.Equal(["Master"], (IEnumerable<string>)dialog.Branchs);
             Assert.Equal(["1.1.0", "1.0.0"], ((IEnumerable<SoftwareVersion>)dialog.SoftwareVersions).Select(v => v.versionName));
-            Assert.Equal("em-110", (string)dialog.SelectedVersion.versionId);
+            Assert.Equal("em-110", dialog.SelectedVersion.versionId);
         }
     }
 
