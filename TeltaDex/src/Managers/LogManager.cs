@@ -27,27 +27,27 @@ namespace TeltaDex.Managers
                 FileName = "Systemlog/" + DateTime.Now.ToString("yyyy-MM-dd") + ".log"
             };
 
-            var netLogtarget = new FileTarget("net_log")
+            var netLogTarget = new FileTarget("net_log")
             {
                 FileName = "NetDiagnosticLog/" + DateTime.Now.ToString("yyyy-MM-dd") + ".log"
             };
             var config = NLog.LogManager.Configuration;
             var nlogconfig = new LoggingConfiguration();
             nlogconfig.AddTarget("user_log", fileTarget);
-            LoggingRule rule1 = new LoggingRule("user_log", LogLevel.Trace, fileTarget);
+            LoggingRule userRule = new LoggingRule("user_log", LogLevel.Trace, fileTarget);
             nlogconfig.AddTarget("system_log", systemFileTarget);
-            LoggingRule rule2 = new LoggingRule("system_log", LogLevel.Trace, systemFileTarget);
-            nlogconfig.LoggingRules.Add(rule1);
-            nlogconfig.LoggingRules.Add(rule2);
+            LoggingRule systemRule = new LoggingRule("system_log", LogLevel.Trace, systemFileTarget);
+            nlogconfig.LoggingRules.Add(userRule);
+            nlogconfig.LoggingRules.Add(systemRule);
             logFactory.Configuration = nlogconfig;
 
 
             //net_log
             LogFactory netLogFactory = new LogFactory();
             var netLogConfig = new LoggingConfiguration();
-            netLogConfig.AddTarget("net_log", netLogtarget);
-            LoggingRule rule3 = new LoggingRule("*", LogLevel.Trace, netLogtarget);
-            netLogConfig.LoggingRules.Add(rule3);
+            netLogConfig.AddTarget("net_log", netLogTarget);
+            LoggingRule netRule = new LoggingRule("*", LogLevel.Trace, netLogTarget);
+            netLogConfig.LoggingRules.Add(netRule);
             netLogFactory.Configuration = netLogConfig;
 
             this.Logger = logFactory.GetLogger("user_log");
