@@ -284,8 +284,8 @@ namespace TeltaDex.Managers
                                 var compiler = compilerInfos[i];
 
                                 vm.BusyMessage = $"正在添加编译器......({i + 1}/{compilerInfos.Count})";
-                                var sourceFolder = Path.Combine(compilersPath, compiler.CompilersName+".zip");
-                                CopyFolder(sourceFolder, emPath);
+                                var sourceZip = Path.Combine(compilersPath, compiler.CompilersName+".zip");
+                                ExtractCompilerZip(sourceZip, emPath);
                             }
                             vm.BusyMessage = $"编译器添加完成";
                             Thread.Sleep(3000);
@@ -377,7 +377,7 @@ namespace TeltaDex.Managers
             }
             return true;
         }
-        public void CopyFolder(string zipPath, string emPath)
+        public void ExtractCompilerZip(string zipPath, string emPath)
         {
             
             if (File.Exists(zipPath))
