@@ -241,7 +241,7 @@ namespace TeltaDex.Modules
                                     {
                                         await IoC.Get<IWindowManager>().ShowDialogAsync(new CompilerDetailViewModel(appinfo.StartupPath), null, settings);
                                         var path = appinfo.StartupPath ?? "";
-                                        compilersHelper.UpadteCompilerInfo(path);
+                                        compilersHelper.UpdateCompilerInfo(path);
                                     }));
                                 }
                             }
@@ -442,7 +442,7 @@ namespace TeltaDex.Modules
         public async void UpdateApp(string versionId,bool createShortcut=false, bool isBackground = false)
         {
 
-            var backItem = IoC.Get<MainSettingViewModel>().AppUpdateList.Where(p => p.Name == _viewModel.Title && p.IsDownlaoding).FirstOrDefault();
+            var backItem = IoC.Get<MainSettingViewModel>().AppUpdateList.Where(p => p.Name == _viewModel.Title && p.IsDownloading).FirstOrDefault();
             if (backItem != null)
             {
                 backItem.IsAutoCancel = true;
@@ -647,7 +647,7 @@ namespace TeltaDex.Modules
                             await Application.Current.Dispatcher.BeginInvoke(new Func<Task>(async () =>
                             {
                                 await IoC.Get<IWindowManager>().ShowDialogAsync(new CompilerDetailViewModel(localConfig.StartupPath), null, settings);
-                                compilersHelper.UpadteCompilerInfo(localConfig.StartupPath ?? "");
+                                compilersHelper.UpdateCompilerInfo(localConfig.StartupPath ?? "");
                             }));
                         }
                     }
@@ -1726,13 +1726,13 @@ namespace TeltaDex.Modules
                 settings["Title"] = AppResources.CompilerInstller;
                 await IoC.Get<IWindowManager>().ShowDialogAsync(new CompilerDetailViewModel(_info.StartupPath), null, settings);
                 var path = _info.StartupPath ?? "";
-                compilersHelper.UpadteCompilerInfo(path);
+                compilersHelper.UpdateCompilerInfo(path);
             }
             else
             {
                 var appPath = _info.StartupPath;
                 //提示重装
-                compilersHelper.UpadteCompilerInfo(appPath);
+                compilersHelper.UpdateCompilerInfo(appPath);
                 bool reInstall = NewMessageBox.Show(AppResources.ComplierExist, Resources.Tip, MessageBoxButton.YesNo, MessageBoxImage.Information);
                 if (reInstall)
                 {
@@ -1741,7 +1741,7 @@ namespace TeltaDex.Modules
                     settings["ResizeMode"] = ResizeMode.NoResize;
                     settings["Title"] = AppResources.CompilerInstller;
                     await IoC.Get<IWindowManager>().ShowDialogAsync(new CompilerDetailViewModel(_info.StartupPath), null, settings);
-                    compilersHelper.UpadteCompilerInfo(appPath ?? "");
+                    compilersHelper.UpdateCompilerInfo(appPath ?? "");
                 }
 
             }
@@ -1785,7 +1785,7 @@ namespace TeltaDex.Modules
                             }
                         }
                         var path = _info.StartupPath ?? "";
-                        compilersHelper.UpadteCompilerInfo(path);
+                        compilersHelper.UpdateCompilerInfo(path);
                     }
                     var startUpPath = Path.Combine(_info.StartupPath, _info.StartupName);
                     if (File.Exists(startUpPath))
@@ -1850,7 +1850,7 @@ namespace TeltaDex.Modules
             string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir(_appInfo.name, _appInfo.branch), _appInfo.name + "_" + info.VersionId + ".zip");
             _backUpdateCancelTokenSource = new CancellationTokenSource();
             info.DownloadLabel = AppResources.Downloading;
-            info.IsDownlaoding = true;
+            info.IsDownloading = true;
             info.IsCancel = false;
             info.CanCancel = true;
             await Task.Run(async () =>
@@ -1897,7 +1897,7 @@ namespace TeltaDex.Modules
                     }
                     info.InstallProgress = 100;
                     info.CanCancel = false;
-                    info.IsDownlaoding = false;
+                    info.IsDownloading = false;
                     info.DownloadLabel = AppResources.NeedUpdate;
                     Execute.OnUIThread(() =>
                     {

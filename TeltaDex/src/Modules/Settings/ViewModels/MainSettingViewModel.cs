@@ -33,7 +33,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
         private IWindowManager _windowManager;
 
         private ILogger _logger;
-        private ILogger _systemLoger;
+        private ILogger _systemLogger;
 
         private bool _teltadexAutoUpdate = true; // 是否自动更新
         private string _teltadexVersion; // 当前版本
@@ -218,15 +218,15 @@ namespace TeltaDex.Modules.Settings.ViewModels
         public async void OpenUpdateCheck()
         {
             DownloadErrorMessage = "";
-            var UpdateDetailViewModel = new UpdateDetailViewModel();
-            var result = _windowManager.ShowDialogAsync(UpdateDetailViewModel).Result;
+            var updateDetailViewModel = new UpdateDetailViewModel();
+            var result = _windowManager.ShowDialogAsync(updateDetailViewModel).Result;
 
             if (result == true)
             {
-                var InstallerName = "TeltadexUpdate_" + UpdateDetailViewModel.InstallerVersion.versionName + ".exe";
+                var InstallerName = "TeltadexUpdate_" + updateDetailViewModel.InstallerVersion.versionName + ".exe";
                 var InstallerPath = TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TeltaDex", "");
                 InstallerPath = Path.Combine(InstallerPath, InstallerName);
-                await StartUpdate(UpdateDetailViewModel.InstallerVersion, InstallerPath);
+                await StartUpdate(updateDetailViewModel.InstallerVersion, InstallerPath);
 
             }
         }
@@ -248,13 +248,11 @@ namespace TeltaDex.Modules.Settings.ViewModels
             }
             catch (System.Net.WebException ex)
             {
-                string DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
-                this.DownloadErrorMessage = DownloadErrorMessage;
+                this.DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
             }
             catch (Exception ex)
             {
-                string DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
-                this.DownloadErrorMessage = DownloadErrorMessage;
+                this.DownloadErrorMessage = TeltaDex.Properties.Resources.UpdateErrorText + ":" + ex.Message;
             }
 
         }
@@ -407,8 +405,8 @@ namespace TeltaDex.Modules.Settings.ViewModels
         /// </summary>
         public void NetDiagnostic()
         {
-            var NetworkDiagnosticViewModel1 = new NetworkDiagnosticViewModel();
-            IoC.Get<IWindowManager>().ShowDialogAsync(NetworkDiagnosticViewModel1);
+            var networkDiagnosticViewModel = new NetworkDiagnosticViewModel();
+            IoC.Get<IWindowManager>().ShowDialogAsync(networkDiagnosticViewModel);
         }
 
         /// <summary>
@@ -428,7 +426,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
                 {
                     item.IsCancel = true;
                     item.DownloadLabel = Resources.DonwloadCanceled;
-                    item.IsDownlaoding = false;
+                    item.IsDownloading = false;
                 }
             }
         }
