@@ -65,7 +65,7 @@ internal static class WebJobs
                 first.Canceled += (s, e) => Console.WriteLine("Download canceled past 50%");
                 try
                 {
-                    await first.ResualeDownloadStart(zip, versionId, token, checkpoints, cts.Token, cloud: "online");
+                    await first.ResumableDownloadStart(zip, versionId, token, checkpoints, cts.Token, cloud: "online");
                 }
                 catch (OperationCanceledException)
                 {
@@ -75,7 +75,7 @@ internal static class WebJobs
             double? resumedAt = null, last = null;
             second.ProgressChanged += (s, e) => { resumedAt ??= e.Progress; last = e.Progress; };
             second.Completed += (s, e) => Console.WriteLine($"Download resumed at {resumedAt:0}%, ended at {last}%: {new FileInfo(zip).Length} bytes");
-            await second.ResualeDownloadStart(zip, versionId, token, checkpoints, CancellationToken.None, cloud: "online");
+            await second.ResumableDownloadStart(zip, versionId, token, checkpoints, CancellationToken.None, cloud: "online");
 
             // 4. Unzip with progress, as an install does.
             string install = Path.Combine(dir, "install");
@@ -85,11 +85,11 @@ internal static class WebJobs
 
             // 5. Download records: append, replace by app name, get, remove.
             string records = Path.Combine(dir, "LatestDownloadInfo.json");
-            DownloadRecoderHelper.AppendDownloadInfo(new DownloadRecoderInfo { AppName = software.name!, Id = software.versions[0].versionId!, InstallPath = install, CheckPointFilePath = "" }, records);
-            DownloadRecoderHelper.AppendDownloadInfo(new DownloadRecoderInfo { AppName = software.name!, Id = versionId, InstallPath = install, CheckPointFilePath = "" }, records);
-            Console.WriteLine($"Record of {software.name}: version {DownloadRecoderHelper.GetRecoderInfo(records, software.name!)?.Id}");
-            DownloadRecoderHelper.RemoveRecoderInfo(records, software.name!);
-            Console.WriteLine($"After remove: {(DownloadRecoderHelper.GetRecoderInfo(records, software.name!) == null ? "no record" : "still there")}");
+            DownloadRecorderHelper.AppendDownloadInfo(new DownloadRecorderInfo { AppName = software.name!, Id = software.versions[0].versionId!, InstallPath = install, CheckPointFilePath = "" }, records);
+            DownloadRecorderHelper.AppendDownloadInfo(new DownloadRecorderInfo { AppName = software.name!, Id = versionId, InstallPath = install, CheckPointFilePath = "" }, records);
+            Console.WriteLine($"Record of {software.name}: version {DownloadRecorderHelper.GetRecorderInfo(records, software.name!)?.Id}");
+            DownloadRecorderHelper.RemoveRecorderInfo(records, software.name!);
+            Console.WriteLine($"After remove: {(DownloadRecorderHelper.GetRecorderInfo(records, software.name!) == null ? "no record" : "still there")}");
         }
         catch (WebException e)
         {

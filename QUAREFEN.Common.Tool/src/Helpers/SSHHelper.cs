@@ -13,7 +13,7 @@ namespace QUAREFEN.Common.Tool.Helpers
             return new SshClient(host, 22, userName, password);
         }
 
-        public static SftpClient GetsftpClient(string host, string userName, string password)
+        public static SftpClient GetSftpClient(string host, string userName, string password)
         {
             return new SftpClient(host, 22, userName, password);
         }

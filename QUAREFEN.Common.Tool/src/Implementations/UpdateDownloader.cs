@@ -32,7 +32,7 @@ namespace QUAREFEN.Common.Tool.Implementations
         /// <summary>
         /// cloud "online" is the app package, "offline" the offline installer.
         /// </summary>
-        public Task ResualeDownloadStart(string savePath, string versionId, string token, string checkpointDir, CancellationToken ct, string cloud = "online")
+        public Task ResumableDownloadStart(string savePath, string versionId, string token, string checkpointDir, CancellationToken ct, string cloud = "online")
         {
             return Download(savePath, versionId, token, checkpointDir, ct, cloud, null);
         }

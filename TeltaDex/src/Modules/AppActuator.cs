@@ -99,10 +99,10 @@ namespace TeltaDex.Modules
                 bool ok = false;
                 string selectedVersion = "";
                 string installPath = "";
-                if (_viewModel.DownloadRecoderInfo != null)
+                if (_viewModel.DownloadRecorderInfo != null)
                 {
-                    selectedVersion = _viewModel.DownloadRecoderInfo.Id;
-                    installPath = _viewModel.DownloadRecoderInfo.InstallPath;
+                    selectedVersion = _viewModel.DownloadRecorderInfo.Id;
+                    installPath = _viewModel.DownloadRecorderInfo.InstallPath;
                     ok = true;
                 }
                 else
@@ -138,7 +138,7 @@ namespace TeltaDex.Modules
                             var downloader = new UpdateDownloader(IoC.Get<MainViewModel>().WebUrlManager);
                             downloader.DownloaderReady += (sender, args) =>
                             {
-                                var recorderInfo = new DownloadRecoderInfo
+                                var recorderInfo = new DownloadRecorderInfo
                                 {
                                     AppName = _viewModel.Title,
                                     Id = selectedVersion,
@@ -149,10 +149,10 @@ namespace TeltaDex.Modules
                                 System.Windows.Application.Current.Dispatcher.Invoke(
                                  new System.Action(() =>
                                  {
-                                     _viewModel.DownloadRecoderInfo = recorderInfo;
+                                     _viewModel.DownloadRecorderInfo = recorderInfo;
                                  })
                          );
-                                DownloadRecoderHelper.AppendDownloadInfo(recorderInfo, recorderFilePath);
+                                DownloadRecorderHelper.AppendDownloadInfo(recorderInfo, recorderFilePath);
                             };
                             downloader.Completed += (sender, args) =>
                             {
@@ -172,9 +172,9 @@ namespace TeltaDex.Modules
                             {
                             };
                             string token = UserTokenHelper.GetToken(IoC.Get<MainViewModel>().LoginedUser.LoginUserName, IoC.Get<MainViewModel>().LoginedUser.LoginPassword, IoC.Get<MainViewModel>().WebUrlManager);
-                            await downloader.ResualeDownloadStart(zipPath, selectedVersion, token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), _cancellationTokenSource.Token, cloud: "online");
-                            DownloadRecoderHelper.RemoveRecoderInfo(recorderFilePath, _viewModel.Title);
-                            _viewModel.DownloadRecoderInfo = null;
+                            await downloader.ResumableDownloadStart(zipPath, selectedVersion, token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), _cancellationTokenSource.Token, cloud: "online");
+                            DownloadRecorderHelper.RemoveRecorderInfo(recorderFilePath, _viewModel.Title);
+                            _viewModel.DownloadRecorderInfo = null;
                             _viewModel.CanCancel = false;
                             _viewModel.CancelVisiable = false;
                             _viewModel.DownloadLabel = AppResources.Unzipping ?? "";
@@ -337,8 +337,8 @@ namespace TeltaDex.Modules
                             {
                                 File.Delete(zipTmpPath);
                             }
-                            DownloadRecoderHelper.RemoveRecoderInfo(_viewModel.RecorderFilePath, _viewModel.Title);
-                            _viewModel.DownloadRecoderInfo = null;
+                            DownloadRecorderHelper.RemoveRecorderInfo(_viewModel.RecorderFilePath, _viewModel.Title);
+                            _viewModel.DownloadRecorderInfo = null;
                             _logger.Error("下载出错:" + e.Message);
                             if (e.InnerException != null)
                             {
@@ -363,7 +363,7 @@ namespace TeltaDex.Modules
                             {
                                 File.Delete(zipTmpPath);
                             }
-                            DownloadRecoderHelper.RemoveRecoderInfo(_viewModel.RecorderFilePath, _viewModel.Title);
+                            DownloadRecorderHelper.RemoveRecorderInfo(_viewModel.RecorderFilePath, _viewModel.Title);
                             
                             
                             _logger.Error("下载出错:" + ossEx.Message);
@@ -389,11 +389,11 @@ namespace TeltaDex.Modules
                             {
                                 File.Delete(zipTmpPath);
                             }
-                            if (_viewModel.DownloadRecoderInfo != null && File.Exists(_viewModel.DownloadRecoderInfo.CheckPointFilePath))
+                            if (_viewModel.DownloadRecorderInfo != null && File.Exists(_viewModel.DownloadRecorderInfo.CheckPointFilePath))
                             {
-                                File.Delete(_viewModel.DownloadRecoderInfo.CheckPointFilePath);
+                                File.Delete(_viewModel.DownloadRecorderInfo.CheckPointFilePath);
                             }
-                            DownloadRecoderHelper.RemoveRecoderInfo(_viewModel.RecorderFilePath, _viewModel.Title);
+                            DownloadRecorderHelper.RemoveRecorderInfo(_viewModel.RecorderFilePath, _viewModel.Title);
                             _logger.Error("下载出错:" + ex.Message);
                             if (ex.InnerException != null)
                             {
@@ -543,7 +543,7 @@ namespace TeltaDex.Modules
                         };
 
                         string token = UserTokenHelper.GetToken(IoC.Get<MainViewModel>().LoginedUser.LoginUserName, IoC.Get<MainViewModel>().LoginedUser.LoginPassword, IoC.Get<MainViewModel>().WebUrlManager);
-                        await downloader.ResualeDownloadStart(zipPath, versionId, token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), _cancellationTokenSource.Token, cloud: "online");
+                        await downloader.ResumableDownloadStart(zipPath, versionId, token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), _cancellationTokenSource.Token, cloud: "online");
                     }
 
                     //执行脚本清理
@@ -869,7 +869,7 @@ namespace TeltaDex.Modules
                     };
                     _viewModel.CanCancel = true;
                     _viewModel.CancelVisiable = true;
-                    await downloader.ResualeDownloadStart(zipPath, versionId, token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), _cancellationTokenSource.Token, cloud: "online");
+                    await downloader.ResumableDownloadStart(zipPath, versionId, token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), _cancellationTokenSource.Token, cloud: "online");
 
                     //执行脚本清理
                     _appScriptManager.BeforeUninstall();
@@ -1443,7 +1443,7 @@ namespace TeltaDex.Modules
                     else
                         NewMessageBox.Show(AppResources.UninstallDone);
                 }
-                _viewModel.DownloadRecoderInfo = null;
+                _viewModel.DownloadRecorderInfo = null;
 
             }
             catch (UnauthorizedAccessException ex)
@@ -1893,7 +1893,7 @@ namespace TeltaDex.Modules
                         {
                         };
                         string token = UserTokenHelper.GetToken(IoC.Get<MainViewModel>().LoginedUser.LoginUserName, IoC.Get<MainViewModel>().LoginedUser.LoginPassword, IoC.Get<MainViewModel>().WebUrlManager);                    
-                        await downloader.ResualeDownloadStart(zipPath, info.VersionId, token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), _backUpdateCancelTokenSource.Token, cloud: "online");
+                        await downloader.ResumableDownloadStart(zipPath, info.VersionId, token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), _backUpdateCancelTokenSource.Token, cloud: "online");
                     }
                     info.InstallProgress = 100;
                     info.CanCancel = false;

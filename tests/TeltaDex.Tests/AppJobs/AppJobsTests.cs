@@ -237,7 +237,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         await manager.TryDownloadInstaller(offer, installer, new CancellationTokenSource(), settings);
         Assert.True(File.Exists(installer));
         Assert.Equal(("下载完成", false), (settings.DownloadMessage, settings.IsDownloading));
-        Assert.Null(DownloadRecoderHelper.GetRecoderInfo(TeltaDexTempHelper.GetTeltaDexDownloadRecordFilePath(), "TeltaDexInstaller"));
+        Assert.Null(DownloadRecorderHelper.GetRecorderInfo(TeltaDexTempHelper.GetTeltaDexDownloadRecordFilePath(), "TeltaDexInstaller"));
     }
 
     [Fact]

@@ -240,7 +240,7 @@ public class MrtdJobTests : IClassFixture<WebPlatformFixture>
         string zip = Path.Combine(TeltaDexTempHelper.GetTeltaDexTemp(), "MRTD", version.branch, $"mrtd_{version.versionName}.zip");
         if (File.Exists(zip))
             File.Delete(zip);
-        await new UpdateDownloader(main.WebUrlManager).ResualeDownloadStart(zip, version.versionId, login.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), CancellationToken.None);
+        await new UpdateDownloader(main.WebUrlManager).ResumableDownloadStart(zip, version.versionId, login.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), CancellationToken.None);
         return version;
     }
 }

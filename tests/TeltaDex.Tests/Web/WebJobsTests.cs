@@ -67,7 +67,7 @@ public class WebJobsTests(WebPlatformFixture web)
         first.DownloaderReady += (s, e) => checkpoint = e.Details;
         first.ProgressChanged += (s, e) => { if (e.Progress > 60) cts.Cancel(); };
         first.Canceled += (s, e) => canceled = true;
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => first.ResualeDownloadStart(save, "em-110", token, checkpoints, cts.Token, cloud: "online"));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => first.ResumableDownloadStart(save, "em-110", token, checkpoints, cts.Token, cloud: "online"));
         Assert.True(canceled && File.Exists(checkpoint) && !File.Exists(save));
 
         var second = new UpdateDownloader(url);
@@ -75,7 +75,7 @@ public class WebJobsTests(WebPlatformFixture web)
         bool completedBeforeEnd = false;
         second.ProgressChanged += (s, e) => progress.Add(e.Progress);
         second.Completed += (s, e) => completedBeforeEnd = progress.LastOrDefault() == 100;
-        await second.ResualeDownloadStart(save, "em-110", token, checkpoints, CancellationToken.None);
+        await second.ResumableDownloadStart(save, "em-110", token, checkpoints, CancellationToken.None);
         Assert.True(progress[0] > 40, $"resumed at {progress[0]}%");
         Assert.Equal(100, progress[^1]);
         Assert.True(completedBeforeEnd && !File.Exists(checkpoint) && !File.Exists(save + ".tmp"));
@@ -123,15 +123,15 @@ public class WebJobsTests(WebPlatformFixture web)
     {
         string file = Path.Combine(web.Dir(), "LatestDownloadInfo.json");
         File.WriteAllText(file, "");
-        Assert.Null(DownloadRecoderHelper.GetRecoderInfo(file, "VCarEM"));
-        DownloadRecoderHelper.AppendDownloadInfo(new DownloadRecoderInfo { AppName = "VCarEM", Id = "em-100", CheckPointFilePath = "a.dcp" }, file);
-        DownloadRecoderHelper.AppendDownloadInfo(new DownloadRecoderInfo { AppName = "MRTD", Id = "m-1" }, file);
-        DownloadRecoderHelper.AppendDownloadInfo(new DownloadRecoderInfo { AppName = "VCarEM", Id = "em-110", InstallPath = "/apps" }, file);
-        var record = DownloadRecoderHelper.GetRecoderInfo(file, "VCarEM")!;
+        Assert.Null(DownloadRecorderHelper.GetRecorderInfo(file, "VCarEM"));
+        DownloadRecorderHelper.AppendDownloadInfo(new DownloadRecorderInfo { AppName = "VCarEM", Id = "em-100", CheckPointFilePath = "a.dcp" }, file);
+        DownloadRecorderHelper.AppendDownloadInfo(new DownloadRecorderInfo { AppName = "MRTD", Id = "m-1" }, file);
+        DownloadRecorderHelper.AppendDownloadInfo(new DownloadRecorderInfo { AppName = "VCarEM", Id = "em-110", InstallPath = "/apps" }, file);
+        var record = DownloadRecorderHelper.GetRecorderInfo(file, "VCarEM")!;
         Assert.Equal(("em-110", "/apps", null), (record.Id, record.InstallPath, record.CheckPointFilePath));
-        DownloadRecoderHelper.RemoveRecoderInfo(file, "VCarEM");
-        Assert.Null(DownloadRecoderHelper.GetRecoderInfo(file, "VCarEM"));
-        Assert.Equal("m-1", DownloadRecoderHelper.GetRecoderInfo(file, "MRTD")!.Id);
+        DownloadRecorderHelper.RemoveRecorderInfo(file, "VCarEM");
+        Assert.Null(DownloadRecorderHelper.GetRecorderInfo(file, "VCarEM"));
+        Assert.Equal("m-1", DownloadRecorderHelper.GetRecorderInfo(file, "MRTD")!.Id);
     }
 
     [Fact]
@@ -186,7 +186,7 @@ public class WebJobsTests(WebPlatformFixture web)
         var downloader = new UpdateDownloader(url);
         bool error = false;
         downloader.Error += (s, e) => error = true;
-        var ex = await Assert.ThrowsAsync<IOException>(() => downloader.ResualeDownloadStart(Path.Combine(web.Dir(), "x.zip"), "nope", UserTokenHelper.GetToken("demo", "demo123", url), web.Dir(), CancellationToken.None));
+        var ex = await Assert.ThrowsAsync<IOException>(() => downloader.ResumableDownloadStart(Path.Combine(web.Dir(), "x.zip"), "nope", UserTokenHelper.GetToken("demo", "demo123", url), web.Dir(), CancellationToken.None));
         Assert.True(error && ex.Message == Resources.NoInstallerDataText);
     }
 }

@@ -95,7 +95,7 @@ namespace TeltaDex.Modules.Update
             // so an interrupted download can resume.
             downloader.DownloaderReady += delegate (object sender, QUAREFEN.Common.Tool.Events.EventArgs.DownloaderReadyArgs args)
             {
-                DownloadRecoderHelper.AppendDownloadInfo(new DownloadRecoderInfo()
+                DownloadRecorderHelper.AppendDownloadInfo(new DownloadRecorderInfo()
                 {
                     AppName = "TeltaDexInstaller",
                     Id = downloadInfo.id,
@@ -114,7 +114,7 @@ namespace TeltaDex.Modules.Update
                 settingViewModel.DownloadMessage = "下载完成";
                 // Only completion removes the record, by the same name as above; cancel and error
                 // keep it, so the checkpoint stays usable.
-                DownloadRecoderHelper.RemoveRecoderInfo(TeltaDexTempHelper.GetTeltaDexDownloadRecordFilePath(), "TeltaDexInstaller");
+                DownloadRecorderHelper.RemoveRecorderInfo(TeltaDexTempHelper.GetTeltaDexDownloadRecordFilePath(), "TeltaDexInstaller");
                 settingViewModel.IsDownloading = false;
             };
 

@@ -289,7 +289,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
 
         public string Branch { get; set; }
 
-        public DownloadRecoderInfo DownloadRecoderInfo { get; set; }
+        public DownloadRecorderInfo DownloadRecorderInfo { get; set; }
         IEventAggregator _eventAggregator;
         public AppDetailViewModel(Function function, SoftwareInfo software)
         {
@@ -537,10 +537,10 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
         /// 获取下载记录信息
         /// </summary>
         /// <returns></returns>
-        public DownloadRecoderInfo GetDownloadRecorderInfo()
+        public DownloadRecorderInfo GetDownloadRecorderInfo()
         {
             // A null result means no partial download is recorded for this tool.
-            return DownloadRecoderHelper.GetRecoderInfo(this.RecorderFilePath, this.Title);
+            return DownloadRecorderHelper.GetRecorderInfo(this.RecorderFilePath, this.Title);
         }
 
         public void Install()
@@ -556,7 +556,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
             else
             {
                 // Resume is offered only when the tool is neither downloading nor installed. Yes
-                // keeps the record, while No deletes it and clears DownloadRecoderInfo before
+                // keeps the record, while No deletes it and clears DownloadRecorderInfo before
                 // starting over.
                 if (!Downloading && !Installed)
                 {
@@ -566,13 +566,13 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                     {
                         if (NewMessageBox.Show(string.Format(Properties.AppResources.ResumeDownloadTip + "", this.Title), Properties.Resources.Tip + "", MessageBoxButton.YesNo, MessageBoxImage.Information))
                         {
-                            this.DownloadRecoderInfo = recordinfo;
+                            this.DownloadRecorderInfo = recordinfo;
                             Actuator.DownloadApp();
                         }
                         else
                         {
-                            DownloadRecoderHelper.RemoveRecoderInfo(this.RecorderFilePath, this.Title);
-                            this.DownloadRecoderInfo = null;
+                            DownloadRecorderHelper.RemoveRecorderInfo(this.RecorderFilePath, this.Title);
+                            this.DownloadRecorderInfo = null;
                             Actuator.DownloadApp();
                         }
                     }

@@ -433,7 +433,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                        string versionId = SelectedVersion.versionId;
                        // Awaited, so the folder is opened and the dialog closed only after the
                        // download has finished.
-                       await downloader.ResualeDownloadStart(downloadPath, versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(),_cancellationTokenSource.Token, "offline");
+                       await downloader.ResumableDownloadStart(downloadPath, versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(),_cancellationTokenSource.Token, "offline");
 
                        IsBusy = false;
                        Process.Start("explorer.exe", InstallPath);

@@ -149,7 +149,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
 
                 foreach (var fun in appsViewModel.MyFunctions)
                 {
-                    fun.appDetailViewModel.DownloadRecoderInfo = null;
+                    fun.appDetailViewModel.DownloadRecorderInfo = null;
                 }
             }
             catch (Exception e)

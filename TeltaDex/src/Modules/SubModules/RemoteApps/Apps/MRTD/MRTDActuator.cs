@@ -189,7 +189,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
         public async Task StartUpdate(string rtpcupdatefile = null, List<string> updateApps = null)
         {
             var sshClient = SSHHelper.GetSSHClient(IpAddress, Username, Password);
-            var sftpClient = SSHHelper.GetsftpClient(IpAddress, Username, Password);
+            var sftpClient = SSHHelper.GetSftpClient(IpAddress, Username, Password);
             try
             {
                 SetMrtdPath();
@@ -972,7 +972,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
                 }
                 if (!File.Exists(zipPath))
                 {
-                    await downloader.ResualeDownloadStart(zipPath, MRTDVersion.versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), cancellationToken.Token);
+                    await downloader.ResumableDownloadStart(zipPath, MRTDVersion.versionId, loginController.Token, TeltaDexTempHelper.GetTeltaDexCheckpointDir(), cancellationToken.Token);
                 }
             }
             catch (Exception e)
@@ -1752,7 +1752,7 @@ namespace TeltaDex.Modules.SubModules.RemoteApps.Apps.MRTD
         public  async Task StartUpdate(RTPCUpdateStatusViewModel statusViewModel, CancellationTokenSource cancellationTokenSource, string rtpcupdatefile = null, List<string> updateApps = null)
         {
             var sshClient = SSHHelper.GetSSHClient(IpAddress, Username, Password);
-            var sftpClient = SSHHelper.GetsftpClient(IpAddress, Username, Password);
+            var sftpClient = SSHHelper.GetSftpClient(IpAddress, Username, Password);
             try
             {
                 statusViewModel.Message = Properties.AppResources.Checking + "...";

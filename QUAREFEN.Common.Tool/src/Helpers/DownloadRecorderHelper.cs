@@ -5,7 +5,7 @@ namespace QUAREFEN.Common.Tool.Helpers
     /// <summary>
     /// The unfinished download of one app: version id, install path and checkpoint file.
     /// </summary>
-    public class DownloadRecoderInfo
+    public class DownloadRecorderInfo
     {
         public string AppName { get; set; }
 
@@ -19,14 +19,14 @@ namespace QUAREFEN.Common.Tool.Helpers
     /// <summary>
     /// Keeps one record per AppName as a JSON list in one file; a missing or empty file holds none.
     /// </summary>
-    public static class DownloadRecoderHelper
+    public static class DownloadRecorderHelper
     {
         private static readonly object _lock = new object();
 
         /// <summary>
         /// Replaces the record with the same AppName, or adds it.
         /// </summary>
-        public static void AppendDownloadInfo(DownloadRecoderInfo info, string recordFilePath)
+        public static void AppendDownloadInfo(DownloadRecorderInfo info, string recordFilePath)
         {
             lock (_lock)
             {
@@ -37,7 +37,7 @@ namespace QUAREFEN.Common.Tool.Helpers
             }
         }
 
-        public static void RemoveRecoderInfo(string recordFilePath, string appName)
+        public static void RemoveRecorderInfo(string recordFilePath, string appName)
         {
             lock (_lock)
             {
@@ -52,7 +52,7 @@ namespace QUAREFEN.Common.Tool.Helpers
         /// <summary>
         /// Null when the app has no record.
         /// </summary>
-        public static DownloadRecoderInfo? GetRecoderInfo(string recordFilePath, string appName)
+        public static DownloadRecorderInfo? GetRecorderInfo(string recordFilePath, string appName)
         {
             lock (_lock)
             {
@@ -60,11 +60,11 @@ namespace QUAREFEN.Common.Tool.Helpers
             }
         }
 
-        private static List<DownloadRecoderInfo> Read(string recordFilePath)
+        private static List<DownloadRecorderInfo> Read(string recordFilePath)
         {
-            List<DownloadRecoderInfo>? records = File.Exists(recordFilePath)
-                ? JsonConvert.DeserializeObject<List<DownloadRecoderInfo>>(File.ReadAllText(recordFilePath)) : null;
-            return records ?? new List<DownloadRecoderInfo>();
+            List<DownloadRecorderInfo>? records = File.Exists(recordFilePath)
+                ? JsonConvert.DeserializeObject<List<DownloadRecorderInfo>>(File.ReadAllText(recordFilePath)) : null;
+            return records ?? new List<DownloadRecorderInfo>();
         }
     }
 }
