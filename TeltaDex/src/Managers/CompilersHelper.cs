@@ -34,10 +34,10 @@ namespace TeltaDex.Managers
         private CancellationTokenSource _backCanceltoken;
         List<string> compilersName = new List<string>();
         List<CompilerInfo> compilerInfos;
-        private string EMCompilerInstallerPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("EMCompilers", "Master"), "EMComplier.exe");
+        private string EMCompilerInstallerPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir("EMCompilers", "Master"), "EMComplier.exe");
         private NLog.ILogger _log;
         public CompilersHelper(IWebUrl WebUrlManager) {
-            EMCompilerInstallerPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("EMCompilers", "Master"), "EMComplier.exe");
+            EMCompilerInstallerPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir("EMCompilers", "Master"), "EMComplier.exe");
             _versionController = new VersionController();
             _versionController.WebUrl = WebUrlManager;
             _log = IoC.Get<ILogManager>().Logger;

@@ -46,7 +46,7 @@ namespace TeltaDex.Managers
         /// <param name="appname"></param>
         /// <param name="branch"></param>
         /// <returns></returns>
-        public static string GetTeltaDexAppInstallPDir(string appname, string branch)
+        public static string GetTeltaDexAppInstallPackageDir(string appname, string branch)
         {
             var appInstallPath = Path.Combine(GetTeltaDexTemp(), appname, branch);
             if (!Directory.Exists(appInstallPath))

@@ -121,7 +121,7 @@ namespace TeltaDex.Modules
                     _viewModel.Installing = true;
                     _viewModel.NotifyOfPropertyChange(() => _viewModel.NotInstall);
                     _viewModel.DownloadLabel = AppResources.Fetching ?? "";
-                    string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir(_appInfo.name, _appInfo.branch), _appInfo.name + "_" + selectedVersion + ".zip");
+                    string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir(_appInfo.name, _appInfo.branch), _appInfo.name + "_" + selectedVersion + ".zip");
                     if (File.Exists(zipPath))
                     {
                         File.Delete(zipPath);
@@ -499,7 +499,7 @@ namespace TeltaDex.Modules
             var registerKeyManager2 = RegistryKeyManager.Instance;
             var _info2 = registerKeyManager2.GetAppInfo(_appInfo.name);
             _viewModel.NotifyOfPropertyChange(() => _viewModel.NotInstall);
-            string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir(_appInfo.name,_appInfo.branch), _appInfo.name + "_" + versionId+ ".zip");
+            string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir(_appInfo.name,_appInfo.branch), _appInfo.name + "_" + versionId+ ".zip");
             _cancellationTokenSource = new CancellationTokenSource();
         await Task.Run(async () =>
             {
@@ -1847,7 +1847,7 @@ namespace TeltaDex.Modules
         {
        
          
-            string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir(_appInfo.name, _appInfo.branch), _appInfo.name + "_" + info.VersionId + ".zip");
+            string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir(_appInfo.name, _appInfo.branch), _appInfo.name + "_" + info.VersionId + ".zip");
             _backUpdateCancelTokenSource = new CancellationTokenSource();
             info.DownloadLabel = AppResources.Downloading;
             info.IsDownloading = true;
@@ -2004,7 +2004,7 @@ namespace TeltaDex.Modules
 
         public void DeleteBackUpdateZip(AppBackUpdateInfo info)
         {
-            string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir(_appInfo.name, _appInfo.branch), _appInfo.name + "_" + info.VersionId + ".zip");
+            string zipPath = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir(_appInfo.name, _appInfo.branch), _appInfo.name + "_" + info.VersionId + ".zip");
             try
             {
                 if (File.Exists(zipPath)) //可能部分下载了

@@ -41,7 +41,7 @@ public class AppStartTests
         string temp = TeltaDexTempHelper.GetTeltaDexTemp();
         Assert.Equal(Path.Combine(Path.GetTempPath(), "TeltadexTemp"), temp);
 
-        string appDir = TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TestApp", "Master");
+        string appDir = TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir("TestApp", "Master");
         Assert.Equal(Path.Combine(temp, "TestApp", "Master"), appDir);
         Assert.True(Directory.Exists(appDir));
         Assert.True(Directory.Exists(TeltaDexTempHelper.GetTeltaDexCheckpointDir()));

@@ -269,7 +269,7 @@ public class AppJobsTests : IClassFixture<WebPlatformFixture>
         Assert.True(helper.CompilersCheck(em));
 
         // Only the full-size installer counts as downloaded; another file is thrown away.
-        string installer = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("EMCompilers", "Master"), "EMComplier.exe");
+        string installer = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir("EMCompilers", "Master"), "EMComplier.exe");
         File.WriteAllText(installer, "part");
         Assert.False(helper.CompilersCheckLocalFile());
         Assert.False(File.Exists(installer));

@@ -79,7 +79,7 @@ public class SettingsJobsTests
     public async Task CleanCache_DeletesAppPackagesAndTheMrtdCache_KeepsCheckpoints()
     {
         Idle();
-        string package = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("SettingsTestApp", "Master"), "SettingsTestApp_1.zip");
+        string package = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir("SettingsTestApp", "Master"), "SettingsTestApp_1.zip");
         string mrtd = Directory.CreateDirectory(Path.Combine(Temp, "MRTD")).FullName;
         File.WriteAllText(package, "zip");
         File.WriteAllText(Path.Combine(mrtd, "mrtd.deb"), "deb");
@@ -100,7 +100,7 @@ public class SettingsJobsTests
     {
         Idle();
         TestIoC.Get<MRTDViewModel>().IsBusy = true;
-        string package = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("SettingsTestApp", "Master"), "SettingsTestApp_1.zip");
+        string package = Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir("SettingsTestApp", "Master"), "SettingsTestApp_1.zip");
         File.WriteAllText(package, "zip");
         string record = TeltaDexTempHelper.GetTeltaDexDownloadRecordFilePath();
         try

@@ -19,7 +19,7 @@ namespace TeltaDex.AOP.Attributes
         /// <summary>
         /// Built when the type initializes, which also calls IoC then.
         /// </summary>
-        public static readonly LogAttribute ank = new LogAttribute();
+        public static readonly LogAttribute Instance = new LogAttribute();
 
         public LogAttribute()
         {

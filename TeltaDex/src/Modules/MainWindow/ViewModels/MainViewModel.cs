@@ -860,7 +860,7 @@ namespace TeltaDex.Modules.MainWindow.ViewModels
                         var installerFileName = $"TeltadexUpdate_{item.versionName}.exe";
 
                         string updateInstallerPath = Path.Combine(
-                            TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TeltaDex", ""),
+                            TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir("TeltaDex", ""),
                             installerFileName);
                         IoC.Get<MainSettingViewModel>().StartUpdate(item, updateInstallerPath);
                     }

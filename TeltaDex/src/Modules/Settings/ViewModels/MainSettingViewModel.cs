@@ -224,7 +224,7 @@ namespace TeltaDex.Modules.Settings.ViewModels
             if (result == true)
             {
                 var InstallerName = "TeltadexUpdate_" + updateDetailViewModel.InstallerVersion.versionName + ".exe";
-                var InstallerPath = TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TeltaDex", "");
+                var InstallerPath = TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir("TeltaDex", "");
                 InstallerPath = Path.Combine(InstallerPath, InstallerName);
                 await StartUpdate(updateDetailViewModel.InstallerVersion, InstallerPath);
 

@@ -164,7 +164,7 @@ namespace TeltaDex.Modules.Update.ViewModels
 
                         // For versionName "2.1.0" the file is "TeltaDex_2.1.0.exe" in the
                         // installer directory.
-                        this.InstallerPath = System.IO.Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPDir("TeltaDexInstaller", ""), "TeltaDex_" + versionInfo.versionName + ".exe");
+                        this.InstallerPath = System.IO.Path.Combine(TeltaDexTempHelper.GetTeltaDexAppInstallPackageDir("TeltaDexInstaller", ""), "TeltaDex_" + versionInfo.versionName + ".exe");
                     }
                     else
                     {
