@@ -702,7 +702,7 @@ namespace TeltaDex.Modules
                     else
                     {
                         var ErrorMessage = new QUAREFEN.Common.Tool.Events.ErrorEventArgs();
-                        ErrorMessage.ErrorCode = "fales";
+                        ErrorMessage.ErrorCode = "false";
                         UpdateFailed?.Invoke(this, ErrorMessage);
                     }
 
@@ -745,7 +745,7 @@ namespace TeltaDex.Modules
                             else
                             {
                                 var ErrorMessage = new QUAREFEN.Common.Tool.Events.ErrorEventArgs();
-                                ErrorMessage.ErrorCode = "fales";
+                                ErrorMessage.ErrorCode = "false";
                                 UpdateFailed?.Invoke(this, ErrorMessage);
                             }
                             _viewModel.NotifyOfPropertyChange(() => _viewModel.NotInstall);
@@ -818,7 +818,7 @@ namespace TeltaDex.Modules
                         else
                         {
                             var ErrorMessage = new QUAREFEN.Common.Tool.Events.ErrorEventArgs();
-                            ErrorMessage.ErrorCode = "fales";
+                            ErrorMessage.ErrorCode = "false";
                             UpdateFailed?.Invoke(this, ErrorMessage);
                         }
                         _viewModel.NotifyOfPropertyChange(() => _viewModel.NotInstall);
@@ -985,7 +985,7 @@ namespace TeltaDex.Modules
                             else
                             {
                                 var ErrorMessage = new QUAREFEN.Common.Tool.Events.ErrorEventArgs();
-                                ErrorMessage.ErrorCode = "fales";
+                                ErrorMessage.ErrorCode = "false";
                                 UpdateFailed?.Invoke(this, ErrorMessage);
                             }
                             _viewModel.NotifyOfPropertyChange(() => _viewModel.NotInstall);
